@@ -1,0 +1,9 @@
+namespace Stimuli
+{
+    public enum ClippingResponse
+    {
+        ThrowError,
+
+        Ignore
+    }
+}

@@ -1,0 +1,11 @@
+namespace Stimuli
+{
+    public enum SwipeOrientation
+    {
+        UpDown,
+
+        LeftRight,
+
+        MAX,
+    }
+}

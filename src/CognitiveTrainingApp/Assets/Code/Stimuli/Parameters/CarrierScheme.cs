@@ -1,0 +1,11 @@
+namespace Stimuli
+{
+    public enum CarrierScheme
+    {
+        Tone,
+        ToneCollection,
+        Stream,
+
+        MAX
+    }
+}

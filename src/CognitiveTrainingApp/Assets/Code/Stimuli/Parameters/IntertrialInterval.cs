@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli
+{
+    [PropertyGroupTitle("Intertrial Interval", "")]
+    public interface IIntertrialInterval : IPropertyGroup
+    {
+        double GetDuration();
+    }
+}

@@ -1,0 +1,8 @@
+public enum NoteProgression
+{
+    Chromatic,
+    Scale,
+    Arpeggio,
+
+    MAX
+}

@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli
+{
+    [PropertyGroupTitle("Stimulus Duration", "")]
+    public interface ISimulusDuration : IPropertyGroup
+    {
+        double GetStimulusDuration(bool target);
+    }
+}

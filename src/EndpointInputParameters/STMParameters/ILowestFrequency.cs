@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.STM
+{
+    [PropertyGroupTitle("Lowest Frequency")]
+    public interface ILowestFrequency : IPropertyGroup
+    {
+        double GetLowestFrequency(bool target);
+    }
+}

@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.STM
+{
+    [PropertyGroupTitle("Temporal Modulation Rate")]
+    public interface ITemporalModulationRate : IPropertyGroup
+    {
+        double GetTemporalModulationRate(bool target);
+    }
+}

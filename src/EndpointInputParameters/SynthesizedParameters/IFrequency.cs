@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.Synthesized
+{
+    [PropertyGroupTitle("Frequency")]
+    public interface IFrequency : IPropertyGroup
+    {
+        double GetFrequency();
+    }
+}

@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.Transforms
+{
+    [PropertyGroupTitle("Padding Duration")]
+    public interface IPaddingDuration : IPropertyGroup
+    {
+        double GetDuration();
+    }
+}

@@ -1,0 +1,25 @@
+using RALNOFEN.Mathematics;
+using RALNOFEN.Parameters;
+using RALNOFEN.Parameters.NonInvasive;
+using RALNOFEN.Mathematics.Staircases;
+using RALNOFEN.Parameters.Randomized;
+using RALNOFEN.Parameters.Randomized.Staircases;
+using RALNOFEN.Audio.Pitch;
+
+namespace Stimuli.Transforms
+{
+    [DoubleFieldDisplay("BaseValue", "Base Tone Level", 50, -100, 200, "dB")]
+    [DoubleFieldDisplay("ConvergenceValue", "Convergence Tone Level", 0, -100, 200, "dB")]
+    [DoubleFieldDisplay("Min", "Minimum Tone Level", -20, -100, 200, "dB")]
+    [DoubleFieldDisplay("Max", "Maximum Tone Level", 90, -100, 200, "dB")]
+    [DoubleFieldDisplay("BaseMajorFactor", "Base Major Factor", 2, 1, 200, "")]
+    [DoubleFieldDisplay("StepsToMajorFactor", "Steps To Major Factor", 10, 1, 200, "")]
+    [DoubleFieldDisplay("BaseStepSize", "Base Step Size", 2, 0, 200, "dB")]
+    public class ControlledLouderEarLevel : ControlledSimpleDoubleProperty, ILouderEarLevel
+    {
+        double ILouderEarLevel.GetLevel()
+        {
+            return GetValue();
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.Transforms
+{
+}

@@ -1,0 +1,11 @@
+using RALNOFEN.Audio;
+using RALNOFEN.Parameters;
+
+namespace Stimuli.Clicks
+{
+    [PropertyGroupTitle("Leading Channel")]
+    public interface ISingleClickPresentationOptions : IPropertyGroup
+    {
+        AudioChannel GetLeadingAudioChannel();
+    }
+}

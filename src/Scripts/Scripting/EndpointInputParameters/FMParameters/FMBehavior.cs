@@ -1,0 +1,11 @@
+namespace Stimuli.FM
+{
+    public enum FMBehavior
+    {
+        Silence,
+        Reference,
+        Modulated,
+        InverseModulated,
+        MAX
+    }
+}

@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.FM
+{
+    [PropertyGroupTitle("Modulation Presentation")]
+    public interface IModulationPresentation : IPropertyGroup
+    {
+        FMBehavior[] GetBehavior();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Stimuli.Glide
+{
+    public enum GlideDirection
+    {
+        Up,
+        Down,
+        MAX
+    }
+}

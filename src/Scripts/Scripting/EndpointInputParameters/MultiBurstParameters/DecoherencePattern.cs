@@ -1,0 +1,9 @@
+namespace Stimuli.MultiBurst
+{
+    public enum DecoherencePattern
+    {
+        Rectangular,
+        Diminishing,
+        MAX
+    }
+}

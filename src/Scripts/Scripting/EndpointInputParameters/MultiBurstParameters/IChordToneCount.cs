@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.MultiBurst
+{
+    [PropertyGroupTitle("Chord Tone Count")]
+    public interface IChordToneCount : IPropertyGroup
+    {
+        int GetChordToneCount(bool target);
+    }
+}

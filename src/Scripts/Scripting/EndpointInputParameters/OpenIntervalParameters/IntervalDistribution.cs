@@ -1,0 +1,9 @@
+namespace Stimuli.OpenInterval
+{
+    public enum IntervalDistribution
+    {
+        Linear,
+        Exponential,
+        MAX
+    }
+}

@@ -1,0 +1,10 @@
+namespace Stimuli.Pipes
+{
+    public enum PipeDir
+    {
+        Left,
+        Right,
+        Top,
+        Bottom
+    }
+}

@@ -1,0 +1,10 @@
+namespace Stimuli.Pipes
+{
+    public enum SpaceRacePipeDir
+    {
+        Left,
+        Right,
+        Top,
+        Bottom
+    }
+}

@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.REABXTask
+{
+    [PropertyGroupTitle("Targets Per Block")]
+    public interface ITargetsPerBlock : IPropertyGroup
+    {
+        int GetTargetsPerBlock();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Stimuli.STM
+{
+    public enum RippleDirection
+    {
+        Up,
+        Down,
+        MAX
+    }
+}

@@ -1,0 +1,8 @@
+namespace Stimuli.SpatialRelease
+{
+    public enum Classification
+    {
+        Target,
+        Masker
+    }
+}

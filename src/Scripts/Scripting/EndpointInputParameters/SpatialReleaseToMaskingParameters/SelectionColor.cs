@@ -1,0 +1,11 @@
+namespace Stimuli.SpatialRelease
+{
+    public enum SelectionColor
+    {
+        Blue,
+        Red,
+        White,
+        Green,
+        MAX
+    }
+}

@@ -1,0 +1,9 @@
+namespace Stimuli.SpatialRelease
+{
+    public enum TalkerLanguage
+    {
+        English,
+        Spanish,
+        MAX
+    }
+}

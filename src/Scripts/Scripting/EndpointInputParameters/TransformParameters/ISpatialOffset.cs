@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.Transforms
+{
+    [PropertyGroupTitle("Spatial Offset")]
+    public interface ISpatialOffset : IPropertyGroup
+    {
+        double GetOffset();
+    }
+}

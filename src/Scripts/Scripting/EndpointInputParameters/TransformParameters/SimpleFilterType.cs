@@ -1,0 +1,11 @@
+namespace Stimuli.Transforms
+{
+    public enum SimpleFilterType
+    {
+        Bandpass,
+        Highpass,
+        Lowpass,
+        Notch,
+        MAX
+    }
+}
