@@ -1,0 +1,10 @@
+// The program's own: the kinds of Corsi blocks actions written to the action log.
+namespace Cognitive.CorsiBlocks
+{
+    public enum ActionId
+    {
+        Selection,
+        Clear,
+        Submission
+    }
+}

@@ -1,0 +1,7 @@
+// The program's own: the name and version that the logs, reports and uploads carry.
+public static class ApplicationData
+{
+    public static string Name => UnityEngine.Application.productName;
+
+    public static string Version => UnityEngine.Application.version;
+}
