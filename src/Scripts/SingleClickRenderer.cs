@@ -1,8 +1,6 @@
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Envelopes;
-using RALNOFEN.Audio.Extensions;
 using RALNOFEN.Audio.Filters;
-using RALNOFEN.Audio.Utility;
 using RALNOFEN.Utility;
 using System;
 using System.Linq;

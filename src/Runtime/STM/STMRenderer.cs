@@ -1,7 +1,6 @@
 using UnityEngine;
 using RALNOFEN.Audio;
 using RALNOFEN.Mathematics;
-using RALNOFEN.MonkeyTypes;
 using RALNOFEN.Parameters;
 using RALNOFEN.Audio.Synthesis;
 using Debug = UnityEngine.Debug;

@@ -5,16 +5,13 @@ using System.Linq;
 
 using UnityEngine;
 
-using ACT.DogsAndMonkeys;
 using ACT.Drawing;
 using ACT.Question;
 using ACT.TrailMaking;
 using ACT.Utility;
 using ACT.WordList;
 using RALNOFEN.Audio;
-using RALNOFEN.Debug;
 using RALNOFEN.Extensions;
-using RALNOFEN.Localization;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Exceptions;
 using RALNOFEN.Reports;
@@ -25,10 +22,7 @@ using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Users;
 using Stimuli;
-using Stimuli.Data;
 using Stimuli.Pod;
-using Stimuli.Presentation;
-using Stimuli.Tasks.CorsiBlocks;
 using Stimuli.Transforms;
 using Study;
 

@@ -7,7 +7,6 @@ using UnityEngine;
 using LightJson;
 using RALNOFEN.IO;
 using RALNOFEN.Web;
-using RALNOFEN.Analytics;
 using Stimuli;
 
 using MinigameType = ModuleType;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using ACT;
+using WordList = ACT.WordList;
 
 namespace Serialization
 {

@@ -19,7 +19,6 @@ using Stimuli.STM;
 using Stimuli.Synthesized;
 using Stimuli.SpatialRelease;
 using Stimuli.Transforms;
-using Stimuli.Synthesized.Instructions;
 
 namespace Stimuli
 {
@@ -96,11 +95,11 @@ namespace Stimuli
             {
                 if(x is ISpatialReleaseLanguageUser srelUser)
                 {
-                    for(TalkerLanguage lang = TalkerLanguage.English; lang <= TalkerLanguage.Hindi; lang++)
+                    for(TalkerLanguage lang = TalkerLanguage.English; lang < TalkerLanguage.MAX; lang++)
                     {
                         if(srelUser.GetUsesLanguage(lang))
                         {
-                            moduleCollection.Add(ModuleType.Instructions + (int)lang);
+                            moduleCollection.Add(ModuleType.CoordinateResponse_EN + (int)lang);
                         }
                     }
                 }

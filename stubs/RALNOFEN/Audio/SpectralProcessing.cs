@@ -210,3 +210,12 @@ namespace RALNOFEN.Audio
             value.Real * Math.Cos(angle) - value.Imaginary * Math.Sin(angle);
     }
 }
+
+namespace RALNOFEN.Audio.Perception
+{
+    public enum FrequencyDistribution
+    {
+        Exponential,
+        Linear
+    }
+}

@@ -17,7 +17,7 @@ namespace RALNOFEN.IO
             get { return UnityEngine.Application.persistentDataPath; }
         }
 
-        public static string PathForDataFile(string directory, string fileName, bool createDirectory = false)
+        public static string PathForDataFile(string directory, string fileName, bool createDirectory = true)
         {
             string folder = Path.Combine(DataRoot, directory);
             if (createDirectory)

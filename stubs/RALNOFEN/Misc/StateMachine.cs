@@ -26,11 +26,6 @@ namespace RALNOFEN.StateMachine
         public virtual void Update()
         {
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public class LambdaState : State

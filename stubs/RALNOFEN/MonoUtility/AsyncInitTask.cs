@@ -8,8 +8,6 @@ namespace RALNOFEN.MonoUtility
     // On Start, runs ExecuteTask when PrepareRun says it is needed, and reports the outcome on the main thread.
     public abstract class AsyncInitTask : MonoBehaviour
     {
-        public bool Running { get; private set; }
-
         protected abstract bool PrepareRun();
 
         protected abstract Task<bool> ExecuteTask();
@@ -22,7 +20,6 @@ namespace RALNOFEN.MonoUtility
         {
             if (PrepareRun())
             {
-                Running = true;
                 StartCoroutine(Run());
             }
         }
@@ -34,7 +31,6 @@ namespace RALNOFEN.MonoUtility
             {
                 yield return null;
             }
-            Running = false;
             FinishedRunning(task.Status == TaskStatus.RanToCompletion && task.Result);
         }
     }

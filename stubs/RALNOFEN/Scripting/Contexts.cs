@@ -118,14 +118,6 @@ namespace RALNOFEN.Scripting
     }
 }
 
-namespace RALNOFEN.Scripting.StageTypes
-{
-    //Namespace named by src's usings; src uses no type of it.
-    public static class ScriptStageTypes
-    {
-    }
-}
-
 namespace RALNOFEN.Parameters
 {
     using RALNOFEN.Scripting;

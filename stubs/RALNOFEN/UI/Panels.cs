@@ -103,12 +103,12 @@ namespace RALNOFEN.UI.Panels
         }
     }
 
-    // Runs a translator over a duration on the engine's frames, then calls back with the panel.
+    // Runs a translator over a duration on the engine's frames, then calls back with the panel. A new activation
+    // replaces one still running (whose callback is dropped); on an inactive panel the move completes at once.
     public class LerpHandler
     {
         private readonly ModePanel panel;
         private Coroutine running;
-        private Action<ModePanel> runningCallback;
 
         public LerpHandler(ModePanel panel)
         {
@@ -121,17 +121,22 @@ namespace RALNOFEN.UI.Panels
             {
                 panel.StopCoroutine(running);
                 running = null;
-                Action<ModePanel> interrupted = runningCallback;
-                runningCallback = null;
-                interrupted?.Invoke(panel);
             }
 
             translator.Target = panel;
-            runningCallback = callback;
-            running = panel.StartCoroutine(Run(duration, translator, easing ?? (t => t)));
+            easing = easing ?? (t => t);
+            if (duration > 0f && panel.gameObject.activeInHierarchy)
+            {
+                running = panel.StartCoroutine(Run(duration, translator, easing, callback));
+            }
+            else
+            {
+                translator.CallAction(easing(1f));
+                callback?.Invoke(panel);
+            }
         }
 
-        private IEnumerator Run(float duration, ModePanelTranslator translator, Func<float, float> easing)
+        private IEnumerator Run(float duration, ModePanelTranslator translator, Func<float, float> easing, Action<ModePanel> callback)
         {
             float elapsed = 0f;
             while (elapsed < duration)
@@ -141,10 +146,7 @@ namespace RALNOFEN.UI.Panels
                 elapsed += Time.deltaTime;
             }
             translator.CallAction(easing(1f));
-
             running = null;
-            Action<ModePanel> callback = runningCallback;
-            runningCallback = null;
             callback?.Invoke(panel);
         }
     }

@@ -1,7 +1,5 @@
 using RALNOFEN.Audio;
 using RALNOFEN.DataStructures.Generic;
-using RALNOFEN.Logging;
-using RALNOFEN.Logging.JSON;
 using RALNOFEN.Mathematics;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;

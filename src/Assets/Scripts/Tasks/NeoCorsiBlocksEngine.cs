@@ -12,25 +12,6 @@ using RALNOFEN.Scripting;
 
 namespace Cognitive.CorsiBlocks
 {
-    enum CorsiStateBool
-    {
-
-    }
-
-    enum CorsiStateTrigger
-    {
-        Init,
-        Explanation,
-        ITI,
-        PreCue,
-        Cue,
-        Selection,
-        Distractor,
-        SplitSelect1,
-        SplitSelect2,
-        End
-    }
-
     public class NeoCorsiBlocksEngine : ModePanel
     {
         // the amount of time the distractor must stay above the center of the screen

@@ -1,4 +1,3 @@
-using RALNOFEN.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using RALNOFEN.Audio.Filters;
-using RALNOFEN.Audio.Panning;
-using RALNOFEN.MathExt;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
-using RALNOFEN.Serialization;
 using Newtonsoft.Json;
 
 namespace Stimuli

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
-using Stimuli.Serialization;
 
 namespace Stimuli
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
-using Stimuli.Serialization;
 
 namespace Stimuli
 {

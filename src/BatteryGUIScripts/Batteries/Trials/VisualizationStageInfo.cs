@@ -1,10 +1,7 @@
 using System;
 using RALNOFEN.Audio.Filters;
-using RALNOFEN.Audio.Panning;
-using RALNOFEN.MathExt;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
-using RALNOFEN.Serialization;
 using Newtonsoft.Json;
 
 namespace Stimuli

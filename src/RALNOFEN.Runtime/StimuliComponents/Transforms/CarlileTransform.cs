@@ -7,12 +7,9 @@ using UnityEngine;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Perception;
-using RALNOFEN.Audio.Pitch;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Exceptions;
 using RALNOFEN.Mathematics;
-using RALNOFEN.Parameters.Randomized;
-using RALNOFEN.Parameters.NonInvasive;
 
 namespace Stimuli.Transforms
 {

@@ -1,7 +1,6 @@
 using System;
 
 using RALNOFEN.Audio;
-using RALNOFEN.Audio.Pitch;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Perception;
 using RALNOFEN.Parameters;

@@ -1,5 +1,4 @@
 using RALNOFEN.Audio;
-using RALNOFEN.Audio.Pitch;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Parameters;
 

@@ -3,7 +3,6 @@ using System;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Perception;
-using RALNOFEN.Audio.Pitch;
 using RALNOFEN.Parameters;
 
 namespace Stimuli.Transforms

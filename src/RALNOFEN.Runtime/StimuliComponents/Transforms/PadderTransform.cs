@@ -1,7 +1,6 @@
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Perception;
-using RALNOFEN.Audio.Pitch;
 using RALNOFEN.Parameters;
 
 namespace Stimuli.Transforms

@@ -3,7 +3,6 @@ using RALNOFEN.Parameters.Exceptions;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Perception;
-using RALNOFEN.Audio.Pitch;
 
 using UnityEngine;
 

@@ -78,11 +78,6 @@ namespace Stimuli.Synthesized
         }
     }
     
-    public interface ISpectralConstraints
-    {
-        (double lowerBound, double upperBound) GetLimits();
-    }
-
     [PropertyGroupInfo("Frequencies distributed over a band defined by a central value and a range")]
     [PropertyChoiceTitle("Spectral Band", "", ChoiceRenderingModifier.None)]
     [EnumDropdownDisplay("FrequencyDistribution", "Frequency Distribution", (int)FrequencyDistribution.LOGARITHMIC, "FrequencyDistributionChoices")]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RALNOFEN.Audio;
-using RALNOFEN.Core;
 using RALNOFEN.Parameters;
 using UnityEngine;
 

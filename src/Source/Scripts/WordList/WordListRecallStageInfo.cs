@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using RALNOFEN.Audio;
-using RALNOFEN.Core;
 using RALNOFEN.Parameters;
 
 namespace ACT.WordList

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using RALNOFEN.Audio;
-using RALNOFEN.Core;
 using RALNOFEN.Parameters;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using RALNOFEN.Core;
 using RALNOFEN.Parameters;
 
 namespace ACT.WordList

@@ -9,6 +9,7 @@ using RALNOFEN.Audio.Envelopes;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Synthesis;
 using RALNOFEN.Mathematics;
+using RALNOFEN.Parameters;
 
 namespace Stimuli.CustomCalibration
 {

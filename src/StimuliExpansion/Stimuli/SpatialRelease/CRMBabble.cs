@@ -11,7 +11,6 @@ using RALNOFEN.DataStructures.Generic;
 using RALNOFEN.IO;
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
-using RALNOFEN.Psychophysics.Filters;
 
 namespace Stimuli.SpatialRelease
 {

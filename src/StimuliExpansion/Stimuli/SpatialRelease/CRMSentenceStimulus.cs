@@ -1,13 +1,10 @@
 using UnityEngine;
 
 using RALNOFEN.Audio;
-using RALNOFEN.Audio.Averaging;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.IO;
 using RALNOFEN.Parameters;
-using RALNOFEN.Psychophysics.Filters;
 
-using GeneralAudio;
 
 namespace Stimuli.SpatialRelease
 {

@@ -5,14 +5,13 @@ using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Synthesis;
 using RALNOFEN.DataStructures.Generic;
 using RALNOFEN.Parameters;
-using RALNOFEN.Psychophysics.Filters;
 
 using UnityEngine;
 
 namespace Stimuli.SpatialRelease
 {
 	[PropertyChoiceTitle("Disabled", "", ChoiceRenderingModifier.Plain)]
-	public class DisabledMaskingTrack : StimulusPropertyGroup, IMaskingTrack
+	public class DisabledMaskingTrack : StimulusPropertyGroup, IMaskingTrack, IMaskingPipesTrack
 	{
 		public bool GetEnabled() {return false;}
 		public bool HasLevelRegulation(){return true;}

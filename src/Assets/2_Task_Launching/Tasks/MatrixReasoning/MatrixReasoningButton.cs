@@ -1,5 +1,3 @@
-using Battery;
-using RALNOFEN.Debugging;
 using UnityEngine;
 using UnityEngine.UI;
 

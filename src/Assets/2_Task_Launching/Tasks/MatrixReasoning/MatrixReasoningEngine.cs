@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Battery;
 using RALNOFEN.Audio;
-using RALNOFEN.Debugging;
 using RALNOFEN.Parameters;
 using RALNOFEN.Users;
 using RALNOFEN.Utility;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
-using RALNOFEN.Audio.Search;
 using RALNOFEN.Audio.Synthesis;
 using RALNOFEN.DataStructures.Generic;
 using RALNOFEN.Extensions;

@@ -1,6 +1,5 @@
 using RALNOFEN.Audio;
 using RALNOFEN.Extensions;
-using RALNOFEN.Localization;
 using RALNOFEN.Parameters;
 using UnityEngine;
 using UnityEngine.Networking;

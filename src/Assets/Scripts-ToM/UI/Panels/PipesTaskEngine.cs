@@ -13,6 +13,9 @@ using LightJson;
 
 using Stimuli;
 using Stimuli.Pipes;
+using PipeGrid = Stimuli.Pipes.SpaceRacePipeGrid;
+using PipeType = Stimuli.Pipes.SpaceRacePipeType;
+using PipeState = Stimuli.Pipes.SpaceRacePipeState;
 using Stimuli.PreBuiltNoise;
 using Stimuli.SpatialRelease;
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using RALNOFEN.Audio;
+using Windowing = RALNOFEN.Audio.Windowing;
 using RALNOFEN.IO;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Dialogs;

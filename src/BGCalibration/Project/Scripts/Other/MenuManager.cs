@@ -10,7 +10,6 @@ using RALNOFEN.Audio;
 using RALNOFEN.Utility;
 using RALNOFEN.Web;
 using RALNOFEN.Web.Utility;
-using RALNOFEN.Cognitive;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Scripting;
 

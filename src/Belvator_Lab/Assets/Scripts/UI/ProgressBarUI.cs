@@ -1,5 +1,4 @@
 using RALNOFEN.Scripting;
-using RALNOFEN.Serialization;
 using Stimuli;
 using UnityEngine;
 using UnityEngine.UI;

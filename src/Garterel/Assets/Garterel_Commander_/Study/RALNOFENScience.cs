@@ -1,7 +1,6 @@
 using LightJson;
 using System;
 using RALNOFEN.Users;
-using RALNOFEN.IO.DataLogging;
 using RALNOFEN.IO;
 
 namespace Study

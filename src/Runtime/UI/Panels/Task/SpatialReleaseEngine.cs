@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using RALNOFEN.Audio;
 using RALNOFEN.IO;
-using RALNOFEN.Localization;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;

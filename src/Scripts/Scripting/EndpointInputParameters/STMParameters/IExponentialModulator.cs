@@ -1,4 +1,4 @@
-using RALNOFEN.Mathematics.Bessel;
+using static RALNOFEN.Mathematics.Bessel;
 using RALNOFEN.Parameters;
 
 namespace Stimuli.STM

@@ -17,7 +17,7 @@ public abstract class SoundBase
         this.stimBase = stimBase;
     }
 
-    public IBGCStream BuildStream(bool target, int index)
+    public IBGCStream BuildStream(bool target = true, int index = 0)
     {
         if (!ShouldRender(target))
             return null;

@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using RALNOFEN.Audio;
-using RALNOFEN.Localization;
-using RALNOFEN.Mobile;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.UI.Panels;
@@ -12,11 +10,9 @@ using RALNOFEN.Users;
 using Stimuli;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Utility;
-using RALNOFEN.Logging;
 
 using LightJson;
 using RALNOFEN.IO;
-using LaunchpadResources.Scripts.Logging;
 using System.Linq;
 
 

@@ -9,7 +9,6 @@ using RALNOFEN.Audio.Filters;
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
 using RALNOFEN.Utility;
-using Stimuli.Signals;
 
 namespace Stimuli.MultiBurst
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using RALNOFEN.Parameters;
-using Stimuli.Signals;
 
 namespace Stimuli.MultiBurst
 {

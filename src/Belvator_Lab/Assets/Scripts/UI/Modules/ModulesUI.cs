@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using RALNOFEN.Scripting;
-using RALNOFEN.Serialization;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Utility;
 using RALNOFEN.Web;

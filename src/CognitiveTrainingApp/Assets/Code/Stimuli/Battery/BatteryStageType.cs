@@ -6,7 +6,6 @@ using RALNOFEN.Audio;
 using RALNOFEN.Study;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Panels;
-using RALNOFEN.Math;
 using RALNOFEN.Parameters;
 
 namespace Stimuli

@@ -5,7 +5,6 @@ using RALNOFEN.Audio;
 using RALNOFEN.Scripting;
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Averaging;
 using RALNOFEN.Parameters.Algorithms;
 
 using Initialize = RALNOFEN.Parameters.InitializeIfNullAttribute;

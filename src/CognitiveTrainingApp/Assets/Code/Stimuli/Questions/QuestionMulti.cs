@@ -7,19 +7,14 @@ using RALNOFEN.Utility;
 using RALNOFEN.Extensions;
 using RALNOFEN.Audio;
 using RALNOFEN.UI.Panels;
-using RALNOFEN.Localization;
 using RALNOFEN.Study;
-using RALNOFEN.MotionTracking;
-using RALNOFEN.MotionTracking.Visualizations;
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Averaging;
 using RALNOFEN.Parameters.Algorithms;
 
 using RALNOFEN.Scripting;
 using RALNOFEN.Scripting.Information;
 using RALNOFEN.Scripting.Parsing;
-using RALNOFEN.Scripting.StageTypes;
 using RALNOFEN.Scripting.Execution;
 
 using LightJson;

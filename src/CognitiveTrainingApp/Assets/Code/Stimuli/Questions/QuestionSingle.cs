@@ -10,15 +10,10 @@ using RALNOFEN.UI.Panels;
 using RALNOFEN.Scripting;
 using RALNOFEN.Scripting.Information;
 using RALNOFEN.Scripting.Types;
-using RALNOFEN.Scripting.StageTypes;
 using RALNOFEN.Scripting.Execution;
-using RALNOFEN.Localization;
 using RALNOFEN.Study;
-using RALNOFEN.MotionTracking;
-using RALNOFEN.MotionTracking.Visualizations;
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Averaging;
 using RALNOFEN.Parameters.Algorithms;
 
 using LightJson;

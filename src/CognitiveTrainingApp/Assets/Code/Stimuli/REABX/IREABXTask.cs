@@ -11,7 +11,6 @@ using RALNOFEN.Scripting;
 using static RALNOFEN.UI.Panels.Panel;
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Averaging;
 using RALNOFEN.Parameters.Algorithms;
 
 using Initialize = RALNOFEN.Parameters.InitializeIfNullAttribute;

@@ -12,7 +12,6 @@ using RALNOFEN.UI.Panels;
 using static RALNOFEN.UI.Panels.Panel;
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Averaging;
 using RALNOFEN.Parameters.Algorithms;
 
 using Initialize = RALNOFEN.Parameters.InitializeIfNullAttribute;

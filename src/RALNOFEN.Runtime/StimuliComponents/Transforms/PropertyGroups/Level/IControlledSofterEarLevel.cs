@@ -1,10 +1,5 @@
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.NonInvasive;
-using RALNOFEN.Mathematics.Staircases;
-using RALNOFEN.Parameters.Randomized;
-using RALNOFEN.Parameters.Randomized.Staircases;
-using RALNOFEN.Audio.Pitch;
 
 namespace Stimuli.Transforms
 {

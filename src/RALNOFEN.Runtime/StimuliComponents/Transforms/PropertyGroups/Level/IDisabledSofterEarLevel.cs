@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Mathematics.Staircases;
-using RALNOFEN.Parameters.Randomized.Staircases;
 
 namespace Stimuli.Transforms
 {

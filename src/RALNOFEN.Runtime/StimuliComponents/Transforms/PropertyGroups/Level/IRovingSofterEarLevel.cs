@@ -1,5 +1,3 @@
-using RALNOFEN.Parameters.Randomized;
-using RALNOFEN.Audio.Pitch;
 using RALNOFEN.Parameters;
 
 namespace Stimuli.Transforms

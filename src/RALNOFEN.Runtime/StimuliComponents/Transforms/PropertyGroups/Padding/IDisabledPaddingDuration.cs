@@ -1,6 +1,4 @@
 using RALNOFEN.Parameters;
-using RALNOFEN.Mathematics.Staircases;
-using RALNOFEN.Parameters.Randomized.Staircases;
 
 namespace Stimuli.Transforms
 {

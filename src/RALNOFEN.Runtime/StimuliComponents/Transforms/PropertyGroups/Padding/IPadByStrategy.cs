@@ -5,7 +5,6 @@ using RALNOFEN.Parameters;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Perception;
-using RALNOFEN.Audio.Pitch;
 using RALNOFEN.Mathematics;
 
 namespace Stimuli.Transforms

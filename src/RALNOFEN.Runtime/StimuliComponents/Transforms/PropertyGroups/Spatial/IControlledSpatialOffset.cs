@@ -1,11 +1,6 @@
 using UnityEngine;
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Randomized;
-using RALNOFEN.Parameters.NonInvasive;
-using RALNOFEN.Mathematics.Staircases;
-using RALNOFEN.Parameters.Randomized.Staircases;
-using RALNOFEN.Audio.Pitch;
 
 namespace Stimuli.Transforms
 {

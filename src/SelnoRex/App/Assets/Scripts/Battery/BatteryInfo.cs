@@ -8,7 +8,6 @@ using LightJson.Serialization;
 using System.Collections.Generic;
 using Serialization;
 using UnityEngine;
-using static RALNOFEN.UI.Panels.BreakPanelUI;
 
 namespace Stimuli
 {

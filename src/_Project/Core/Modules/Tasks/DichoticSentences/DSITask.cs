@@ -1,6 +1,4 @@
-using RALNOFEN.MathExtensions;
 using RALNOFEN.Parameters;
-using Stimuli.Tasks.Sentences;
 
 namespace Stimuli.DichoticSentences
 {

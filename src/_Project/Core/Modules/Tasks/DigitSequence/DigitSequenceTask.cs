@@ -1,5 +1,3 @@
-using RALNOFEN.MathExtensions;
-using Stimuli.Tasks.Digits;
 
 namespace Stimuli.DigitSequence
 {

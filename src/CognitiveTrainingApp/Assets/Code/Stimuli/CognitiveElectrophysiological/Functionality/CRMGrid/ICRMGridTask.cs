@@ -3,11 +3,9 @@ using Newtonsoft.Json.Linq;
 using RALNOFEN.Study;
 using RALNOFEN.UI.Panels;
 using static RALNOFEN.UI.Panels.Panel;
-using RALNOFEN.Math;
 using RALNOFEN.Audio;
 using RALNOFEN.Utility;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Averaging;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RALNOFEN.App;
-using RALNOFEN.Debugging;
 using RALNOFEN.MonoBehaviours;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;

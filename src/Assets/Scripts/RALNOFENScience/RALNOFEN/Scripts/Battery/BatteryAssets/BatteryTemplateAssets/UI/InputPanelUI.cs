@@ -11,7 +11,6 @@ using RALNOFEN.Utility;
 using RALNOFEN.UI.Dialogs;
 using Theme;
 using RALNOFEN.Scripting;
-using RALNOFEN.Mode;
 using RALNOFEN.Parameters;
 using RALNOFEN.Audio.Visualization;
 using Stimuli;

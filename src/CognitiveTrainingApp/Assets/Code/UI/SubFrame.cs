@@ -1,4 +1,4 @@
-// The program's own: a frame shown inside a panel (calibration, modules), which gains and loses focus as it shows and hides.
+// The program's own: the base of the frames shown inside the settings window (calibration, pod calibration, modules).
 using UnityEngine;
 
 public abstract class SubFrame : MonoBehaviour, ISubFrame
@@ -7,15 +7,11 @@ public abstract class SubFrame : MonoBehaviour, ISubFrame
 
     public RectTransform ParentRectTransform => transform.parent as RectTransform;
 
-    public virtual void FocusAcquired()
-    {
-    }
+    public abstract void FocusAcquired();
 
-    public virtual void FocusLost()
-    {
-    }
+    public abstract void FocusLost();
 
-    public void SetVisibility(bool visible)
+    public virtual void SetVisibility(bool visible)
     {
         gameObject.SetActive(visible);
     }
