@@ -14,9 +14,14 @@ public static class Host
 
         EngineHost.RunFrames(frames);
 
-        foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
+        for (int i = 0; i < SceneManager.sceneCount; i++)
         {
-            Console.WriteLine($"{root.name}: {string.Join(", ", Array.ConvertAll(root.GetComponents<Component>(), c => c.GetType().Name))}");
+            Scene scene = SceneManager.GetSceneAt(i);
+            foreach (GameObject root in scene.GetRootGameObjects())
+            {
+                Console.WriteLine($"{scene.name}: {string.Join(", ", Array.ConvertAll(root.GetComponents<MonoBehaviour>(), c => c.GetType().Name))}"
+                    + (root.activeSelf ? "" : " (inactive)"));
+            }
         }
         Console.WriteLine($"Ran {Time.frameCount} frames ({Time.time:0.0} s).");
     }

@@ -4,7 +4,6 @@ using LightJson;
 using UnityEngine;
 using IO = RALNOFEN.IO;
 using Logging = RALNOFEN.IO.Logging;
-using Animations = RALNOFEN.Animations;
 using Utility = RALNOFEN.Utility;
 
 namespace Cognitive.DogsAndMonkeys

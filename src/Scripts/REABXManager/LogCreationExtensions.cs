@@ -33,7 +33,7 @@ public static class ParameterExtensions {
         List<RALNOFEN.Scripting.KeyInfo> inputs = propertyGroup.GetKeyInfos();
         foreach (RALNOFEN.Scripting.KeyInfo info in inputs) {
             if (info.key == "") {
-                throw new KeyEmptyException(propertyGroup.GetGroupPath(), "Key of type " + info.valueType.Name + " was left empty.");
+                throw new RALNOFEN.Parameters.Exceptions.KeyEmptyException(propertyGroup.GetGroupPath(), "Key of type " + info.valueType.Name + " was left empty.");
             }
 
             if (!rectifier.unsatisfiedVariables.Contains(info.key)) {

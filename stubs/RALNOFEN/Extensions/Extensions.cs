@@ -30,11 +30,11 @@ namespace RALNOFEN.Extensions
             }
         }
 
-        public static IEnumerable<T> Shuffled<T>(this IEnumerable<T> values, Random randomizer = null)
+        public static T[] Shuffled<T>(this IEnumerable<T> values, Random randomizer = null)
         {
-            List<T> list = values.ToList();
-            list.Shuffle(randomizer);
-            return list;
+            T[] array = values.ToArray();
+            array.Shuffle(randomizer);
+            return array;
         }
 
         public static T RandomValue<T>(this IList<T> list, Random randomizer = null)

@@ -58,6 +58,11 @@ namespace RALNOFEN.Parameters
             return group.GetTree().OfType<T>();
         }
 
+        public static string GetSelectionTitle(this IPropertyGroup group)
+        {
+            return GroupLayout.ChoiceTitle(group.GetType());
+        }
+
         public static string GetGroupPath(this IPropertyGroup group, bool includeSelf = true)
         {
             var names = new List<string>();
@@ -503,7 +508,7 @@ namespace RALNOFEN.Parameters
         }
 
         //Values whose input key names a script variable are read from the battery's variables
-        public static void ApplyInputKeys(this IPropertyGroup group, GlobalRuntimeContext context)
+        public static void InitializeParameters(this IPropertyGroup group, GlobalRuntimeContext context)
         {
             foreach (IPropertyGroup node in group.GetTree())
             {

@@ -47,6 +47,22 @@ namespace RALNOFEN.Parameters
         MAX
     }
 
+    public static class PlotTypeExtensions
+    {
+        public static string ToDisplayName(this PlotType plotType)
+        {
+            switch (plotType)
+            {
+                case PlotType.LinePlot: return "Waveform";
+                case PlotType.Envelope: return "Envelope";
+                case PlotType.PSD: return "Power Spectral Density";
+                case PlotType.NarrowSpectrogram: return "Narrowband Spectrogram";
+                case PlotType.WideSpectrogram: return "Wideband Spectrogram";
+                default: return plotType.ToString();
+            }
+        }
+    }
+
     //A step of a controlled value and the value there
     public struct Step<T>
     {

@@ -14,6 +14,23 @@ namespace RALNOFEN.Parameters
 
         [DisplayInputField("StandardValue")]
         public T StandardValue { get; set; }
+
+        public T Standard => StandardValue;
+
+        //Without a behavior of its own, the standard keeps the stored standard value
+        private SplitStandardBehavior<T> standardBehavior;
+        public IStandardBehavior<T> StandardBehavior
+        {
+            get
+            {
+                if (standardBehavior == null)
+                {
+                    standardBehavior = new SplitStandardBehavior<T>();
+                    standardBehavior.SetParent(this);
+                }
+                return standardBehavior;
+            }
+        }
     }
 
     public class SimpleDoubleValueStore : SimpleValueStore<double>

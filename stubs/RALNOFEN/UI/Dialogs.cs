@@ -107,9 +107,9 @@ namespace RALNOFEN.UI.Dialogs
             }
         }
 
-        public static void ShowSimpleModal(Mode mode, string title, string text, Action<Response> callback = null)
+        public static void ShowSimpleModal(Mode mode, string title, string message, Action<Response> callback = null)
         {
-            Show(new Request { title = title, text = text, buttons = ButtonsFor(mode), callback = callback });
+            Show(new Request { title = title, text = message, buttons = ButtonsFor(mode), callback = callback });
         }
 
         public static void ShowCustomSimpleModal(string title, string text, string button1, string button2, string button3, Action<Response> callback)

@@ -1,5 +1,6 @@
 // Working replacement of the RALNOFEN tools library: time stamps and enum helpers.
 using System;
+using System.Collections.Generic;
 using LightJson;
 
 namespace RALNOFEN.Utility
@@ -32,6 +33,19 @@ namespace RALNOFEN.Utility
                 }
             }
             return json;
+        }
+    }
+
+    public static class JsonCollectionExtensions
+    {
+        public static JsonArray ToJsonArray<T>(this IEnumerable<T> items, Func<T, JsonValue> selector)
+        {
+            JsonArray array = new JsonArray();
+            foreach (T item in items)
+            {
+                array.Add(selector(item));
+            }
+            return array;
         }
     }
 }

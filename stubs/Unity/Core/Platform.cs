@@ -85,6 +85,7 @@ namespace UnityEngine
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
         public int tapCount { get; set; }
+        public float pressure { get; set; }
     }
 
     public static class Debug

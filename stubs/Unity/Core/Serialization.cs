@@ -157,7 +157,13 @@ namespace UnityEngine
                 }
                 if (owner != null && !typeof(Transform).IsAssignableFrom(concrete))
                 {
-                    Component existing = owner.gameObject.GetComponents(type).FirstOrDefault(c => c != owner);
+                    // The scene's one object of that type: on the owner, above it, or elsewhere under the same root.
+                    Component existing = null;
+                    for (Transform t = owner.transform; t != null && existing == null; t = t.parent)
+                    {
+                        existing = t.gameObject.GetComponents(type).FirstOrDefault(c => c != owner);
+                    }
+                    existing = existing ?? owner.transform.root.gameObject.GetComponentsInChildren(type, true).FirstOrDefault(c => c != owner);
                     if (existing != null)
                     {
                         return existing;

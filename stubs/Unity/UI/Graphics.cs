@@ -36,9 +36,36 @@ namespace UnityEngine
         Overflow
     }
 
+    public struct TextGenerationSettings
+    {
+        public Vector2 generationExtents;
+        public float scaleFactor;
+        public int fontSize;
+        public bool resizeTextForBestFit;
+        public int resizeTextMinSize;
+        public int resizeTextMaxSize;
+    }
+
     public class TextGenerator
     {
         public int fontSizeUsedForBestFit { get; internal set; }
+
+        public void Invalidate()
+        {
+            fontSizeUsedForBestFit = 0;
+        }
+
+        //Best fit: the largest size whose line (about half a size per character) fits the extents
+        public bool Populate(string text, TextGenerationSettings settings)
+        {
+            float width = settings.generationExtents.x * settings.scaleFactor;
+            float height = settings.generationExtents.y * settings.scaleFactor;
+            int fit = (int)Mathf.Min(height, width / (0.55f * Mathf.Max(1, text?.Length ?? 0)));
+            fontSizeUsedForBestFit = settings.resizeTextForBestFit
+                ? Mathf.Clamp(fit, settings.resizeTextMinSize, settings.resizeTextMaxSize)
+                : settings.fontSize;
+            return true;
+        }
     }
 }
 
@@ -179,6 +206,19 @@ namespace UnityEngine.UI
         public bool resizeTextForBestFit { get; set; }
         public int resizeTextMinSize { get; set; } = 10;
         public int resizeTextMaxSize { get; set; } = 40;
+
+        public TextGenerationSettings GetGenerationSettings(Vector2 extents)
+        {
+            return new TextGenerationSettings
+            {
+                generationExtents = extents,
+                scaleFactor = 1f,
+                fontSize = fontSize,
+                resizeTextForBestFit = resizeTextForBestFit,
+                resizeTextMinSize = resizeTextMinSize,
+                resizeTextMaxSize = resizeTextMaxSize
+            };
+        }
         public HorizontalWrapMode horizontalOverflow { get; set; }
         public VerticalWrapMode verticalOverflow { get; set; }
 

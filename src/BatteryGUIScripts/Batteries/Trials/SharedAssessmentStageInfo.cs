@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
+using Serialization;
 
 namespace Stimuli
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
+using Serialization;
 
 namespace Stimuli
 {

@@ -589,7 +589,7 @@ public class QuestionTaskEngine : PortraitModePanel
         base.FocusLost();
     }
 
-    [PropertyChoiceTitle("Question Options", nameof(QuestionOptions))]
+    [PropertyChoiceTitle("Question Options", "QuestionOptions")]
     [StringFieldDisplay(nameof(ContinueButtonText), "Continue Button Text", "Continue")]
     [StringFieldDisplay(nameof(TapArrowText), "Tap Arrow Text", "TAP")]
     [StringFieldDisplay(nameof(NextWordButtonText), "Next Word Button Text", "Next Word")]
@@ -611,6 +611,15 @@ public class QuestionTaskEngine : PortraitModePanel
 
         [DisplayInputField(nameof(TapArrowText))]
         public string TapArrowText { get; set; }
+
+        [DisplayInputField(nameof(NextWordButtonText))] public string NextWordButtonText { get; set; }
+        [DisplayInputField(nameof(YesButtonText))] public string YesButtonText { get; set; }
+        [DisplayInputField(nameof(NoButtonText))] public string NoButtonText { get; set; }
+        [DisplayInputField(nameof(SayTheWordsText))] public string SayTheWordsText { get; set; }
+        [DisplayInputField(nameof(TimesUpText))] public string TimesUpText { get; set; }
+        [DisplayInputField(nameof(InstructionsTitleText))] public string InstructionsTitleText { get; set; }
+        [DisplayInputField(nameof(ShowWordsTitleText))] public string ShowWordsTitleText { get; set; }
+        [DisplayInputField(nameof(RecognitionTitleText))] public string RecognitionTitleText { get; set; }
 
         [DisplayInputField(nameof(Landscape))]
         public bool Landscape { get; set; }

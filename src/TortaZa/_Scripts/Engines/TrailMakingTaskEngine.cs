@@ -296,7 +296,7 @@ public class TrailMakingTaskEngine : PortraitModePanel
         double totalSeconds = summaryData.TimeSinceFirstCorrectCircle / 1000.0;
         double intervalSeconds = lastCorrectCircleTime > 0 ? (Epoch.Time - lastCorrectCircleTime) / 1000.0 : 0;
         TrailMakingStopType stopType = stageInfo.TrailMakingErrorBehavior.ShouldStop(totalSeconds, errorCountForExit, out bool triggerSoftStop);
-        if (stopType != TrailMakingStopType.Uninterrupted)
+        if (stopType != TrailMakingStopType.None)
         {
             if (!haveEndedFromErrors)
             {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
+using static Theme.IntervalTasks;
 
 [RequireComponent(typeof(Image))]
 public abstract class PsuedoButton : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler, IPointerUpHandler, IPointerDownHandler
@@ -55,7 +56,7 @@ public abstract class PsuedoButton : MonoBehaviour, IPointerClickHandler, IPoint
 	{
 		this.interactable = false;
 		this.remainingFeedbackTime = duration;
-		this.SetState(correct ? IntervalButtonState.CorrectFeedback : IntervalButtonState.IncorrectFeedback);
+		this.SetState(correct ? IntervalButtonState.FlashingCorrect : IntervalButtonState.FlashingIncorrect);
 	}
 
 	public void Cue(bool cued)
@@ -76,7 +77,7 @@ public abstract class PsuedoButton : MonoBehaviour, IPointerClickHandler, IPoint
 	public void BeginResponse(bool choosable)
 	{
 		this.interactable = choosable;
-		this.SetState(choosable ? IntervalButtonState.Choosable : IntervalButtonState.Unchoosable);
+		this.SetState(choosable ? IntervalButtonState.Clickable : IntervalButtonState.Disabled);
 	}
 
 	public void NoFeedback()

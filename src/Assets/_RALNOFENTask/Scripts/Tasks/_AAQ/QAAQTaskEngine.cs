@@ -8,6 +8,7 @@ using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Users;
 using Stimuli;
+using PreBuiltNoise = Stimuli.PreBuiltNoise;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Utility;
 

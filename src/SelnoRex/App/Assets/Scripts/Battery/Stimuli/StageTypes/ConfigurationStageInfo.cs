@@ -15,10 +15,10 @@ namespace Stimuli
     public class ConfigurationStageInfo : GeneralBatteryStageInfo
     {
         [AppendSelection (typeof (ProgressConfigurationOptions),
-            typeof (ACT.TrailMaking.TrailMakingTaskEngine.ConfigurationOptions),
-            typeof (ACT.WordList.WordListTaskEngine.ConfigurationOptions),
-            typeof (ACT.Drawing.DrawingTaskEngine.ConfigurationOptions),
-            typeof (ACT.Question.QuestionTaskEngine.ConfigurationOptions),
+            typeof (TrailMakingTaskEngine.ConfigurationOptions),
+            typeof (WordListTaskEngine.ConfigurationOptions),
+            typeof (DrawingTaskEngine.ConfigurationOptions),
+            typeof (QuestionTaskEngine.ConfigurationOptions),
             typeof (BreakPanelUI.ConfigurationOptions),
             typeof (QAAQTaskEngine.ConfigurationOptions),
             typeof (QCCQTaskEngine.ConfigurationOptions),

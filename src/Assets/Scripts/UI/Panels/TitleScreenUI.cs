@@ -1,0 +1,68 @@
+// The program's own: the title window, which runs a saved battery and leads to the editors and the maintenance windows.
+using System.Linq;
+using RALNOFEN.UI.Dialogs;
+using RALNOFEN.UI.Panels;
+using Serialization;
+using Stimuli;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TitleScreenUI : ModePanel
+{
+    [Header("Title UI Elements")]
+    [SerializeField] private Dropdown batteryDropdown;
+    [SerializeField] private Button runBatteryButton;
+    [SerializeField] private Button editBatteryButton;
+    [SerializeField] private Button newBatteryButton;
+    [SerializeField] private Button newAssessmentButton;
+    [SerializeField] private Button manageButton;
+    [SerializeField] private Button viewReportsButton;
+    [SerializeField] private Button settingsButton;
+
+    private MenuManager menuManager;
+
+    private void Awake()
+    {
+        runBatteryButton.onClick.AddListener(RunBatteryPressed);
+        editBatteryButton.onClick.AddListener(() => menuManager.PushBatteryToEditor(SelectedBattery));
+        newBatteryButton.onClick.AddListener(() => menuManager.PushBatteryToEditor(""));
+        newAssessmentButton.onClick.AddListener(() => menuManager.PushSharedAssessmentToEditor(new AssessmentInfo()));
+        manageButton.onClick.AddListener(() => menuManager.PushWindowState(MenuManager.WindowState.Manage));
+        viewReportsButton.onClick.AddListener(() => menuManager.PushWindowState(MenuManager.WindowState.ViewReports));
+        settingsButton.onClick.AddListener(() => menuManager.PopWindowState());
+    }
+
+    public void Initialize(MenuManager menuManager)
+    {
+        this.menuManager = menuManager;
+    }
+
+    public override void FocusAcquired()
+    {
+        batteryDropdown.ClearOptions();
+        batteryDropdown.AddOptions(BatterySerialization.GetVisibleBatteryNames().OrderBy(x => x).ToList());
+        batteryDropdown.RefreshShownValue();
+
+        bool any = batteryDropdown.options.Count > 0;
+        runBatteryButton.interactable = any;
+        editBatteryButton.interactable = any;
+    }
+
+    public override void FocusLost()
+    {
+    }
+
+    private string SelectedBattery => batteryDropdown.options.Count > 0 ? batteryDropdown.options[batteryDropdown.value].text : "";
+
+    private void RunBatteryPressed()
+    {
+        BatteryInfo battery = BatterySerialization.GetBattery(SelectedBattery);
+        if (battery == null)
+        {
+            ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Battery Missing", $"The battery \"{SelectedBattery}\" cannot be found.");
+            return;
+        }
+
+        BatteryManager.RunBattery(battery, menuManager);
+    }
+}

@@ -1,0 +1,84 @@
+// The program's own: the ChiSTM ripple stimulus (a spectro-temporal ripple over many random-phase components) and its renderer.
+using System;
+using System.Collections.Generic;
+using RALNOFEN.Audio;
+using RALNOFEN.Audio.Synthesis;
+using RALNOFEN.Parameters;
+using Stimuli.Synthesized;
+
+namespace Stimuli.STM
+{
+    [PropertyChoiceTitle("ChiSTM", "ChiSTM")]
+    [PropertyChoiceInfo("A spectro-temporal ripple over components of random phase, spread from the lowest frequency by the component distribution.")]
+    public class ChiSTMStimulus : StimulusBase
+    {
+        [AppendSelection(typeof(FixedStimulusDuration), typeof(RovingStimulusDuration), typeof(ControlledStimulusDuration))]
+        public ISimulusDuration StimulusDuration { get; set; }
+
+        [AppendSelection(typeof(FixedLowestFrequency), typeof(RovingLowestFrequency))]
+        public ILowestFrequency LowestFrequency { get; set; }
+
+        [AppendSelection(typeof(FixedComponentDistribution))]
+        public IComponentDistribution ComponentDistribution { get; set; }
+
+        [AppendSelection(typeof(FixedModulation), typeof(RovingModulation), typeof(ControlledModulation))]
+        public IModulationDepth ModulationDepth { get; set; }
+
+        [AppendSelection(typeof(FixedRippleDirection), typeof(RandomRippleDirection))]
+        public IRippleDirection RippleDirection { get; set; }
+
+        [AppendSelection(typeof(FixedSpectralModulationRate))]
+        public ISpectralModulationRate SpectralModulationRate { get; set; }
+
+        [AppendSelection(typeof(FixedTemporalModulationRate))]
+        public ITemporalModulationRate TemporalModulationRate { get; set; }
+
+        public override SoundBase ConstructSound() => new ChiSTMRenderer(this);
+    }
+
+    public class ChiSTMRenderer : SoundBase
+    {
+        private ChiSTMStimulus Stimulus => stimBase as ChiSTMStimulus;
+
+        public ChiSTMRenderer(ChiSTMStimulus stimulus) : base(stimulus)
+        {
+        }
+
+        //The components from the lowest frequency up over the bandwidth, each of random phase
+        private List<ComplexCarrierTone> GetComponents(bool target)
+        {
+            IComponentDistribution distribution = Stimulus.ComponentDistribution;
+            double lowest = Stimulus.LowestFrequency.GetLowestFrequency(target);
+            double highest = Math.Min(lowest * Math.Pow(2.0, distribution.GetBandwidth()), 0.5 * Stimulus.SamplingRate);
+            double spacing = distribution.GetFrequencySpacing();
+            bool linear = distribution.GetComponentSpacing() == ChiSTMAudioClip.ComponentSpacing.Linear;
+            var components = new List<ComplexCarrierTone>();
+            for (int k = 0; ; k++)
+            {
+                double frequency = linear ? lowest + k * spacing : lowest * Math.Pow(2.0, k * spacing);
+                if (frequency > highest || (k > 0 && spacing <= 0.0))
+                {
+                    break;
+                }
+                components.Add(new ComplexCarrierTone(1.0, 2.0 * Math.PI * Randomizer.NextDouble(), frequency));
+            }
+            return components;
+        }
+
+        protected override IBGCStream BuildBuffer(bool target, int index)
+        {
+            double spectralModulationRate = Stimulus.SpectralModulationRate.GetSpectralModulationRate(target);
+            if (Stimulus.RippleDirection.GetRippleDirection(target) == RippleDirection.Down)
+            {
+                spectralModulationRate *= -1;
+            }
+
+            double duration = Stimulus.StimulusDuration.GetStimulusDuration(target);
+            List<ComplexCarrierTone> components = GetComponents(target);
+            IBGCStream stream = new STMAudioClip(duration, components, Stimulus.ModulationDepth.GetModulationDepth(target),
+                spectralModulationRate, Stimulus.TemporalModulationRate.GetTemporalModulationRate(target),
+                Stimulus.ModulationDepth.GetSideBands, Randomizer);
+            return SynthesizedRendering.Gate(stream.Scale(1.0 / Math.Sqrt(Math.Max(1, components.Count))), duration);
+        }
+    }
+}
