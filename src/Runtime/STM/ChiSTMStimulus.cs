@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Synthesis;
+using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
 using Stimuli.Synthesized;
 
@@ -56,7 +57,7 @@ namespace Stimuli.STM
             for (int k = 0; ; k++)
             {
                 double frequency = linear ? lowest + k * spacing : lowest * Math.Pow(2.0, k * spacing);
-                if (frequency > highest || (k > 0 && spacing <= 0.0))
+                if (k > 0 && (frequency > highest || spacing <= 0.0))
                 {
                     break;
                 }
@@ -65,6 +66,8 @@ namespace Stimuli.STM
             return components;
         }
 
+        //Each component carries the envelope's side bands (spaced by the temporal rate) turned by its ripple phase, which falls
+        //by 2 pi times the spectral rate per octave above the lowest component, so the ripple moves up for a positive rate
         protected override IBGCStream BuildBuffer(bool target, int index)
         {
             double spectralModulationRate = Stimulus.SpectralModulationRate.GetSpectralModulationRate(target);
@@ -72,13 +75,28 @@ namespace Stimuli.STM
             {
                 spectralModulationRate *= -1;
             }
+            double temporalModulationRate = Stimulus.TemporalModulationRate.GetTemporalModulationRate(target);
+            double modulationDepth = Stimulus.ModulationDepth.GetModulationDepth(target);
+
+            List<ComplexCarrierTone> components = GetComponents(target);
+            double lowest = components[0].frequency;
+            double startPhase = 2.0 * Math.PI * Randomizer.NextDouble();
+            var sideBandCache = new Dictionary<int, double>();
+            var tones = new List<ComplexCarrierTone>();
+            foreach (ComplexCarrierTone component in components)
+            {
+                double ripplePhase = startPhase - 2.0 * Math.PI * spectralModulationRate * Math.Log(component.frequency / lowest, 2.0);
+                //Side bands asked for at a unit spacing, so that each one's index is its offset from the component
+                foreach (ComplexCarrierTone band in Stimulus.ModulationDepth.GetSideBands(modulationDepth, component, sideBandCache, 1.0, 0.0))
+                {
+                    int sideBand = (int)Math.Round(band.frequency - component.frequency);
+                    tones.Add(new ComplexCarrierTone(component.frequency + sideBand * temporalModulationRate,
+                        band.amplitude * Complex64.FromPolarCoordinates(1.0 / Math.Sqrt(components.Count), sideBand * ripplePhase)));
+                }
+            }
 
             double duration = Stimulus.StimulusDuration.GetStimulusDuration(target);
-            List<ComplexCarrierTone> components = GetComponents(target);
-            IBGCStream stream = new STMAudioClip(duration, components, Stimulus.ModulationDepth.GetModulationDepth(target),
-                spectralModulationRate, Stimulus.TemporalModulationRate.GetTemporalModulationRate(target),
-                Stimulus.ModulationDepth.GetSideBands, Randomizer);
-            return SynthesizedRendering.Gate(stream.Scale(1.0 / Math.Sqrt(Math.Max(1, components.Count))), duration);
+            return SynthesizedRendering.Gate(new SingleFrequencyDomainToneComposer(tones, duration), duration);
         }
     }
 }
