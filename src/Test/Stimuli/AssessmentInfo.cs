@@ -35,7 +35,8 @@ namespace Stimuli
             typeof(REABX),
             typeof(DialTask),
             typeof(YesNoTask),
-            typeof(OpenIntervalTask))]
+            typeof(OpenIntervalTask),
+            typeof(CustomSelectionTask))]
         public ITaskConfiguration TaskConfiguration { get; set; }
 
         [AppendSelection(typeof(StimulusCollection))]

@@ -94,7 +94,8 @@ namespace RALNOFEN.Audio.Envelopes
         protected override float Value(int index) => value;
     }
 
-    // A gaussian bump exp(-(t - peak)^2 / (2 width^2)), lasting until sigmaFloor widths past the peak.
+    // A gaussian bump exp(-(t - peak)^2 / (2 sigma^2)) spanning width seconds centred on the peak, its edges sigmaFloor
+    // sigmas away (sigma = width / (2 sigmaFloor)); it lasts until the trailing edge.
     public class GaussianEnvelope : BGCEnvelopeStream
     {
         private readonly double width;
@@ -103,9 +104,9 @@ namespace RALNOFEN.Audio.Envelopes
 
         public GaussianEnvelope(double width, double peakTime, double sigmaFloor = 3.0)
         {
-            this.width = width;
+            this.width = width / (2.0 * sigmaFloor);
             this.peakTime = peakTime;
-            samples = (int)System.Math.Ceiling((peakTime + sigmaFloor * width) * SamplingRate) + 1;
+            samples = (int)System.Math.Ceiling((peakTime + 0.5 * width) * SamplingRate) + 1;
         }
 
         public override int Samples => samples;

@@ -133,12 +133,19 @@ namespace RALNOFEN.Audio
             return output.ApplyRMSBehavior(stream, rmsBehavior);
         }
 
-        // Keeps the RMS of the input where the behavior asks for it (finite streams only).
+        // Keeps the RMS of the input where the behavior asks for it (finite streams only): MaintainRMS scales the output
+        // to it, PreservePreTransformRMS leaves the samples and reports it.
         public static IBGCStream ApplyRMSBehavior(this IBGCStream output, IBGCStream input, TransformRMSBehavior rmsBehavior)
         {
             if (rmsBehavior == TransformRMSBehavior.Passthrough || output.ChannelSamples == int.MaxValue)
             {
                 return output;
+            }
+            if (rmsBehavior == TransformRMSBehavior.PreservePreTransformRMS)
+            {
+                // The samples as they are; the stream reports the input's RMS (e.g. a click keeps its carrier's level)
+                double[] inputRMS = input.GetChannelRMS().ToArray();
+                return new FrameFilter(output, output.Channels, (i, o, frame) => Array.Copy(i, o, i.Length), () => inputRMS);
             }
             double before = input.GetChannelRMS().DefaultIfEmpty(0).Max();
             SimpleAudioClip clip = output.Cache();

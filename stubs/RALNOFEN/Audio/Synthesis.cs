@@ -167,9 +167,9 @@ namespace RALNOFEN.Audio.Synthesis
     public delegate IEnumerable<ComplexCarrierTone> SideBandFunction(double modulationDepth, ComplexCarrierTone carrierTone,
         Dictionary<int, double> sideBandCache, double modulationRate, double spectralPhase);
 
-    // Spectro-temporally modulated ripple: each carrier's phase in the spectral ripple is
-    // 2 pi * spectralModulationRate * (octaves above the lowest carrier) plus a random start; its side bands
-    // (from the modulation envelope) at multiples of the temporal rate make the temporal ripple.
+    // Spectro-temporally modulated ripple: each carrier carries the envelope's side bands at multiples of the temporal
+    // rate, side band i turned by i times the carrier's ripple phase, which falls by 2 pi * spectralModulationRate per
+    // octave above the lowest carrier from a random start, so that the ripple moves up for a positive rate.
     public class STMAudioClip : SimpleAudioClip
     {
         public STMAudioClip(double duration, IEnumerable<ComplexCarrierTone> carriers, double modulationDepth,
@@ -189,8 +189,14 @@ namespace RALNOFEN.Audio.Synthesis
             foreach (ComplexCarrierTone tone in tones)
             {
                 double octaves = System.Math.Log(tone.frequency / lowest, 2.0);
-                double spectralPhase = 2.0 * System.Math.PI * spectralModulationRate * octaves + startPhase;
-                components.AddRange(getSideBands(modulationDepth, tone, cache, temporalModulationRate, spectralPhase));
+                double ripplePhase = startPhase - 2.0 * System.Math.PI * spectralModulationRate * octaves;
+                //Side bands asked for at a unit spacing, so that each one's index is its offset from the carrier
+                foreach (ComplexCarrierTone band in getSideBands(modulationDepth, tone, cache, 1.0, 0.0))
+                {
+                    int sideBand = (int)System.Math.Round(band.frequency - tone.frequency);
+                    components.Add(new ComplexCarrierTone(tone.frequency + sideBand * temporalModulationRate,
+                        band.amplitude * Complex64.FromPolarCoordinates(1.0, sideBand * ripplePhase)));
+                }
             }
             return ToneSynthesis.Render(components, (int)System.Math.Round(duration * DefaultSamplingRate), DefaultSamplingRate);
         }

@@ -94,7 +94,8 @@ namespace RALNOFEN.Mathematics
         public int Count { get; private set; }
         public double Min { get; private set; } = double.NaN;
         public double Max { get; private set; } = double.NaN;
-        public double Mean => Count == 0 ? double.NaN : sum / Count;
+        // Nothing appended yet: a mean of 0 (the program logs the means of empty accumulators as JSON numbers).
+        public double Mean => Count == 0 ? 0.0 : sum / Count;
         public double Variance => Count < 2 ? 0.0 : System.Math.Max(0.0, (sumSquares - sum * sum / Count) / (Count - 1));
         public double StdDev => System.Math.Sqrt(Variance);
 
@@ -125,7 +126,7 @@ namespace RALNOFEN.Mathematics
         public double Weight { get; private set; }
         public double Min { get; private set; } = double.NaN;
         public double Max { get; private set; } = double.NaN;
-        public double Mean => Weight == 0 ? double.NaN : weightedSum / Weight;
+        public double Mean => Weight == 0 ? 0.0 : weightedSum / Weight;
         public double Variance => Weight == 0 ? 0.0 : System.Math.Max(0.0, weightedSquares / Weight - Mean * Mean);
         public double StdDev => System.Math.Sqrt(Variance);
 

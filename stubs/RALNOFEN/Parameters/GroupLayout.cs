@@ -59,7 +59,14 @@ namespace RALNOFEN.Parameters
 
             int index = 0;
             var seen = new HashSet<string>();
-            foreach (FieldDisplayAttribute display in type.GetCustomAttributes<FieldDisplayAttribute>(true))
+            //Each class's own displays, then its bases' (reflection's inheritance drops a base's displays of an attribute
+            //class that the derived class also uses, since only FieldDisplayAttribute itself allows several)
+            IEnumerable<FieldDisplayAttribute> displays = Enumerable.Empty<FieldDisplayAttribute>();
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                displays = displays.Concat(t.GetCustomAttributes<FieldDisplayAttribute>(false));
+            }
+            foreach (FieldDisplayAttribute display in displays)
             {
                 if (!seen.Add(display.fieldName))
                 {
@@ -104,8 +111,10 @@ namespace RALNOFEN.Parameters
                         order = property.GetCustomAttribute<OverrideDefaultOrderingAttribute>()?.order ?? 500 + index++
                     });
                 }
-                else if (typeof(IPropertyGroup).IsAssignableFrom(property.PropertyType))
+                else if (typeof(IPropertyGroup).IsAssignableFrom(property.PropertyType) ||
+                    property.GetCustomAttribute<AppendSelectionAttribute>() != null)
                 {
+                    //A selection slot, also when its type is a plain interface that the property group choices implement
                     PropertyGroupTitleAttribute title = property.GetCustomAttribute<PropertyGroupTitleAttribute>() ??
                         property.PropertyType.GetCustomAttribute<PropertyGroupTitleAttribute>(true);
                     slots.Add(new SlotBinding

@@ -16,6 +16,12 @@ namespace RALNOFEN.Parameters
         public const string TypeKey = "Type";
         public const string KeysKey = "Keys";
 
+        // Groups whose values are set (by InitializeProperties, Deserialize or an earlier build): a build leaves their values as they are
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<IPropertyGroup, object> initialized =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<IPropertyGroup, object>();
+
+        private static void MarkInitialized(IPropertyGroup group) => initialized.AddOrUpdate(group, KeysKey);
+
         #region Tree
 
         public static IEnumerable<IPropertyGroup> GetChildren(this IPropertyGroup group)
@@ -126,6 +132,7 @@ namespace RALNOFEN.Parameters
         //Every displayed value to its default and every slot to its first choice
         public static void InitializeProperties(this IPropertyGroup group)
         {
+            MarkInitialized(group);
             GroupLayout layout = GroupLayout.Get(group.GetType());
             foreach (FieldBinding field in layout.fields)
             {
@@ -144,11 +151,13 @@ namespace RALNOFEN.Parameters
             }
         }
 
-        //Fills only what is still unset: null strings and default values, null slots and lists
+        //Fills only what is still unset: the values of a group not yet initialized (null strings and default values), null slots and lists
         public static void BuildPartialPropertyGroup(this IPropertyGroup group)
         {
             GroupLayout layout = GroupLayout.Get(group.GetType());
-            foreach (FieldBinding field in layout.fields)
+            bool fillValues = !initialized.TryGetValue(group, out _);
+            MarkInitialized(group);
+            foreach (FieldBinding field in fillValues ? layout.fields : Enumerable.Empty<FieldBinding>())
             {
                 object current = field.property.GetValue(group);
                 Type type = field.ValueType;
@@ -290,6 +299,7 @@ namespace RALNOFEN.Parameters
         //Reads the values and children of an existing group; missing entries take their defaults
         public static void Deserialize(this IPropertyGroup group, JsonObject data)
         {
+            MarkInitialized(group);
             GroupLayout layout = GroupLayout.Get(group.GetType());
             if (data.ContainsKey(layout.itemTitleKey) && data[layout.itemTitleKey].IsString)
             {

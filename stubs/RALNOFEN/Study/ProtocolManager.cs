@@ -49,6 +49,7 @@ namespace RALNOFEN.Study
         private const string SessionNumberKey = "SessionNumber";
         private const string ElementNumberKey = "ElementNumber";
         private const string SessionInProgressKey = "SessionInProgress";
+        private const string ScriptElementType = "Script";
 
         private static Action customSessionElementCleanup;
         private static Action<bool> sessionElementCleanup;
@@ -127,19 +128,26 @@ namespace RALNOFEN.Study
             return value.IsJsonObject ? value.AsJsonObject[key] : JsonValue.Null;
         }
 
-        // Starts the session's first element, or, with one under way, finishes it and moves on to the next; resuming
-        // runs the element the session stands at again. A session that runs out of elements ends.
+        // Resuming runs the element the session stands at (the first one when no session is under way: the session
+        // starts); otherwise the element under way is finished and the session moves on to the next. With no session
+        // under way there is nothing to move on (a battery run outside a session ends here). An element that cannot be
+        // read is reported and passed over; a script element runs at once and the session moves on. A session that runs
+        // out of elements ends.
         public static void ExecuteNextElement(bool resuming)
         {
-            if (SessionInProgress && !resuming)
+            if (!SessionInProgress)
+            {
+                if (!resuming)
+                {
+                    return;
+                }
+                ElementNumber = 0;
+            }
+            else if (!resuming)
             {
                 CurrentElement?.CleanupElement();
                 customSessionElementCleanup?.Invoke();
                 ElementNumber++;
-            }
-            else if (!SessionInProgress)
-            {
-                ElementNumber = 0;
             }
             CurrentElement = null;
             sessionElementCleanup?.Invoke(resuming);
@@ -152,9 +160,28 @@ namespace RALNOFEN.Study
             }
 
             SessionInProgress = true;
-            CurrentElement = parseSessionElement(session[ElementNumber].AsJsonObject);
+            SessionElement element = null;
+            try
+            {
+                element = parseSessionElement(session[ElementNumber].AsJsonObject);
+            }
+            catch (Exception e)
+            {
+                UnityEngine.Debug.LogError($"Session {SessionNumber} element {ElementNumber} cannot be read: {e.Message}");
+            }
+            if (element == null)
+            {
+                ExecuteNextElement(false);
+                return;
+            }
+
+            CurrentElement = element;
             PlayerData.Save();
-            CurrentElement.ExecuteElement(resuming);
+            element.ExecuteElement(resuming);
+            if (element.ElementType == ScriptElementType && CurrentElement == element)
+            {
+                ExecuteNextElement(false);
+            }
         }
     }
 }

@@ -158,6 +158,12 @@ namespace RALNOFEN.UI.Panels
 
         public Texture2D Snapshot { get; private set; }
 
+        // Hidden until a window switch shows it.
+        private void Awake()
+        {
+            gameObject.SetActive(false);
+        }
+
         public void TakeSnapshot()
         {
             Snapshot = new Texture2D(Math.Max(1, Screen.width), Math.Max(1, Screen.height));

@@ -20,7 +20,14 @@ namespace RALNOFEN.Web
     //   POST {server}/files/{organization}/{study}/{app}/{file}   <- the file's bytes
     public static class AWSServer
     {
-        public static string ServerAddress { get; set; } = Environment.GetEnvironmentVariable("PROGRAM_SERVER_URL");
+        private static string serverAddress;
+
+        // Set explicitly, or else read from the environment at each call.
+        public static string ServerAddress
+        {
+            get { return serverAddress ?? Environment.GetEnvironmentVariable("PROGRAM_SERVER_URL"); }
+            set { serverAddress = value; }
+        }
 
         public static IDictionary<string, string> Header()
         {

@@ -26,7 +26,32 @@ namespace UnityEngine
         private static readonly List<(Object obj, float time)> delayedDestroys = new List<(Object, float)>();
         private static List<Action> nextFrameActions = new List<Action>();
 
+        // As the engine's own: continuations of awaits begun in a frame run on the main thread, at the start of a later frame.
+        private sealed class FrameContext : System.Threading.SynchronizationContext
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)> Posted =
+                new System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>();
+
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => Posted.Enqueue((d, state));
+
+            public override System.Threading.SynchronizationContext CreateCopy() => this;
+        }
+
+        private static readonly FrameContext frameContext = new FrameContext();
+
         public static IDictionary<string, Type[]> Scenes { get; } = new Dictionary<string, Type[]>();
+
+        // The prefabs a scene names in a serialized GameObject field, keyed "Component.field": the components on the prefab.
+        // For a field of a component type (a button, a text), the further components on that field's object.
+        // A key "Component.field/Child" names a child object of that field's object, with its components.
+        public static IDictionary<string, Type[]> Prefabs { get; } = new Dictionary<string, Type[]>();
+
+        // The number of elements a scene puts in a serialized array field, keyed "Component.field": each element is made
+        // as that field's placeholder (with the Prefabs entry of the same key).
+        public static IDictionary<string, int> SceneArrays { get; } = new Dictionary<string, int>();
+
+        // The label texts a scene gives the elements of a serialized array of buttons, keyed "Component.field" (one each).
+        public static IDictionary<string, string[]> SceneTexts { get; } = new Dictionary<string, string[]>();
 
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
@@ -80,6 +105,20 @@ namespace UnityEngine
         {
             Time.unscaledDeltaTime = deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
+
+            System.Threading.SynchronizationContext outside = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(frameContext);
+            for (int pending = frameContext.Posted.Count; pending > 0 && frameContext.Posted.TryDequeue(out var posted); pending--)
+            {
+                try
+                {
+                    posted.Item1(posted.Item2);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
 
             List<Action> actions = nextFrameActions;
             nextFrameActions = new List<Action>();
@@ -151,6 +190,7 @@ namespace UnityEngine
             Time.unscaledTime += deltaTime;
             Time.realtimeSinceStartup += deltaTime;
             Time.frameCount++;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(outside);
         }
 
         public static void Reset()
@@ -167,6 +207,7 @@ namespace UnityEngine
             invokes.Clear();
             delayedDestroys.Clear();
             nextFrameActions.Clear();
+            frameContext.Posted.Clear();
             SceneManager.ResetScenes();
             Time.time = 0f;
             Time.timeSinceLevelLoad = 0f;

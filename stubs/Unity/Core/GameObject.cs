@@ -286,9 +286,27 @@ namespace UnityEngine
             }
         }
 
+        // The object itself, then the descendants that are active below it (all of them with includeInactive).
+        private IEnumerable<GameObject> SelfAndActiveBelow(bool includeInactive)
+        {
+            yield return this;
+            foreach (Transform child in transformField.ChildList.ToArray())
+            {
+                if (includeInactive || child.gameObject.activeSelf)
+                {
+                    foreach (GameObject go in child.gameObject.SelfAndActiveBelow(includeInactive))
+                    {
+                        yield return go;
+                    }
+                }
+            }
+        }
+
+        // As in the engine, the object it is called on is searched even when it is inactive, and so are its children
+        // that are active below it (a button's label is found while the button's panel is hidden).
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            foreach (GameObject go in SelfAndDescendants(includeInactive))
+            foreach (GameObject go in SelfAndActiveBelow(includeInactive))
             {
                 T found = go.GetComponent<T>();
                 if (found != null)
@@ -306,7 +324,7 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
-            return SelfAndDescendants(includeInactive).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
+            return SelfAndActiveBelow(includeInactive).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

@@ -101,15 +101,45 @@ namespace UnityEngine
                 && !typeof(Object).IsAssignableFrom(t) && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null;
         }
 
+        private static bool IsSerializableStruct(Type t)
+        {
+            return t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.IsDefined(typeof(SerializableAttribute), false) && !IsEngineType(t) && t.Assembly != typeof(object).Assembly;
+        }
+
         public static void FillPlaceholders(object target)
         {
             Component owner = target as Component;
+            // Each field of one owner gets its own object (alt1Button and alt2Button are two buttons)
+            HashSet<Object> used = new HashSet<Object>(SerializedFields(target.GetType()).Select(f => f.GetValue(target)).OfType<Object>().Where(o => o));
             depth++;
             try
             {
                 foreach (FieldInfo field in SerializedFields(target.GetType()))
                 {
                     object value = field.GetValue(target);
+                    if (owner != null && IsSerializableStruct(field.FieldType))
+                    {
+                        // A serialized struct's arrays of objects, keyed "Component.field.field" in the scene arrays
+                        foreach (FieldInfo inner in SerializedFields(field.FieldType).Where(f => f.FieldType.IsArray && f.GetValue(value) == null))
+                        {
+                            Type element = inner.FieldType.GetElementType();
+                            int length = 0;
+                            if (typeof(Object).IsAssignableFrom(element))
+                            {
+                                EngineHost.SceneArrays.TryGetValue(owner.GetType().Name + "." + field.Name + "." + inner.Name, out length);
+                            }
+                            Array array = Array.CreateInstance(element, length);
+                            for (int i = 0; i < length; i++)
+                            {
+                                Object made = MakePlaceholder(element, field.Name, owner, used);
+                                array.SetValue(made, i);
+                                used.Add(made);
+                            }
+                            inner.SetValue(value, array);
+                        }
+                        field.SetValue(target, value);
+                        continue;
+                    }
                     if (value != null && !(value is Object o && !o))
                     {
                         continue;
@@ -117,7 +147,29 @@ namespace UnityEngine
                     Type ft = field.FieldType;
                     if (ft.IsArray)
                     {
-                        field.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                        int length = 0;
+                        string[] texts = null;
+                        if (owner != null && typeof(Object).IsAssignableFrom(ft.GetElementType()))
+                        {
+                            EngineHost.SceneArrays.TryGetValue(owner.GetType().Name + "." + field.Name, out length);
+                            if (EngineHost.SceneTexts.TryGetValue(owner.GetType().Name + "." + field.Name, out texts))
+                            {
+                                length = texts.Length;
+                            }
+                        }
+                        Array array = Array.CreateInstance(ft.GetElementType(), length);
+                        for (int i = 0; i < length; i++)
+                        {
+                            Object element = MakePlaceholder(ft.GetElementType(), field.Name, owner, used);
+                            array.SetValue(element, i);
+                            used.Add(element);
+                            UI.Text label = texts != null ? (element as Component)?.GetComponentInChildren<UI.Text>(true) : null;
+                            if (label != null)
+                            {
+                                label.text = texts[i];
+                            }
+                        }
+                        field.SetValue(target, array);
                     }
                     else if (IsList(ft))
                     {
@@ -127,7 +179,12 @@ namespace UnityEngine
                     {
                         if (depth <= MaxDepth)
                         {
-                            field.SetValue(target, MakePlaceholder(ft, field.Name, owner));
+                            Object made = MakePlaceholder(ft, field.Name, owner, used);
+                            field.SetValue(target, made);
+                            if (made != null)
+                            {
+                                used.Add(made);
+                            }
                         }
                     }
                     else if (IsSerializableClass(ft))
@@ -142,7 +199,13 @@ namespace UnityEngine
             }
         }
 
-        private static Object MakePlaceholder(Type type, string name, Component owner)
+        private static bool IsWidget(Type type)
+        {
+            string ns = type.Namespace ?? "";
+            return ns == "TMPro" || ns == "UnityEngine.UI" || ns.StartsWith("UnityEngine.UI.", StringComparison.Ordinal);
+        }
+
+        private static Object MakePlaceholder(Type type, string name, Component owner, HashSet<Object> used)
         {
             if (type == typeof(Object))
             {
@@ -159,32 +222,79 @@ namespace UnityEngine
                 {
                     // The scene's one object of that type: on the owner, above it, or elsewhere under the same root.
                     Component existing = null;
-                    for (Transform t = owner.transform; t != null && existing == null; t = t.parent)
+                    // A scene root's own widgets (a panel's background) are not the ones its fields name.
+                    for (Transform t = owner.transform; t != null && existing == null && !(t.parent == null && IsWidget(concrete)); t = t.parent)
                     {
-                        existing = t.gameObject.GetComponents(type).FirstOrDefault(c => c != owner);
+                        existing = t.gameObject.GetComponents(type).FirstOrDefault(c => c != owner && !used.Contains(c));
                     }
-                    existing = existing ?? owner.transform.root.gameObject.GetComponentsInChildren(type, true).FirstOrDefault(c => c != owner);
+                    // A scene's widgets (buttons, fields, texts, images) are each their own object.
+                    if (!IsWidget(concrete))
+                    {
+                        existing = existing ?? owner.transform.root.gameObject.GetComponentsInChildren(type, true).FirstOrDefault(c => c != owner && !used.Contains(c));
+                    }
                     if (existing != null)
                     {
                         return existing;
                     }
                 }
-                GameObject go = new GameObject(name);
-                if (owner != null && owner.gameObject != null)
+                Transform parent = owner != null && owner.gameObject != null ? owner.transform : null;
+                if (parent != null && type != typeof(GameObject) && IsWidget(concrete))
                 {
-                    go.transform.SetParent(owner.transform, false);
+                    // A scene lays out each control in a row of its own: hiding a control's parent hides that row, not the panel.
+                    GameObject row = new GameObject(name + "Row");
+                    row.transform.SetParent(parent, false);
+                    parent = row.transform;
+                }
+                GameObject go = new GameObject(name);
+                if (parent != null)
+                {
+                    go.transform.SetParent(parent, false);
                 }
                 if (type == typeof(GameObject))
                 {
+                    if (owner != null && EngineHost.Prefabs.TryGetValue(owner.GetType().Name + "." + name, out Type[] prefab))
+                    {
+                        go.AddComponents(prefab);
+                    }
+                    AddPrefabChildren(go, owner, name);
                     return go;
                 }
                 if (typeof(Transform).IsAssignableFrom(concrete))
                 {
                     return go.transform;
                 }
-                return go.AddComponent(concrete);
+                Component component = go.AddComponent(concrete);
+                if (component is UI.Button)
+                {
+                    // A scene's button carries its label on a child object: hiding the label leaves the button shown.
+                    GameObject label = new GameObject("Text");
+                    label.transform.SetParent(go.transform, false);
+                    label.AddComponent<UI.Text>();
+                }
+                if (owner != null && EngineHost.Prefabs.TryGetValue(owner.GetType().Name + "." + name, out Type[] extra))
+                {
+                    go.AddComponents(extra);
+                }
+                AddPrefabChildren(go, owner, name);
+                return component;
             }
             return CreateAsset(type, name);
+        }
+
+        // Entries keyed "Component.field/Child" are child objects of that field's object, with their components.
+        private static void AddPrefabChildren(GameObject go, Component owner, string name)
+        {
+            if (owner == null)
+            {
+                return;
+            }
+            string prefix = owner.GetType().Name + "." + name + "/";
+            foreach (KeyValuePair<string, Type[]> entry in EngineHost.Prefabs.Where(e => e.Key.StartsWith(prefix, StringComparison.Ordinal)).ToArray())
+            {
+                GameObject child = new GameObject(entry.Key.Substring(prefix.Length));
+                child.transform.SetParent(go.transform, false);
+                child.AddComponents(entry.Value);
+            }
         }
 
         public static Object CreateAsset(Type type, string name)

@@ -836,6 +836,7 @@ public class AvdatTaskEngine : ModePanel
             eventLog = null;
         }
 
+        finished = false;
         if (quitting)
         {
             quitting = false;

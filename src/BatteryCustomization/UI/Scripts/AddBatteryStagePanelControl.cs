@@ -77,7 +77,24 @@ public class AddBatteryStagePanelControl : MonoBehaviour
                 case NewAssessmentStageInfo newAssessment: newAssessment.AssessmentName = name; break;
                 case AddSharedAssessmentStageInfo sharedAssessment: sharedAssessment.AssessmentName = name; break;
                 case GeneralBatteryStageInfo generalStage: generalStage.StageLabel = name; break;
+                case ScriptStageInfo scriptStage: scriptStage.StageLabel = name; break;
+                case ConditionalSubBatteryStageInfo conditionalStage: conditionalStage.StageLabel = name; break;
+                case VisualizationStageInfo visualizationStage: visualizationStage.StageLabel = name; break;
             }
+        }
+
+        // A cloned stage is the first of the battery named, or of the battery in the editor when none is
+        if (newStage is CloneBatteryStageInfo clone)
+        {
+            clone.BatteryName = name.Length > 0 ? name : CloneBatteryStageInfo.GetBatteriesList()[0];
+        }
+
+        // No nameless assessment, no missing shared assessment or cloned stage (the other kinds are edited once added)
+        bool madeFromName = newStage is NewAssessmentStageInfo || newStage is AddSharedAssessmentStageInfo || newStage is CloneBatteryStageInfo;
+        if (madeFromName && !newStage.CurrentValuesValid())
+        {
+            ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Invalid Stage", $"A {GetTitle(newStage.GetType())} stage can't be added with these values.");
+            return;
         }
 
         if (FindObjectOfType<BatteryCustomizationUI>().SubmitNewBatteryStage(newStage))

@@ -1,9 +1,13 @@
-// The program's own: the title window, which runs a saved battery and leads to the editors and the maintenance windows.
+// The program's own: the title window, which runs a saved battery or the user's study session and leads to the editors
+// and the maintenance windows.
+using System;
 using System.Linq;
+using RALNOFEN.Study;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using Serialization;
 using Stimuli;
+using Study;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,11 +22,16 @@ public class TitleScreenUI : ModePanel
     [SerializeField] private Button manageButton;
     [SerializeField] private Button viewReportsButton;
     [SerializeField] private Button settingsButton;
+    [SerializeField] private Button sessionButton;
 
     private MenuManager menuManager;
 
     private void Awake()
     {
+        SerializationManager.Initialize();
+        CustomProtocolManager.InitializeProtocolManager();
+
+        sessionButton.onClick.AddListener(SessionPressed);
         runBatteryButton.onClick.AddListener(RunBatteryPressed);
         editBatteryButton.onClick.AddListener(() => menuManager.PushBatteryToEditor(SelectedBattery));
         newBatteryButton.onClick.AddListener(() => menuManager.PushBatteryToEditor(""));
@@ -46,6 +55,9 @@ public class TitleScreenUI : ModePanel
         bool any = batteryDropdown.options.Count > 0;
         runBatteryButton.interactable = any;
         editBatteryButton.interactable = any;
+
+        // The user's protocol has a session left and its lockout is over
+        sessionButton.interactable = ProtocolManager.GetSession(ProtocolManager.SessionNumber) != null && RALNOFENScience.LockoutRelease <= DateTime.Now;
     }
 
     public override void FocusLost()
@@ -64,5 +76,11 @@ public class TitleScreenUI : ModePanel
         }
 
         BatteryManager.RunBattery(battery, menuManager);
+    }
+
+    // Starts the session, or resumes the one under way at the element it stands at
+    private void SessionPressed()
+    {
+        ProtocolManager.ExecuteNextElement(true);
     }
 }

@@ -10,12 +10,15 @@ public static class SceneTable
 
     public static void Register()
     {
-        EngineHost.Scenes[FirstScene] = new[] { typeof(MenuManager) };
+        // The window manager (orientation and resolution for the portrait panels) lives beside the menu
+        EngineHost.Scenes[FirstScene] = new[] { typeof(MenuManager), typeof(ACT.Utility.WindowManager) };
 
         // Setup
         EngineHost.Scenes["TitleScene"] = new[] { typeof(TitleScreenUI) };
         EngineHost.Scenes["SettingsMenuScene"] = new[] { typeof(SettingsInnerPanel) };
         EngineHost.Scenes["BatteryEditorScene"] = new[] { typeof(BatteryCustomizationUI) };
+        EngineHost.Prefabs["BatteryCustomizationUI.taskTextButton"] = new[] { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Text), typeof(ListViewButtonControl) };
+        EngineHost.Prefabs["BatteryCustomizationUI.batteryStageScrollArea"] = new[] { typeof(UnityEngine.UI.VerticalLayoutGroup), typeof(ScrollViewContent) };
         EngineHost.Scenes["AssessmentEditorScene"] = new[] { typeof(AssessmentSettingsUI) };
 
         // Settings and maintenance
@@ -26,20 +29,45 @@ public static class SceneTable
         EngineHost.Scenes["InstructionsScene"] = new[] { typeof(InstructionsPanelUI) };
         EngineHost.Scenes["InputScene"] = new[] { typeof(InputPanelUI) };
         EngineHost.Scenes["BreakScene"] = new[] { typeof(BreakPanelUI) };
+        EngineHost.Prefabs["BreakPanelUI.skipBreakButton"] = new[] { typeof(LocalizedButton) };
+        EngineHost.Prefabs["BreakPanelUI.quitButton"] = new[] { typeof(LocalizedButton) };
+        EngineHost.Prefabs["BreakPanelUI.breakText"] = new[] { typeof(LocalizedText) };
         EngineHost.Scenes["ReportScene"] = new[] { typeof(ReportPanelUI) };
         EngineHost.Scenes["SurveyScene"] = new[] { typeof(SurveyPanelUI) };
         EngineHost.Scenes["VisualizationScene"] = new[] { typeof(VisualizationPanelUI) };
         EngineHost.Scenes["PodInitializationScene"] = new[] { typeof(Pod.PodInitializationPanelUI) };
 
         // Auditory tasks
-        EngineHost.Scenes["QAAQTaskScene"] = new[] { typeof(QAAQTaskEngine) };
+        EngineHost.Scenes["QAAQTaskScene"] = new[] { typeof(QAAQTaskEngine), typeof(UnityEngine.UI.Image) };
+        EngineHost.Prefabs["QAAQTaskEngine.quitButton"] = new[] { typeof(LocalizedButton) };
+        EngineHost.Prefabs["QAAQTaskEngine.ParameterDisplay"] = new[] { typeof(LocalizedText) };
         EngineHost.Scenes["QCCQTaskScene"] = new[] { typeof(QCCQTaskEngine) };
         EngineHost.Scenes["CRMGridTaskScene"] = new[] { typeof(SpatialReleaseEngine) };
+        foreach (string row in new[] { "blueButtons", "redButtons", "whiteButtons", "greenButtons" })
+        {
+            EngineHost.SceneArrays["SpatialReleaseEngine." + row + ".buttons"] = 8;
+        }
+        foreach (string button in new[] { "quitButton", "goButton" })
+        {
+            EngineHost.Prefabs["SpatialReleaseEngine." + button] = new[] { typeof(LocalizedButton) };
+        }
+        foreach (string text in new[] { "parameterDisplay", "blueRowLabelText", "redRowLabelText", "whiteRowLabelText", "greenRowLabelText" })
+        {
+            EngineHost.Prefabs["SpatialReleaseEngine." + text] = new[] { typeof(LocalizedText) };
+        }
         EngineHost.Scenes["PipesScene"] = new[] { typeof(PipesTaskEngine) };
+        foreach (string pipe in new[] { "ukPipe", "lrPipe", "tbPipe", "ltPipe", "lbPipe", "rtPipe", "rbPipe" })
+        {
+            // A pipe prefab is a button with its picture and its number label
+            EngineHost.Prefabs["PipesTaskEngine." + pipe] = new[] { typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button) };
+            EngineHost.Prefabs["PipesTaskEngine." + pipe + "/Text"] = new[] { typeof(UnityEngine.UI.Text) };
+        }
+        EngineHost.Prefabs["PipesTaskEngine.colorLabel"] = new[] { typeof(UnityEngine.UI.Text) };
         EngineHost.Scenes["SpaceRaceScene"] = new[] { typeof(SpaceRaceEngine) };
         EngineHost.Scenes["SpaceRaceTutorialScene"] = new[] { typeof(SpaceRaceEngineTutorial) };
         EngineHost.Scenes["SwipeTaskScene"] = new[] { typeof(SwipeTaskEngine) };
         EngineHost.Scenes["DichoticSentencesTaskScene"] = new[] { typeof(DichoticSentencesTaskEngine) };
+        EngineHost.SceneArrays["DichoticSentencesTaskEngine.taskButtons"] = 6;
         EngineHost.Scenes["DigitSequenceTaskScene"] = new[] { typeof(DigitSequenceEngine) };
         EngineHost.Scenes["DialTaskScene"] = new[] { typeof(DialTaskEngine) };
         EngineHost.Scenes["YesNoTaskScene"] = new[] { typeof(YesNoTaskEngine) };
@@ -48,13 +76,54 @@ public static class SceneTable
 
         // Cognitive tasks
         EngineHost.Scenes["MatrixReasoningTaskScene"] = new[] { typeof(Cognitive.MatrixReasoning.MatrixReasoningEngine) };
+        EngineHost.Prefabs["MatrixReasoningEngine.matrixPanel"] = new[] { typeof(UnityEngine.UI.VerticalLayoutGroup) };
+        EngineHost.Prefabs["MatrixReasoningEngine.responsePanel"] = new[] { typeof(UnityEngine.UI.VerticalLayoutGroup) };
+        EngineHost.Prefabs["MatrixReasoningEngine.matrixButtonPrefab"] = new[]
+            { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Image), typeof(Cognitive.MatrixReasoning.MatrixImage), typeof(Cognitive.MatrixReasoning.MatrixReasoningButton) };
         EngineHost.Scenes["DogsAndMonkeysTaskScene"] = new[] { typeof(Cognitive.DogsAndMonkeys.DogsAndMonkeysEngine) };
         EngineHost.Scenes["CorsiTaskScene"] = new[] { typeof(Cognitive.CorsiBlocks.NeoCorsiBlocksEngine) };
+        EngineHost.SceneArrays["NeoCorsiBlocksEngine.corsiButtonObjects"] = 12;
+        EngineHost.Prefabs["NeoCorsiBlocksEngine.corsiButtonObjects"] = new[]
+            { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Text), typeof(Cognitive.CorsiBlocks.CorsiButtonController) };
         EngineHost.Scenes["DrawingScene"] = new[] { typeof(DrawingTaskEngine) };
+        foreach (string button in new[] { "penButton", "eraserButton", "clearButton", "leftHandButton", "rightHandButton", "submitButton", "continueButton" })
+        {
+            EngineHost.Prefabs["DrawingTaskEngine." + button] = new[] { typeof(LocalizedButton) };
+        }
+        EngineHost.Prefabs["DrawingTaskEngine.penButton/Icon"] = new[] { typeof(UnityEngine.UI.Image) };
+        EngineHost.Prefabs["DrawingTaskEngine.eraserButton/Icon"] = new[] { typeof(UnityEngine.UI.Image) };
+        EngineHost.Prefabs["DrawingTaskEngine.arrowPrefab"] = new[] { typeof(UnityEngine.UI.Text), typeof(LocalizedText) };
+        EngineHost.Prefabs["DrawingTaskEngine.exampleImage"] = new[] { typeof(UnityEngine.UI.AspectRatioFitter) };
+        EngineHost.Prefabs["DrawingTaskEngine.previewImagePrefab"] = new[] { typeof(UnityEngine.UI.RawImage) };
         EngineHost.Scenes["TrailMakingScene"] = new[] { typeof(TrailMakingTaskEngine) };
+        EngineHost.Prefabs["TrailMakingTaskEngine.continueButton"] = new[] { typeof(LocalizedButton) };
+        EngineHost.Prefabs["TrailMakingTaskEngine.replayButton"] = new[] { typeof(LocalizedButton) };
+        EngineHost.Prefabs["TrailMakingTaskEngine.title"] = new[] { typeof(LocalizedText) };
+        EngineHost.Prefabs["TrailMakingTaskEngine.completeText"] = new[] { typeof(LocalizedText) };
+        EngineHost.Prefabs["TrailMakingTaskEngine.circlePrefab"] = new[] { typeof(UnityEngine.UI.Image) };
+        EngineHost.Prefabs["TrailMakingTaskEngine.circlePrefab/Label"] = new[] { typeof(UnityEngine.UI.Text) };
+        EngineHost.Prefabs["TrailMakingTaskEngine.arrowPrefab"] = new[] { typeof(UnityEngine.UI.Text), typeof(LocalizedText) };
+        EngineHost.Prefabs["TrailMakingTaskEngine.startEndPrefab"] = new[] { typeof(UnityEngine.UI.Text), typeof(LocalizedText) };
         EngineHost.Scenes["WordListScene"] = new[] { typeof(WordListTaskEngine) };
+        EngineHost.Prefabs["WordListTaskEngine.continueButton"] = new[] { typeof(LocalizedButton) };
+        EngineHost.Prefabs["WordListTaskEngine.recordStatusText"] = new[] { typeof(LocalizedText) };
+        EngineHost.Prefabs["WordListTaskEngine.arrowPrefab"] = new[] { typeof(UnityEngine.UI.Text), typeof(LocalizedText) };
         EngineHost.Scenes["QuestionScene"] = new[] { typeof(QuestionTaskEngine) };
+        EngineHost.Prefabs["QuestionTaskEngine.continueButton"] = new[] { typeof(LocalizedButton) };
+        EngineHost.Prefabs["QuestionTaskEngine.arrowPrefab"] = new[] { typeof(UnityEngine.UI.Text), typeof(LocalizedText) };
+        EngineHost.Prefabs["QuestionTaskEngine.answerPanelPrefab"] = new[] { typeof(UnityEngine.UI.Button) };
+        EngineHost.Prefabs["QuestionTaskEngine.answerPanelPrefab/Label"] = new[] { typeof(UnityEngine.UI.Text) };
+        EngineHost.Prefabs["QuestionTaskEngine.answerPanelPrefab/CorrectImage"] = new[] { typeof(UnityEngine.UI.RawImage) };
+        EngineHost.Prefabs["QuestionTaskEngine.answerPanelPrefab/IncorrectImage"] = new[] { typeof(UnityEngine.UI.RawImage) };
+        EngineHost.Prefabs["QuestionTaskEngine.gridAnswerTextPrefab"] = new[] { typeof(UnityEngine.UI.Text) };
+        EngineHost.Prefabs["QuestionTaskEngine.gridQuestionTextPrefab"] = new[] { typeof(UnityEngine.UI.Text) };
+        EngineHost.Prefabs["QuestionTaskEngine.gridAnswerButtonPrefab"] = new[] { typeof(UnityEngine.UI.Button) };
+        EngineHost.Prefabs["QuestionTaskEngine.gridAnswerButtonPrefab/Label"] = new[] { typeof(UnityEngine.UI.Text) };
+        EngineHost.Prefabs["QuestionTaskEngine.gridAnswerButtonPrefab/CircleImage"] = new[] { typeof(UnityEngine.UI.Image) };
         EngineHost.Scenes["AvdatScene"] = new[] { typeof(AvdatTaskEngine) };
+        EngineHost.SceneTexts["AvdatTaskEngine.numberButtons"] = new[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };
+        EngineHost.SceneTexts["AvdatTaskEngine.letterButtons"] = new[] { "A", "B", "C", "D", "E", "F", "G", "H", "J", "K" };
+        EngineHost.Prefabs["AvdatTaskEngine.typeCueImage"] = new[] { typeof(UnityEngine.UI.AspectRatioFitter) };
         EngineHost.Scenes["ReadingSpeedScene"] = new[] { typeof(ReadingSpeedTaskEngine) };
     }
 }

@@ -7,7 +7,7 @@ using RALNOFEN.Parameters;
 namespace Stimuli.MultiBurst
 {
     [PropertyChoiceTitle("Logarithmic Tones", "")]
-    [IntFieldDisplay("DiscreteToneCount", "Discrete Tone Count", 24, 1, 10000, "tones")]
+    [IntFieldDisplay("DiscreteToneCount", "Discrete Tone Count", 60, 1, 10000, "tones")]
     [DoubleFieldDisplay("FrequencyLowerBound", "Frequency Lower Bound", 200.0, 1.0, 100000.0, "Hz")]
     [DoubleFieldDisplay("FrequencyUpperBound", "Frequency Upper Bound", 5000.0, 1.0, 100000.0, "Hz")]
     public class ToneComposition : RandomizingStimulusPropertyGroup, IToneComposition

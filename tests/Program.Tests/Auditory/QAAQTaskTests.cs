@@ -1,0 +1,48 @@
+using System.Linq;
+using RALNOFEN.Parameters;
+using RALNOFEN.Parameters.Algorithms.FixedPresentation;
+using Stimuli;
+using Stimuli.Synthesized;
+using Xunit;
+using static Program.Tests.Auditory.AuditoryTask;
+
+namespace Program.Tests.Auditory
+{
+    public class QAAQTaskTests
+    {
+        private static AssessmentInfo FourIntervalAssessment(RALNOFEN.Parameters.Algorithms.IBinaryOutcomeAlgorithm algorithm)
+        {
+            var task = new FourInterval();
+            AssessmentInfo assessment = Assessment(task, Noise());
+            task.Algorithm = algorithm;
+            assessment.BuildPartialPropertyGroup();
+            return assessment;
+        }
+
+        // Answers each trial when the response is open: the target interval, or the other one
+        private static void Answer(ProgramRun run, QAAQTaskEngine engine, bool correct)
+        {
+            var first = Get<PsuedoButton>(engine, "alt1Button");
+            Assert.True(run.Until(() => Get<bool>(first, "interactable"), 3000), "no response asked");
+            bool targetIsFirst = Get(engine, "targetTrial").ToString() == "Alt1";
+            Click(targetIsFirst == correct ? first : Get<PsuedoButton>(engine, "alt2Button"));
+        }
+
+        [Fact]
+        public void FourIntervalRunLogsEachAnswerAndEndsWhenTheAlgorithmIsDone()
+        {
+            using var run = new ProgramRun();
+            var engine = Run<QAAQTaskEngine>(run, FourIntervalAssessment(new FixedPresentationAlgorithm { Trials = 3 }));
+
+            Answer(run, engine, true);
+            Answer(run, engine, false);
+            Answer(run, engine, true);
+            Assert.True(run.Until(BatteryEnded, 3000), "the battery did not end");
+
+            string[][] trials = Log(run);
+            Assert.Equal(new[] { "1", "0", "1" }, trials.Select(t => t[4]));
+            Assert.All(trials, t => Assert.Equal("IntervalTrial", t[0]));
+            Assert.Contains(BatteryLog(run), l => l.StartsWith("Assessment|"));
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ACT.WordList;
+using LightJson;
+using LightJson.Serialization;
+using Serialization;
+using Stimuli;
+using UnityEngine.UI;
+using Xunit;
+using static ACT.WordList.WordListRecognitionStageInfo;
+
+namespace Program.Tests.Cognitive
+{
+    public class WordListTests
+    {
+        private static JsonValue Column(ProgramRun run, string stageEvent, int index)
+            => JsonReader.Parse(Assert.Single(CognitiveRun.Events(run, stageEvent)).Split('|')[index]);
+
+        [Fact]
+        public void WordsShownRecalledOnMicrophoneAndRecognized()
+        {
+            using var run = new ProgramRun();
+            CognitiveRun.RunBattery(run, new BatteryStageInfo[]
+            {
+                new WordListShowWordsStageInfo { StageLabel = "Show", WordOrder = WordOrderType.Trial2.ToSerializationString(), WordShowTime = 1, AutoProgress = true },
+                new WordListRecallStageInfo { StageLabel = "Recall", TitleText = "Recall", InstructionsText = "Say the words", RecallTimeLimit = 90 },
+                new WordListRecognitionStageInfo
+                {
+                    StageLabel = "Recognize", WordOrder = RecognitionWordOrderType.Custom.ToSerializationString(),
+                    Words = new List<RecognitionWordElement>
+                    {
+                        new RecognitionCorrectWordElement { Word = "Ticket" },
+                        new RecognitionIncorrectWordElement { Word = "Church" },
+                        new RecognitionCorrectWordElement { Word = "Pole" },
+                    },
+                },
+            });
+            WordListTaskEngine engine = null;
+
+            // The words go by on their own, then the recording starts: a second of the microphone, then done.
+            Button next = null;
+            CognitiveRun.WaitFor(run, () => (engine = engine ?? run.Find<WordListTaskEngine>()) != null
+                && (next = CognitiveRun.Field<Button>(engine, "continueButton")).gameObject.activeSelf
+                && CognitiveRun.Events(run, "WordListShowWords").Length == 1, 3000, "the recall's continue button");
+            run.Frames(60);
+            next.onClick.Invoke();
+
+            // Recognition: each answer waits for the buttons to come back.
+            Button yes = CognitiveRun.Field<Button>(engine, "yesButton"), no = CognitiveRun.Field<Button>(engine, "noButton");
+            foreach (Button answer in new[] { yes, no, no })
+            {
+                CognitiveRun.WaitFor(run, () => answer.gameObject.activeSelf && answer.interactable, 3000, "the yes/no buttons");
+                answer.onClick.Invoke();
+            }
+            CognitiveRun.WaitFor(run, () => CognitiveRun.Events(run, "WordListRecognition").Length == 1, 600, "the recognition's end");
+
+            Assert.Equal(new[] { "Ticket", "Cabin", "Butter", "Shore", "Engine", "Arm", "Queen", "Letter", "Pole", "Grass" },
+                Column(run, "WordListShowWords", 5).AsJsonArray.Select(w => w["Word"].AsString).ToArray());
+            JsonValue recording = Column(run, "WordListRecall", 5);
+            string ogg = Assert.Single(Directory.GetFiles(run.DataFolder, recording["RecordingFilename"].AsString, SearchOption.AllDirectories));
+            Assert.True(new FileInfo(ogg).Length > 1000);
+            Assert.Equal("OggS", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(ogg), 0, 4));
+            JsonObject results = Column(run, "WordListRecognition", 7).AsJsonObject;
+            Assert.Equal(3, results["NumAnswers"].AsInteger);
+            Assert.Equal(2, results["NumCorrectAnswers"].AsInteger);
+            Assert.Equal(1, results["NumIncorrectYesAnswers"].AsInteger + results["NumIncorrectNoAnswers"].AsInteger);
+        }
+    
+        private static readonly string[][] RecognitionGroups =
+        {
+            new[] { "Church", "Coffee", "Butter", "Dollar", "Arm" },
+            new[] { "Shore", "Five", "Letter", "Hotel", "Mountain" },
+            new[] { "Queen", "Cabin", "Slipper", "Pole", "Village" },
+            new[] { "String", "Ticket", "Troops", "Grass", "Engine" },
+        };
+
+        // The three fixed trials have their own orders; Random is some order of the same ten words.
+        [Theory]
+        [InlineData(WordOrderType.Trial3, "Queen Grass Arm Cabin Pole Shore Butter Engine Ticket Letter")]
+        [InlineData(WordOrderType.Random, null)]
+        public void WordOrderIsFixedPerTrial(WordOrderType order, string expected)
+        {
+            string[] words = WordListPicker.GetWordList(order).ToArray();
+
+            if (expected != null)
+            {
+                Assert.Equal(expected.Split(' '), words);
+            }
+            Assert.Equal(WordListPicker.GetWordList(WordOrderType.Trial1).OrderBy(w => w), words.OrderBy(w => w));
+            Assert.All(words, w => Assert.True(WordListPicker.IsFixedWord(w.ToUpperInvariant())));
+        }
+
+        // Recognition lists: the four groups of five (each with its words to recognize and its new words), shuffled as asked.
+        [Theory]
+        [InlineData(RecognitionWordOrderType.Standard, true, true)]
+        [InlineData(RecognitionWordOrderType.RandomWithinGroups, true, false)]
+        [InlineData(RecognitionWordOrderType.RandomGroupOrder, false, true)]
+        [InlineData(RecognitionWordOrderType.RandomGroupOrderAndWithinGroups, false, false)]
+        [InlineData(RecognitionWordOrderType.RandomFull, false, false)]
+        public void RecognitionOrderKeepsWhatIsNotShuffled(RecognitionWordOrderType order, bool groupsInPlace, bool wordsInPlace)
+        {
+            string[] words = WordListPicker.GetRecognitionWordList(order).ToArray();
+            string[][] blocks = Enumerable.Range(0, 4).Select(b => words.Skip(b * 5).Take(5).ToArray()).ToArray();
+
+            Assert.Equal(RecognitionGroups.SelectMany(g => g).OrderBy(w => w), words.OrderBy(w => w));
+            Assert.Equal(10, words.Count(WordListPicker.IsFixedWord));
+            if (order != RecognitionWordOrderType.RandomFull)
+            {
+                // each block of five is one group
+                Assert.All(blocks, block => Assert.Contains(RecognitionGroups, g => g.OrderBy(w => w).SequenceEqual(block.OrderBy(w => w))));
+            }
+            if (groupsInPlace)
+            {
+                Assert.All(Enumerable.Range(0, 4), b => Assert.Equal(RecognitionGroups[b].OrderBy(w => w), blocks[b].OrderBy(w => w)));
+            }
+            if (wordsInPlace)
+            {
+                Assert.All(blocks, block => Assert.Contains(RecognitionGroups, g => g.SequenceEqual(block)));
+            }
+        }
+    }
+}

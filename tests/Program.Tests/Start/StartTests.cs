@@ -1,0 +1,71 @@
+using System;
+using RALNOFEN.UI.Dialogs;
+using RALNOFEN.UI.Panels;
+using RALNOFEN.Users;
+using RALNOFEN.Web;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests.Startup
+{
+    public class StartTests : IDisposable
+    {
+        private readonly string serverSetting = Environment.GetEnvironmentVariable("PROGRAM_SERVER_URL");
+
+        // No server address: the version check finds the server offline.
+        public StartTests()
+        {
+            Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", null);
+            AWSServer.ServerAddress = null;
+        }
+
+        public void Dispose() => Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", serverSetting);
+
+        [Fact]
+        public void FirstStart_OpensSettings_AsksToCalibrate_ThenChecksTheServerOffline()
+        {
+            using (ProgramRun run = new ProgramRun())
+            {
+                SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
+                Assert.True(Ui.Shown("SettingsMenuScene"));
+                Assert.Equal(PlayerData.UserName, Ui.Field<InputField>(settings, "userNameInputField").text);
+                Assert.True(Ui.Field<UnityEngine.GameObject>(settings, "settingsFrame").activeSelf);
+                Assert.False(Ui.Field<CalibrationPanel>(settings, "calibrationPanel").gameObject.activeSelf);
+
+                // Never calibrated: the prompt comes first, the version check waits for its answer
+                StatusPanel status = Ui.Field<StatusPanel>(run.Menu, "statusPanel");
+                Assert.True(ModalDialog.Instance.IsShowing);
+                Assert.Equal("Recalibration", ModalDialog.Instance.Title);
+                Assert.Equal("", status.Title);
+
+                Ui.Press(ModalDialog.Instance, "button1");
+                run.Frames(10);
+
+                Assert.False(ModalDialog.Instance.IsShowing);
+                Assert.Equal("Connecting", status.Title);
+                Assert.False(status.gameObject.activeSelf);
+                run.Frames(600);
+                Assert.Empty(run.Errors);
+            }
+        }
+
+        [Fact]
+        public void Restart_DoesNotAskToCalibrateAgain_AndChecksTheServerAtOnce()
+        {
+            using (ProgramRun first = new ProgramRun())
+            {
+                Ui.Press(ModalDialog.Instance, "button1");
+                first.Frames(10);
+
+                using (ProgramRun again = new ProgramRun(true, first.DataFolder))
+                {
+                    StatusPanel status = Ui.Field<StatusPanel>(again.Menu, "statusPanel");
+                    Assert.False(ModalDialog.Instance.IsShowing);
+                    Assert.Equal("Connecting", status.Title);
+                    Assert.False(status.gameObject.activeSelf);
+                    Assert.Empty(again.Errors);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using RALNOFEN.Audio;
+using RALNOFEN.UI.Dialogs;
+using StandIn.Server;
+using UnityEngine;
+
+namespace Program.Tests.Web
+{
+    // The stand-in server for one test, on a free loopback port, with PROGRAM_SERVER_URL pointing at it.
+    internal sealed class TestServer : IDisposable
+    {
+        public readonly ProgramServer Server;
+
+        public TestServer()
+        {
+            Server = new ProgramServer(Path.Combine(Path.GetTempPath(), "program-tests-server", Guid.NewGuid().ToString("N")));
+            Server.Start();
+            Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", Server.BaseAddress);
+            RALNOFEN.Web.AWSServer.ServerAddress = null;
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+            Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", null);
+            try
+            {
+                Directory.Delete(Server.DataFolder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+
+    internal static class Web
+    {
+        // Runs frames until done, bounded by frames and by the wall clock (the requests are real).
+        public static bool Until(Func<bool> done, double seconds = 30)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds || Time.frameCount > 200000)
+                {
+                    return false;
+                }
+                EngineHost.Tick();
+            }
+            return true;
+        }
+
+        // The first scene loaded as the engine does, and the first start's recalibration notice answered.
+        public static void StartProgram()
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene(SceneTable.FirstScene);
+            AnswerRecalibration();
+        }
+
+        public static void AnswerRecalibration()
+        {
+            Until(() => ModalDialog.Instance != null && ModalDialog.Instance.IsShowing, 5);
+            if (ModalDialog.Instance.IsShowing && ModalDialog.Instance.Title == "Recalibration")
+            {
+                ModalDialog.Instance.Respond(ModalDialog.Response.OK);
+            }
+        }
+
+        // A click as the engine delivers it: inside a frame.
+        public static void Click(UnityEngine.UI.Button button)
+        {
+            EngineHost.RunNextFrame(() => button.onClick.Invoke());
+            EngineHost.Tick();
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            for (Type t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return (T)field.GetValue(owner);
+                }
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        // The module libraries keep their folder (under the data folder) once asked: each run has its own data folder.
+        public static void ForgetModuleFolders()
+        {
+            Forget(typeof(global::Stimuli.SpatialRelease.SpatialReleaseLibrary), "crmModuleDirectory");
+            Forget(typeof(global::Stimuli.DigitSequence.DigitSequenceLibrary), "digitsModuleDirectory");
+            Forget(typeof(global::Stimuli.DichoticSentences.DichoticSentencesLibrary), "dsiModuleDirectory");
+            Forget(typeof(global::Stimuli.PreBuiltNoise.PreBuiltNoiseLibrary), "tenModuleDirectory", "rawNoiseSamples");
+            Forget(typeof(global::ACT.ACTLibrary), "actModuleDirectory");
+            Forget(typeof(global::AVDAT.AVDATLibrary), "avdatModuleDirectory");
+            ((System.Collections.IDictionary)typeof(global::ACT.ACTLibrary).GetField("rmsLookup", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            ((System.Collections.IDictionary)typeof(global::AVDAT.AVDATLibrary).GetField("digitStreams", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
+
+        private static void Forget(Type library, params string[] fields)
+        {
+            foreach (string name in fields)
+            {
+                library.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
+        }
+
+        // The RMS of a stream rendered (of its first samples when it is endless).
+        public static double Rms(IBGCStream stream, int endlessCount = 44100)
+        {
+            float[] samples;
+            if (stream.ChannelSamples == int.MaxValue)
+            {
+                samples = new float[endlessCount * stream.Channels];
+                stream.Read(samples, 0, samples.Length);
+            }
+            else
+            {
+                samples = RALNOFENStream.ReadAll(stream);
+            }
+            double sum = 0;
+            foreach (float sample in samples)
+            {
+                sum += sample * sample;
+            }
+            return samples.Length == 0 ? 0 : Math.Sqrt(sum / samples.Length);
+        }
+    }
+}
