@@ -1,4 +1,4 @@
-// The program's own: the event log of a drawing stage (pen down, drag, up, clear, submit).
+// The event log of a drawing stage (pen down, drag, up, clear, submit).
 using LightJson;
 
 using RALNOFEN.IO.Logging;

@@ -1,4 +1,4 @@
-// The program's own: a texture with the name a stage refers to it by (the drawing task's example pictures).
+// A texture with the name a stage refers to it by (the drawing task's example pictures).
 using System;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// The program's own: the kinds of study session elements (their JSON "Type" and their number in the session log).
+// The kinds of study session elements (their JSON "Type" and their number in the session log).
 namespace Study
 {
     public enum SessionElementType

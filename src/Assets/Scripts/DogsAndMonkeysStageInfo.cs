@@ -1,4 +1,4 @@
-// The program's own: the battery stage that runs the dogs and monkeys task (DogsAndMonkeysEngine).
+// The battery stage that runs the dogs and monkeys task (DogsAndMonkeysEngine).
 using RALNOFEN.Parameters;
 
 namespace Stimuli

@@ -1,4 +1,4 @@
-// The program's own: the kinds of Corsi blocks actions written to the action log.
+// The kinds of Corsi blocks actions written to the action log.
 namespace Cognitive.CorsiBlocks
 {
     public enum ActionId

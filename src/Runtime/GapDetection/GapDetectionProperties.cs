@@ -1,4 +1,4 @@
-// The program's own: the gap duration, depth and position choices and the stimulus filters of the gap detection stimulus.
+// The gap duration, depth and position choices and the stimulus filters of the gap detection stimulus.
 using System;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Parameters;

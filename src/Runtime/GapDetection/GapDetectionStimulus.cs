@@ -1,4 +1,4 @@
-// The program's own: the gap detection stimulus (a noise with a gap of reduced level) and its renderer.
+// The gap detection stimulus (a noise with a gap of reduced level) and its renderer.
 using System;
 using RALNOFEN.Audio;
 using RALNOFEN.Parameters;

@@ -1,4 +1,4 @@
-// The program's own: the glide's frequency change (delta or factor), direction and function choices.
+// The glide's frequency change (delta or factor), direction and function choices.
 using System;
 using System.Collections.Generic;
 using RALNOFEN.Audio;

@@ -1,4 +1,4 @@
-// The program's own: the glide stimulus (a tone sweeping from its carrier frequency to a final frequency) and its renderer.
+// The glide stimulus (a tone sweeping from its carrier frequency to a final frequency) and its renderer.
 using RALNOFEN.Audio;
 using RALNOFEN.Parameters;
 using Stimuli.Synthesized;

@@ -1,4 +1,4 @@
-// The program's own: the ChiSTM ripple stimulus (a spectro-temporal ripple over many random-phase components) and its renderer.
+// The ChiSTM ripple stimulus (a spectro-temporal ripple over many random-phase components) and its renderer.
 using System;
 using System.Collections.Generic;
 using RALNOFEN.Audio;

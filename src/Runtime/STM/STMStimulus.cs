@@ -1,4 +1,4 @@
-// The program's own: the spectro-temporally modulated (ripple) stimulus and its fixed modulation rates.
+// The spectro-temporally modulated (ripple) stimulus and its fixed modulation rates.
 using RALNOFEN.Parameters;
 
 namespace Stimuli.STM

@@ -1,4 +1,4 @@
-// The program's own: the run counters that the batteries and logs read (kept in the user's PlayerData), and the safety limit.
+// The run counters that the batteries and logs read (kept in the user's PlayerData), and the safety limit.
 using RALNOFEN.Settings;
 using RALNOFEN.Users;
 

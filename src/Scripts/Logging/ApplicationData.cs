@@ -1,4 +1,4 @@
-// The program's own: the name and version that the logs, reports and uploads carry.
+// The name and version that the logs, reports and uploads carry.
 public static class ApplicationData
 {
     public static string Name => UnityEngine.Application.productName;

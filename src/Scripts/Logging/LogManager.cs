@@ -1,4 +1,4 @@
-// The program's own: the one place that opens, writes and closes the logs of sessions, batteries and tasks.
+// The one place that opens, writes and closes the logs of sessions, batteries and tasks.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// The program's own: shared assessments (AssessmentInfo) kept as JSON files in the data folder, beside BatterySerialization.
+// Shared assessments (AssessmentInfo) kept as JSON files in the data folder, beside BatterySerialization.
 using System;
 using System.Collections.Generic;
 using System.Linq;

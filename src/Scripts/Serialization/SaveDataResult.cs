@@ -1,4 +1,4 @@
-// The program's own: the outcome of saving a battery or shared assessment under a name.
+// The outcome of saving a battery or shared assessment under a name.
 // BatterySerialization names the outcomes one way and BatteryCustomizationUI the other; both names share a value.
 namespace Serialization
 {

@@ -1,4 +1,4 @@
-// The program's own: reads the saved assessments and batteries from the data folder as the program starts.
+// Reads the saved assessments and batteries from the data folder as the program starts.
 using System;
 using UnityEngine;
 

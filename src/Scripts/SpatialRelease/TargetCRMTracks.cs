@@ -1,4 +1,4 @@
-// The program's own: the CRM target tracks (talker, callsign, and for the grid its color and number) with their transforms.
+// The CRM target tracks (talker, callsign, and for the grid its color and number) with their transforms.
 using System.Collections.Generic;
 using RALNOFEN.Audio;
 using RALNOFEN.Parameters;

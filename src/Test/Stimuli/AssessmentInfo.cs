@@ -1,4 +1,4 @@
-// The program's own: an auditory assessment (task configuration, stimuli, testing features, stage precursor) as a property group.
+// An auditory assessment (task configuration, stimuli, testing features, stage precursor) as a property group.
 using System;
 using System.Collections.Generic;
 using System.Linq;

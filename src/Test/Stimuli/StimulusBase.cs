@@ -1,4 +1,4 @@
-// The program's own: the base of every stimulus property group (intervals it plays in, its transforms, its renderer).
+// The base of every stimulus property group (intervals it plays in, its transforms, its renderer).
 using RALNOFEN.Parameters;
 using Stimuli.Transforms;
 

@@ -131,7 +131,15 @@ namespace RALNOFEN.Web
         {
             string url = Route($"files/{Uri.EscapeDataString(organization ?? "")}/{Uri.EscapeDataString(study ?? "")}"
                 + $"/{Uri.EscapeDataString(app ?? "")}/{Uri.EscapeDataString(Path.GetFileName(filePath))}");
-            UnityWebRequest request = new UnityWebRequest(url ?? "", UnityWebRequest.kHttpVerbPOST, new DownloadHandlerBuffer(),
+            if (url == null)
+            {
+                // No server: the upload fails as offline at once, nothing is sent
+                UnityWebRequest offline = new UnityWebRequest((string)null, UnityWebRequest.kHttpVerbPOST);
+                offline.FailUnsent("No server address");
+                callback?.Invoke(offline, false);
+                return;
+            }
+            UnityWebRequest request = new UnityWebRequest(url, UnityWebRequest.kHttpVerbPOST, new DownloadHandlerBuffer(),
                 new UploadHandlerRaw(File.ReadAllBytes(filePath)) { contentType = "application/octet-stream" });
             Send(request, (finished, success) => callback?.Invoke(finished, success));
         }

@@ -51,7 +51,16 @@ namespace UnityEngine
         public static IDictionary<string, int> SceneArrays { get; } = new Dictionary<string, int>();
 
         // The label texts a scene gives the elements of a serialized array of buttons, keyed "Component.field" (one each).
+        // For a serialized array of text assets (data files a scene holds), the contents of each.
         public static IDictionary<string, string[]> SceneTexts { get; } = new Dictionary<string, string[]>();
+
+        // The method of the component that a scene's button calls when clicked (its persistent listener), keyed "Component.field".
+        public static IDictionary<string, string> SceneListeners { get; } = new Dictionary<string, string>();
+
+        // The name and the local position a scene gives a field's object, keyed "Component.field", where the code finds the
+        // object by name or reads where it stands.
+        public static IDictionary<string, string> SceneNames { get; } = new Dictionary<string, string>();
+        public static IDictionary<string, Vector3> ScenePositions { get; } = new Dictionary<string, Vector3>();
 
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 

@@ -160,7 +160,9 @@ namespace UnityEngine
                         Array array = Array.CreateInstance(ft.GetElementType(), length);
                         for (int i = 0; i < length; i++)
                         {
-                            Object element = MakePlaceholder(ft.GetElementType(), field.Name, owner, used);
+                            Object element = texts != null && ft.GetElementType() == typeof(TextAsset)
+                                ? new TextAsset(texts[i]) { name = field.Name }
+                                : MakePlaceholder(ft.GetElementType(), field.Name, owner, used);
                             array.SetValue(element, i);
                             used.Add(element);
                             UI.Text label = texts != null ? (element as Component)?.GetComponentInChildren<UI.Text>(true) : null;
@@ -245,10 +247,15 @@ namespace UnityEngine
                     row.transform.SetParent(parent, false);
                     parent = row.transform;
                 }
-                GameObject go = new GameObject(name);
+                string key = owner != null ? owner.GetType().Name + "." + name : null;
+                GameObject go = new GameObject(key != null && EngineHost.SceneNames.TryGetValue(key, out string sceneName) ? sceneName : name);
                 if (parent != null)
                 {
                     go.transform.SetParent(parent, false);
+                }
+                if (key != null && EngineHost.ScenePositions.TryGetValue(key, out Vector3 position))
+                {
+                    go.transform.localPosition = position;
                 }
                 if (type == typeof(GameObject))
                 {
@@ -270,6 +277,10 @@ namespace UnityEngine
                     GameObject label = new GameObject("Text");
                     label.transform.SetParent(go.transform, false);
                     label.AddComponent<UI.Text>();
+                    if (key != null && EngineHost.SceneListeners.TryGetValue(key, out string method))
+                    {
+                        ((UI.Button)component).onClick.AddListener(() => owner.SendEngineMessage(method));
+                    }
                 }
                 if (owner != null && EngineHost.Prefabs.TryGetValue(owner.GetType().Name + "." + name, out Type[] extra))
                 {

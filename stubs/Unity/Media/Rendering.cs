@@ -24,6 +24,11 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
+        // A scene's material with its colors (a blank placeholder)
+        private Material()
+        {
+        }
+
         public Material(Shader shader)
         {
             this.shader = shader;

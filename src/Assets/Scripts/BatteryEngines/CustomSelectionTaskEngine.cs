@@ -1,4 +1,4 @@
-// The program's own: the custom selection task engine, a stimulus answered by one of up to four labelled buttons.
+// The custom selection task engine, a stimulus answered by one of up to four labelled buttons.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The program's own: the dial task engine, a parameter stepped up and down until the listener settles on a value.
+// The dial task engine, a parameter stepped up and down until the listener settles on a value.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

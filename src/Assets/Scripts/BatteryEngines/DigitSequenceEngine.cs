@@ -1,4 +1,4 @@
-// The program's own: the digit sequence task engine, a spoken sequence of digits typed back on a keypad.
+// The digit sequence task engine, a spoken sequence of digits typed back on a keypad.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

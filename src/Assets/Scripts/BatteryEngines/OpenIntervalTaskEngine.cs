@@ -1,4 +1,4 @@
-// The program's own: the open interval task engine, a press of the button whenever the sound is heard.
+// The open interval task engine, a press of the button whenever the sound is heard.
 using System.Collections;
 using System.Linq;
 using RALNOFEN.Audio;

@@ -1,4 +1,4 @@
-// The program's own: the QCCQ task engine, two choice intervals framed by a standard cue before and after.
+// The QCCQ task engine, two choice intervals framed by a standard cue before and after.
 using System.Collections;
 using System.Linq;
 using RALNOFEN.Audio;

@@ -1,4 +1,4 @@
-// The program's own: the RE-ABX (swipe) task engine, blocks of intervals judged as target or standard.
+// The RE-ABX (swipe) task engine, blocks of intervals judged as target or standard.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

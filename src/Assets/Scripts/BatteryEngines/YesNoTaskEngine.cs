@@ -1,4 +1,4 @@
-// The program's own: the yes/no task engine, with catch trials and response timeouts.
+// The yes/no task engine, with catch trials and response timeouts.
 using System.Collections;
 using System.Linq;
 using RALNOFEN.Audio;

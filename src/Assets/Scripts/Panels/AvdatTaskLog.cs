@@ -1,4 +1,4 @@
-// The program's own: the event log of an Avdat stage (start, each trial with its key presses, end).
+// The event log of an Avdat stage (start, each trial with its key presses, end).
 using LightJson;
 
 using RALNOFEN.IO.Logging;

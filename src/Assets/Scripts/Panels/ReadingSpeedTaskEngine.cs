@@ -1,4 +1,4 @@
-// The program's own: the reading speed task engine, a story shown a sentence at a time and timed per sentence.
+// The reading speed task engine, a story shown a sentence at a time and timed per sentence.
 using System.Collections;
 using System.Linq;
 using RALNOFEN.Parameters;

@@ -1,4 +1,4 @@
-// The program's own: the spectrogram half of StimulusCollectionRenderer (the other half is StimulusCollectionRenderer.cs).
+// The spectrogram half of StimulusCollectionRenderer (the other half is StimulusCollectionRenderer.cs).
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// The program's own: the battery stage that runs the Corsi blocks task (NeoCorsiBlocksEngine), and its algorithms.
+// The battery stage that runs the Corsi blocks task (NeoCorsiBlocksEngine), and its algorithms.
 using System.Collections.Generic;
 using Cognitive.CorsiBlocks;
 using RALNOFEN.Parameters;

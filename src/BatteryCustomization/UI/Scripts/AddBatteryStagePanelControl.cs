@@ -1,4 +1,4 @@
-// The program's own: the battery editor's panels for adding a stage of a chosen kind and for editing a stage's values.
+// The battery editor's panels for adding a stage of a chosen kind and for editing a stage's values.
 using System;
 using System.Collections.Generic;
 using System.Linq;

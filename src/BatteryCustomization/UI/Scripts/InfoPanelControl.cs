@@ -1,4 +1,4 @@
-// The program's own: the battery editor's preview of the selected stage.
+// The battery editor's preview of the selected stage.
 using Stimuli;
 using RALNOFEN.Parameters;
 using UnityEngine;

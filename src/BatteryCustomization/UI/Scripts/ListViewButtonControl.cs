@@ -1,4 +1,4 @@
-// The program's own: a stage button in the battery editor's list, shown selected or not.
+// A stage button in the battery editor's list, shown selected or not.
 using UnityEngine;
 using UnityEngine.UI;
 

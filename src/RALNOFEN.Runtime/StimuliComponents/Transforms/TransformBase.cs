@@ -1,4 +1,4 @@
-// The program's own: the base of the stimulus transforms (a property group that changes a stream).
+// The base of the stimulus transforms (a property group that changes a stream).
 using System.Collections.Generic;
 using RALNOFEN.Audio;
 using RALNOFEN.Parameters;

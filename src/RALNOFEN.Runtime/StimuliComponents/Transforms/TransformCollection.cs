@@ -1,4 +1,4 @@
-// The program's own: the ordered list of transforms applied to a stimulus or to a whole stimulus collection.
+// The ordered list of transforms applied to a stimulus or to a whole stimulus collection.
 using System.Collections.Generic;
 using System.Linq;
 using RALNOFEN.Audio;

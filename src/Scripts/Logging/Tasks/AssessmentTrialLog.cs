@@ -1,4 +1,4 @@
-// The program's own: the trial log of an auditory assessment (CRM grid and pipes, dichotic sentences, interval tasks).
+// The trial log of an auditory assessment (CRM grid and pipes, dichotic sentences, interval tasks).
 using System.Collections.Generic;
 using System.Linq;
 

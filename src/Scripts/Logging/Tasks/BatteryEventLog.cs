@@ -1,4 +1,4 @@
-// The program's own: the log of a battery's finished stages (assessment outcomes, cognitive task summaries, inputs, errors).
+// The log of a battery's finished stages (assessment outcomes, cognitive task summaries, inputs, errors).
 using LightJson;
 
 using RALNOFEN.IO.Logging;

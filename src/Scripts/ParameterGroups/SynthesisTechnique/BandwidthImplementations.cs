@@ -1,4 +1,4 @@
-// The program's own: fixed, roving and controlled bandwidths around a center frequency (linear in Hz, exponential in octaves), and a spectral constraint range.
+// Fixed, roving and controlled bandwidths around a center frequency (linear in Hz, exponential in octaves), and a spectral constraint range.
 using RALNOFEN.Parameters;
 using static System.Math;
 

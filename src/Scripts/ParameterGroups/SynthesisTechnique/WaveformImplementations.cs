@@ -1,4 +1,4 @@
-// The program's own: the sine, square and triangle waveforms that render carrier tones as endless streams.
+// The sine, square and triangle waveforms that render carrier tones as endless streams.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The program's own: the synthesized stimuli (waveform composition, pulsed pure tone, white noise, Nyquist-packed tones) and their renderers.
+// The synthesized stimuli (waveform composition, pulsed pure tone, white noise, Nyquist-packed tones) and their renderers.
 using System;
 using System.Collections.Generic;
 using System.Linq;

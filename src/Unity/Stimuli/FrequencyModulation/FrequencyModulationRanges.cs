@@ -1,4 +1,4 @@
-// The program's own: fixed and controlled frequency modulation ranges (the standard interval has its own value).
+// Fixed and controlled frequency modulation ranges (the standard interval has its own value).
 using RALNOFEN.Parameters;
 
 namespace Stimuli.FM

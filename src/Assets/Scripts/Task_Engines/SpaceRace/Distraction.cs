@@ -1,4 +1,4 @@
-// The program's own: a distraction shown on a pipe in space race, which knows the tool that repairs it.
+// A distraction shown on a pipe in space race, which knows the tool that repairs it.
 using UnityEngine;
 
 public class Distraction : MonoBehaviour

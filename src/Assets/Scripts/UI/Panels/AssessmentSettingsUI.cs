@@ -1,4 +1,4 @@
-// The program's own: the assessment editor, which edits a shared or local assessment's property groups, saves it and tests it.
+// The assessment editor, which edits a shared or local assessment's property groups, saves it and tests it.
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.UI;
 using RALNOFEN.Parameters.View;

@@ -1,4 +1,4 @@
-// The program's own: the manage window, where users are added, chosen and removed, and their logs cleared.
+// The manage window, where users are added, chosen and removed, and their logs cleared.
 using System.IO;
 using System.Linq;
 using RALNOFEN.UI.Dialogs;

@@ -1,4 +1,4 @@
-// The program's own: the settings window, the first one shown; it leads to the title window and holds the calibration and module frames.
+// The settings window, the first one shown; it leads to the title window and holds the calibration and module frames.
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Users;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The program's own: the survey stage panel, one Likert scale question answered from 1 to 5.
+// The survey stage panel, one Likert scale question answered from 1 to 5.
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Dialogs;

@@ -1,4 +1,4 @@
-// The program's own: the title window, which runs a saved battery or the user's study session and leads to the editors
+// The title window, which runs a saved battery or the user's study session and leads to the editors
 // and the maintenance windows.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The program's own: the window that lists the current user's saved battery reports and shows the chosen one.
+// The window that lists the current user's saved battery reports and shows the chosen one.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The program's own: fetches the files that battery stages name by URL, keeping a copy in the data folder.
+// Fetches the files that battery stages name by URL, keeping a copy in the data folder.
 using System;
 using System.Collections;
 using System.IO;

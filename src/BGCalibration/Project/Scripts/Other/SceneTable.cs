@@ -64,7 +64,71 @@ public static class SceneTable
         }
         EngineHost.Prefabs["PipesTaskEngine.colorLabel"] = new[] { typeof(UnityEngine.UI.Text) };
         EngineHost.Scenes["SpaceRaceScene"] = new[] { typeof(SpaceRaceEngine) };
+        foreach (string pipe in new[] { "ukPipe", "lrPipe", "tbPipe", "ltPipe", "lbPipe", "rtPipe", "rbPipe" })
+        {
+            EngineHost.Prefabs["SpaceRaceEngine." + pipe] = new[] { typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button) };
+            EngineHost.Prefabs["SpaceRaceEngine." + pipe + "/Text"] = new[] { typeof(UnityEngine.UI.Text) };
+        }
+        EngineHost.Prefabs["SpaceRaceEngine.colorLabel"] = new[] { typeof(UnityEngine.UI.Text) };
+        foreach (string effect in new[] { "streakEffectCharlie", "streakEffectTiger", "streakEffectBaron", "correctCharlieAnswerParticleEffect",
+            "incorrectCharlieAnswerParticleEffect", "boostWireCorrectPromptStage1ParticleEffect", "boostWireCorrectPromptStage2ParticleEffect", "boostMeterParticleEffect" })
+        {
+            EngineHost.Prefabs["SpaceRaceEngine." + effect] = new[] { typeof(ParticleSystem) };
+        }
+        EngineHost.Prefabs["SpaceRaceEngine.boostMeterForceFieldParticleEffect"] = new[] { typeof(ParticleSystemForceField) };
+        // The track: the racers (found by their names) start at the bottom, the finish line is at the top
+        EngineHost.SceneNames["SpaceRaceEngine.charlieRacer"] = "Charlie";
+        EngineHost.SceneNames["SpaceRaceEngine.tigerRacer"] = "Tiger";
+        EngineHost.SceneNames["SpaceRaceEngine.baronRacer"] = "Baron";
+        EngineHost.ScenePositions["SpaceRaceEngine.charlieRacer"] = new Vector3(-100f, -300f, 0f);
+        EngineHost.ScenePositions["SpaceRaceEngine.tigerRacer"] = new Vector3(0f, -300f, 0f);
+        EngineHost.ScenePositions["SpaceRaceEngine.baronRacer"] = new Vector3(100f, -300f, 0f);
+        EngineHost.ScenePositions["SpaceRaceEngine.finishLine"] = new Vector3(0f, 300f, 0f);
+        // The board level files (short, medium, long path; colocated then separated): JSON arrays of the 32 cells, value-major
+        // (cell = value * 4 + color): which cells are on the path, the pipe each path cell needs, the pipe each cell shows (each
+        // pipe of the path turned)
+        EngineHost.SceneTexts["SpaceRaceEngine.boardLevelsCellCorrect"] = new[]
+        {
+            "[false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false]",
+            "[true,false,false,false,true,false,false,false,true,true,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false]",
+            "[false,true,true,true,false,true,false,false,false,true,true,true,false,false,false,true,true,true,true,true,true,false,false,false,true,false,false,false,true,false,false,false]",
+            "[false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false]",
+            "[false,false,false,true,false,false,false,true,false,true,true,true,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false,false,true,false,false]",
+            "[true,true,true,false,false,false,true,false,true,true,true,false,true,false,false,false,true,true,true,true,false,false,false,true,false,false,false,true,false,false,false,true]",
+        };
+        EngineHost.SceneTexts["SpaceRaceEngine.boardLevelsCorrect"] = new[]
+        {
+            "[3,4,5,0,2,4,4,1,4,4,0,4,3,4,1,0,2,4,3,1,4,4,2,4,3,4,5,0,2,4,4,1]",
+            "[4,4,5,0,4,0,4,1,3,5,1,4,3,3,4,0,2,2,4,1,4,5,4,4,3,4,4,0,2,0,4,1]",
+            "[3,2,5,0,2,4,4,1,4,3,5,1,3,3,1,4,2,5,5,0,4,5,2,4,4,4,5,0,4,0,4,1]",
+            "[3,5,4,0,2,4,4,1,4,3,4,4,3,2,4,0,2,0,4,1,4,1,4,4,3,5,4,0,2,4,4,1]",
+            "[3,5,4,4,2,4,3,4,4,2,5,0,3,4,0,0,2,4,1,1,4,4,5,4,3,4,4,0,2,4,3,1]",
+            "[3,5,1,0,2,4,4,1,2,5,0,4,4,2,0,0,3,5,5,1,4,1,5,4,3,5,4,4,2,4,3,4]",
+        };
+        EngineHost.SceneTexts["SpaceRaceEngine.boardLevelsCurrent"] = new[]
+        {
+            "[3,5,5,0,2,5,4,1,4,5,0,4,3,5,1,0,2,5,3,1,4,5,2,4,3,5,5,0,2,5,4,1]",
+            "[5,4,5,0,5,0,4,1,2,4,3,4,3,3,5,0,2,2,5,1,4,5,5,4,3,4,5,0,2,0,5,1]",
+            "[3,0,4,1,2,5,4,1,4,0,4,0,3,3,1,5,0,4,4,2,5,5,2,4,5,4,5,0,5,0,4,1]",
+            "[3,5,5,0,2,4,5,1,4,3,5,4,3,2,5,0,2,0,5,1,4,1,5,4,3,5,5,0,2,4,5,1]",
+            "[3,5,4,5,2,4,3,5,4,0,4,1,3,5,0,0,2,5,1,1,4,5,5,4,3,5,4,0,2,5,3,1]",
+            "[2,4,3,0,2,4,5,1,3,4,3,4,5,2,0,0,1,4,4,3,4,1,5,5,3,5,4,5,2,4,3,5]",
+        };
+        // The distraction panel: two tools to drag onto the pipe of the distraction, their four timer pictures
+        EngineHost.SceneArrays["DistractionTaskEngine.toolsArray"] = 2;
+        EngineHost.Prefabs["DistractionTaskEngine.toolsArray"] = new[] { typeof(CanvasGroup) };
+        EngineHost.SceneArrays["DistractionTaskEngine.toolImageArray"] = 4;
+        EngineHost.Prefabs["DistractionTaskEngine.currentPipePosition"] = new[] { typeof(RepairPipe) };
+        EngineHost.Prefabs["DistractionTaskEngine.distractionWrench"] = new[] { typeof(Distraction) };
+        EngineHost.Prefabs["DistractionTaskEngine.distractionSpray"] = new[] { typeof(Distraction) };
         EngineHost.Scenes["SpaceRaceTutorialScene"] = new[] { typeof(SpaceRaceEngineTutorial) };
+        EngineHost.Prefabs["SpaceRaceEngineTutorial.correctAnswerButton1"] = new[] { typeof(UnityEngine.UI.Image) };
+        EngineHost.Prefabs["SpaceRaceEngineTutorial.correctAnswerButton2"] = new[] { typeof(UnityEngine.UI.Image) };
+        EngineHost.Prefabs["SpaceRaceEngineTutorial.streakEffectCharlieTutorial"] = new[] { typeof(ParticleSystem) };
+        EngineHost.SceneListeners["SpaceRaceEngineTutorial.listenButton"] = "ListenPressed";
+        EngineHost.SceneListeners["SpaceRaceEngineTutorial.correctAnswerButton1"] = "CorrectTutorialAnswer1Pressed";
+        EngineHost.SceneListeners["SpaceRaceEngineTutorial.correctAnswerButton2"] = "CorrectTutorialAnswer2Pressed";
+        EngineHost.SceneListeners["SpaceRaceEngineTutorial.incorrectAnswerButton"] = "IncorrectTutorialAnswerPressed";
         EngineHost.Scenes["SwipeTaskScene"] = new[] { typeof(SwipeTaskEngine) };
         EngineHost.Scenes["DichoticSentencesTaskScene"] = new[] { typeof(DichoticSentencesTaskEngine) };
         EngineHost.SceneArrays["DichoticSentencesTaskEngine.taskButtons"] = 6;

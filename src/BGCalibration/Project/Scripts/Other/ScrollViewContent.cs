@@ -1,4 +1,4 @@
-// The program's scenes: a list's content object as it sits in a scene's scroll view (ScrollRect, then Viewport, then content).
+// A list's content object as it sits in a scene's scroll view (ScrollRect, then Viewport, then content).
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,4 @@
-// The program's own: the base of the frames shown inside the settings window (calibration, pod calibration, modules).
+// The base of the frames shown inside the settings window (calibration, pod calibration, modules).
 using UnityEngine;
 
 public abstract class SubFrame : MonoBehaviour, ISubFrame

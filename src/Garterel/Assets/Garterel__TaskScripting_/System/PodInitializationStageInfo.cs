@@ -1,4 +1,4 @@
-// The program's own: the battery stage that connects the pod before the stages that use it (PodInitializationPanelUI).
+// The battery stage that connects the pod before the stages that use it (PodInitializationPanelUI).
 using RALNOFEN.Parameters;
 
 namespace Stimuli.Pod

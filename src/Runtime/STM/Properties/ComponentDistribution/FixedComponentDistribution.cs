@@ -1,4 +1,4 @@
-// The program's own: how the ChiSTM stimulus spreads its components above the lowest frequency.
+// How the ChiSTM stimulus spreads its components above the lowest frequency.
 using System.Collections.Generic;
 using RALNOFEN.Audio.Synthesis;
 using RALNOFEN.Parameters;

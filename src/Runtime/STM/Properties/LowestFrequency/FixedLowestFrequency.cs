@@ -1,4 +1,4 @@
-// The program's own: a fixed lowest component frequency of the ChiSTM stimulus.
+// A fixed lowest component frequency of the ChiSTM stimulus.
 using RALNOFEN.Parameters;
 
 namespace Stimuli.STM

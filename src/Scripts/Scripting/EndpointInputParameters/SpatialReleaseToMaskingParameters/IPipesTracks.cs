@@ -1,4 +1,4 @@
-// The program's own: the target and masking tracks of the CRM pipes task (talker and callsign only, no grid choice).
+// The target and masking tracks of the CRM pipes task (talker and callsign only, no grid choice).
 using RALNOFEN.Parameters;
 
 namespace Stimuli.SpatialRelease

@@ -1,4 +1,4 @@
-// The program's own: a talker drawn at random from the checked CRM talkers, in one language.
+// A talker drawn at random from the checked CRM talkers, in one language.
 using System.Collections.Generic;
 using System.Threading;
 using RALNOFEN.Parameters;

@@ -1,4 +1,4 @@
-// The program's own: the target tones' temporal coherence (fixed, roving) and protective decoherence of the multi-burst stimulus.
+// The target tones' temporal coherence (fixed, roving) and protective decoherence of the multi-burst stimulus.
 using System.Collections.Generic;
 using RALNOFEN.Parameters;
 

@@ -1,4 +1,4 @@
-// The program's own: the discrete, logarithmically spaced tones that the multi-burst chords draw from.
+// The discrete, logarithmically spaced tones that the multi-burst chords draw from.
 using System;
 using RALNOFEN.Audio;
 using RALNOFEN.Mathematics;

@@ -1,4 +1,4 @@
-// The program's own: the carrier distributions (tones for FM) and carrier compositions (tones, harmonic complexes or noise, with a waveform, for clicks).
+// The carrier distributions (tones for FM) and carrier compositions (tones, harmonic complexes or noise, with a waveform, for clicks).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The program's own: fixed and roving intertrial intervals and inter-stimulus durations (shown in ms, given in seconds).
+// Fixed and roving intertrial intervals and inter-stimulus durations (shown in ms, given in seconds).
 using RALNOFEN.Parameters;
 
 namespace Stimuli

@@ -1,4 +1,4 @@
-// The program's own: the amplitude modulation forms (sine, negative cosine, sine-modulated signed envelope).
+// The amplitude modulation forms (sine, negative cosine, sine-modulated signed envelope).
 using System;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Envelopes;

@@ -1,4 +1,4 @@
-// The program's own: the catch trial and timeout schemes of the yes/no task.
+// The catch trial and timeout schemes of the yes/no task.
 using RALNOFEN.Parameters;
 
 namespace Stimuli.YesNo

@@ -1,4 +1,4 @@
-// The program's own: delays of a stimulus by a whole number of samples or by a time.
+// Delays of a stimulus by a whole number of samples or by a time.
 using RALNOFEN.Audio;
 using RALNOFEN.Parameters;
 

@@ -1,4 +1,4 @@
-// The program's own: the fixed, roving and controlled critical frequency of the filter transforms.
+// The fixed, roving and controlled critical frequency of the filter transforms.
 using RALNOFEN.Parameters;
 
 namespace Stimuli.Transforms.Filters

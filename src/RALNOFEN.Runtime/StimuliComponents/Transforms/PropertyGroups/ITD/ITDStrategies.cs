@@ -1,4 +1,4 @@
-// The program's own: the ways of giving a stimulus an interaural time difference (sample shift, time delay, phase re-encoding).
+// The ways of giving a stimulus an interaural time difference (sample shift, time delay, phase re-encoding).
 using System;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;

@@ -1,4 +1,4 @@
-// The program's own: the stage precursors, which decide before a stage whether it runs.
+// The stage precursors, which decide before a stage whether it runs.
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 

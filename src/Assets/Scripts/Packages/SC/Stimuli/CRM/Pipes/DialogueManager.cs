@@ -1,4 +1,4 @@
-// The program's own: shows the lines of a space race dialogue one at a time and tells the engines when it has ended.
+// Shows the lines of a space race dialogue one at a time and tells the engines when it has ended.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,9 +22,23 @@ public class DialogueManager : MonoBehaviour
 
     private readonly Queue<string> lines = new Queue<string>();
 
+    // The tutorial whose dialogue this is, if any: once its dialogue is read the player practises on its board, and the
+    // stage ends when both practice answers are right
+    private SpaceRaceEngineTutorial tutorial;
+
     private void Awake()
     {
         continueButton.onClick.AddListener(DisplayNextLine);
+        tutorial = GetComponentInParent<SpaceRaceEngineTutorial>();
+    }
+
+    private void Update()
+    {
+        if (tutorial != null && dialogueEnded && tutorial.correctTutorialAnswers)
+        {
+            dialogueEnded = false;
+            BatteryManager.AdvanceBatteryStage();
+        }
     }
 
     public void StartDialogue(IEnumerable<string> dialogueLines)
@@ -57,5 +71,9 @@ public class DialogueManager : MonoBehaviour
         lines.Clear();
         dialoguePanel.SetActive(false);
         dialogueEnded = !dialogueEndedQuitting;
+        if (dialogueEnded && tutorial != null)
+        {
+            tutorial.HighlightBoard();
+        }
     }
 }

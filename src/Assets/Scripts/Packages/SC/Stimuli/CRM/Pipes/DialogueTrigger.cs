@@ -1,4 +1,4 @@
-// The program's own: starts the part of a space race tutorial's dialogue that belongs to one moment of the race.
+// Starts the part of a space race tutorial's dialogue that belongs to one moment of the race.
 using System.Linq;
 using UnityEngine;
 
@@ -11,9 +11,10 @@ public class DialogueTrigger : MonoBehaviour
     [SerializeField]
     private string dialogueTitle = "";
 
+    // A race without a tutorial stage has nothing to say: its dialogue ends at once
     public void TriggerDialogue(Stimuli.SpaceRaceTutorialStageInfo stageInfo)
     {
-        dialogueManager.StartDialogue(stageInfo.DialogueTexts
+        dialogueManager.StartDialogue((stageInfo?.DialogueTexts ?? Enumerable.Empty<RALNOFEN.Parameters.CommonPropertyGroup>())
             .OfType<Stimuli.SpaceRaceDialogueStageElement>()
             .Where(element => string.IsNullOrEmpty(dialogueTitle) || element.DialogueTitle == dialogueTitle)
             .Select(element => element.DialogueText));

@@ -758,7 +758,7 @@ public class SpaceRaceEngine : ModePanel
 
         if (crmPipesTask != null)
         {
-            stim = assessment.StimulusCollection.ConstructSound();
+            stim = assessment.StimulusCollection.ConstructSound(1);
             spatialReleaseStim = stim.GetSRPipesRenderer();
 
             assessment.InitializeScripts(scriptContext);

@@ -1,4 +1,4 @@
-// The program's own: the custom selection task's configuration, up to four labelled answers collected after each sound.
+// The custom selection task's configuration, up to four labelled answers collected after each sound.
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Parameters.Algorithms.FixedCollection;

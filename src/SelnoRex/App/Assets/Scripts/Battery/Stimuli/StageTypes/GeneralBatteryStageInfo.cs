@@ -1,4 +1,4 @@
-// The program's own: the common base of the plain battery stages (stage label and stage precursor).
+// The common base of the plain battery stages (stage label and stage precursor).
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 

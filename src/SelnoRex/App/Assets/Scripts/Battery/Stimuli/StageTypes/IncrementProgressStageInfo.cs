@@ -1,4 +1,4 @@
-// The program's own: the battery stage that adds to the progress variable of the progress configuration.
+// The battery stage that adds to the progress variable of the progress configuration.
 using RALNOFEN.Parameters;
 
 namespace Stimuli

@@ -1,4 +1,4 @@
-// The program's own: the battery stage that asks the user for the values of battery variables (InputPanelUI).
+// The battery stage that asks the user for the values of battery variables (InputPanelUI).
 using System;
 using System.Collections.Generic;
 using RALNOFEN.Parameters;

@@ -1,4 +1,4 @@
-// The program's own: the battery stage that shows a page of text (InstructionsPanelUI).
+// The battery stage that shows a page of text (InstructionsPanelUI).
 using RALNOFEN.Parameters;
 
 namespace Stimuli
