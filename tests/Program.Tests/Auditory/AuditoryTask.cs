@@ -1,17 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using RALNOFEN.Parameters;
 using Stimuli;
-using Stimuli.DichoticSentences;
-using Stimuli.DigitSequence;
 using Stimuli.SpatialRelease;
 using Stimuli.Synthesized;
 using Stimuli.Transforms;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
@@ -34,34 +32,8 @@ namespace Program.Tests.Auditory
         {
             BatteryManager.RunTestAssessment(assessment, run.Menu);
             T engine = null;
-            Assert.True(run.Until(() => (engine = run.Find<T>()) != null && Get(engine, begunField) != null, 3000), "the task did not begin");
+            Assert.True(run.Until(() => (engine = run.Find<T>()) != null && Field<object>(engine, begunField) != null, 3000), "the task did not begin");
             return engine;
-        }
-
-        // The battery has run its last stage
-        public static bool BatteryEnded() =>
-            typeof(BatteryManager).GetField("batteryStageRunner", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null;
-
-        public static object Get(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null)
-                {
-                    return f.GetValue(target);
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        public static T Get<T>(object target, string field) => (T)Get(target, field);
-
-        // A listener presses a button they can see and use
-        public static void Press(UnityEngine.UI.Button button)
-        {
-            Assert.True(button.gameObject.activeInHierarchy && button.interactable, button.name + " can't be pressed");
-            button.onClick.Invoke();
         }
 
         // Waits for the button to be offered, presses it once, and waits until the task has taken the answer
@@ -72,10 +44,8 @@ namespace Program.Tests.Auditory
             Assert.True(run.Until(() => !CanPress(button), 3000), button.name + " was not taken");
         }
 
-        public static bool CanPress(UnityEngine.UI.Button button) => button.gameObject.activeInHierarchy && button.interactable;
-
         // The task's sound is playing
-        public static bool Playing(object engine) => Get<RALNOFEN.Audio.RALNOFENClipPlayer>(engine, "clipPlayer").IsPlaying;
+        public static bool Playing(object engine) => Field<RALNOFEN.Audio.RALNOFENClipPlayer>(engine, "clipPlayer").IsPlaying;
 
         // A module's sound file as its library reads it: 16-bit PCM mono at 44100 Hz, a short tone
         public static byte[] Wav(double seconds = 0.03, double frequency = 500)
@@ -104,10 +74,9 @@ namespace Program.Tests.Auditory
             return bytes.ToArray();
         }
 
-        // A module's folder in this run's data folder. Its library keeps the folder it first read: a fresh start reads it anew.
-        public static string ModuleFolder(Type library, string cacheField, string module)
+        // A module's folder in this run's data folder
+        public static string ModuleFolder(string module)
         {
-            library.GetField(cacheField, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             string folder = RALNOFEN.IO.DataManagement.PathForDataSubDirectory("Modules", module);
             Directory.CreateDirectory(folder);
             return folder;
@@ -116,7 +85,7 @@ namespace Program.Tests.Auditory
         // The digits and dichotic sentences modules as their downloads leave them: a tone per digit, per sentence
         public static void WriteDigitsModule()
         {
-            string folder = ModuleFolder(typeof(DigitSequenceLibrary), "digitsModuleDirectory", "Digits");
+            string folder = ModuleFolder("Digits");
             for (int digit = 0; digit <= 9; digit++)
             {
                 File.WriteAllBytes(Path.Combine(folder, $"Digit_{digit:D2}.wav"), Wav(0.05, 300 + 50 * digit));
@@ -125,7 +94,7 @@ namespace Program.Tests.Auditory
 
         public static void WriteDsiModule()
         {
-            string folder = ModuleFolder(typeof(DichoticSentencesLibrary), "dsiModuleDirectory", "DSI");
+            string folder = ModuleFolder("DSI");
             for (int sentence = 1; sentence <= 6; sentence++)
             {
                 File.WriteAllBytes(Path.Combine(folder, $"DSI_{sentence}.wav"), Wav(0.1, 200 + 40 * sentence));
@@ -136,7 +105,7 @@ namespace Program.Tests.Auditory
         // every sentence of talker 0 with the callsign Charlie, and one sentence of each other talker
         public static void WriteCrmModule()
         {
-            string corpus = ModuleFolder(typeof(SpatialReleaseLibrary), "crmModuleDirectory", "CRMCorpus");
+            string corpus = ModuleFolder("CRMCorpus");
             byte[] sentence = Wav();
             for (var talker = Talker._0; talker < Talker.MAX; talker++)
             for (var color = SelectionColor.Blue; color < SelectionColor.MAX; color++)

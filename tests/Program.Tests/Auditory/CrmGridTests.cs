@@ -6,6 +6,7 @@ using Stimuli.SpatialRelease;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.Auditory.AuditoryTask;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
@@ -15,14 +16,14 @@ namespace Program.Tests.Auditory
 
         private static Button GridButton(SpatialReleaseEngine engine, SelectionColor color, SelectionNumber number)
         {
-            object row = Get(engine, Rows[(int)color]);
-            return Get<Button[]>(row, "buttons")[(int)number];
+            object row = Field<object>(engine, Rows[(int)color]);
+            return Field<Button[]>(row, "buttons")[(int)number];
         }
 
         // The listener presses the color and number the target talker said, or the next number when wrong
         private static void AnswerTrial(ProgramRun run, SpatialReleaseEngine engine, bool correct)
         {
-            var renderer = Get<SpatialReleaseRenderer>(engine, "spatialReleaseStim");
+            var renderer = Field<SpatialReleaseRenderer>(engine, "spatialReleaseStim");
             Assert.True(run.Until(() => CanPress(GridButton(engine, SelectionColor.Blue, SelectionNumber._1)), 3000), "the grid was not offered");
             SpatialReleaseTrackInfo target = renderer.GetTargetTrackInfo();
             SelectionNumber number = correct ? target.number : (SelectionNumber)(((int)target.number + 1) % 8);
@@ -38,8 +39,8 @@ namespace Program.Tests.Auditory
             var engine = Run<SpatialReleaseEngine>(run, Assessment(task, CrmSentence()));
 
             // The run waits for the go button
-            Assert.True(run.Until(() => Get(engine, "taskState").ToString() == "AwaitingStartSignal", 300));
-            Answer(run, Get<Button>(engine, "goButton"));
+            Assert.True(run.Until(() => Field<object>(engine, "taskState").ToString() == "AwaitingStartSignal", 300));
+            Answer(run, Field<Button>(engine, "goButton"));
             AnswerTrial(run, engine, true);
             AnswerTrial(run, engine, false);
             Assert.True(run.Until(BatteryEnded, 3000), "the battery did not end");

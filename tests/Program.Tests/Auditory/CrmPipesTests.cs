@@ -6,12 +6,13 @@ using Stimuli.SpatialRelease;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.Auditory.AuditoryTask;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
     public class CrmPipesTests
     {
-        private static bool InState(PipesTaskEngine engine, params string[] states) => states.Contains(Get(engine, "listenState").ToString());
+        private static bool InState(PipesTaskEngine engine, params string[] states) => states.Contains(Field<object>(engine, "listenState").ToString());
 
         [Fact]
         public void CrmPipesRunLogsEachPipeAnsweredAndEndsAfterTheGrid()
@@ -26,17 +27,17 @@ namespace Program.Tests.Auditory
                 MaskingTrackB = new DisabledMaskingTrack(),
             };
             var engine = Run<PipesTaskEngine>(run, Assessment(task, pipes));
-            var pipeButtons = Get<Button[]>(engine, "pipeButtons");
+            var pipeButtons = Field<Button[]>(engine, "pipeButtons");
 
             // Listen, then press the pipe the talker named (the right one, then a wrong one, then right ones), until solving is offered
-            var solve = Get<Button>(engine, "solveButton");
+            var solve = Field<Button>(engine, "solveButton");
             for (int trial = 0; trial < 2 || !CanPress(solve); trial++)
             {
                 bool correct = trial != 1;
                 Assert.True(run.Until(() => InState(engine, "ReadyToPlay"), 3000), "not ready to listen");
-                Press(Get<Button>(engine, "listenButton"));
+                Press(Field<Button>(engine, "listenButton"));
                 Assert.True(run.Until(() => InState(engine, "FinishedPlaying"), 3000), "nothing played");
-                int target = Get<int>(engine, "correctButton");
+                int target = Field<int>(engine, "correctButton");
                 int pressed = correct ? target : Enumerable.Range(0, pipeButtons.Length).First(i => i != target && pipeButtons[i] != null);
                 Press(pipeButtons[pressed]);
                 Assert.True(run.Until(() => InState(engine, "ReadyToPlay"), 3000), "not ready to listen");

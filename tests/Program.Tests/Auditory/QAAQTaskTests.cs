@@ -5,6 +5,7 @@ using Stimuli;
 using Stimuli.Synthesized;
 using Xunit;
 using static Program.Tests.Auditory.AuditoryTask;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
@@ -22,10 +23,10 @@ namespace Program.Tests.Auditory
         // Answers each trial when the response is open: the target interval, or the other one
         private static void Answer(ProgramRun run, QAAQTaskEngine engine, bool correct)
         {
-            var first = Get<PsuedoButton>(engine, "alt1Button");
-            Assert.True(run.Until(() => Get<bool>(first, "interactable"), 3000), "no response asked");
-            bool targetIsFirst = Get(engine, "targetTrial").ToString() == "Alt1";
-            Click(targetIsFirst == correct ? first : Get<PsuedoButton>(engine, "alt2Button"));
+            var first = Field<PsuedoButton>(engine, "alt1Button");
+            Assert.True(run.Until(() => Field<bool>(first, "interactable"), 3000), "no response asked");
+            bool targetIsFirst = Field<object>(engine, "targetTrial").ToString() == "Alt1";
+            Click(targetIsFirst == correct ? first : Field<PsuedoButton>(engine, "alt2Button"));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using Stimuli;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.Auditory.AuditoryTask;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
@@ -25,11 +26,11 @@ namespace Program.Tests.Auditory
             run.Menu.SetWindowState(MenuManager.WindowState.QCCQTask, ShowPanelMode.PUSH,
                 initializationCallback: scene => scene.GetMonoBehaviour<QCCQTaskEngine>().BeginTask(assessment, new GlobalRuntimeContext()));
             QCCQTaskEngine engine = null;
-            Assert.True(run.Until(() => (engine = run.Find<QCCQTaskEngine>()) != null && Get(engine, "assessment") != null, 3000));
+            Assert.True(run.Until(() => (engine = run.Find<QCCQTaskEngine>()) != null && Field<object>(engine, "assessment") != null, 3000));
 
             for (int i = 0; i < 3; i++)
             {
-                Answer(run, Get<Button>(engine, "choice1Button"));
+                Answer(run, Field<Button>(engine, "choice1Button"));
             }
             Assert.True(run.Until(BatteryEnded, 3000), "the battery did not end");
 

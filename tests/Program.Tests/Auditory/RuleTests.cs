@@ -11,6 +11,7 @@ using Stimuli.Synthesized;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.Auditory.AuditoryTask;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
@@ -63,15 +64,15 @@ namespace Program.Tests.Auditory
             task.CorrectTrialThreshold = 3;
             var engine = Run<SwipeTaskEngine>(run, assessment);
 
-            var reabx = Get<IREABXTask>(engine, "reabxTask");
+            var reabx = Field<IREABXTask>(engine, "reabxTask");
             string toward = "swipe" + reabx.SwipeTargetDirection + "Button";
             string away = toward == "swipeLeftButton" ? "swipeRightButton" : "swipeLeftButton";
             for (int i = 0; i < 3; i++)
             {
-                Assert.True(run.Until(() => CanPress(Get<Button>(engine, "swipeUpButton")) && Playing(engine), 3000));
-                var streams = Get<RALNOFEN.Audio.IBGCStream[]>(engine, "streams");
-                bool target = streams[Get<int>(engine, "currentInterval")].ChannelSamples == streams[0].ChannelSamples;
-                Answer(run, Get<Button>(engine, target == (i < wrongFrom) ? toward : away));
+                Assert.True(run.Until(() => CanPress(Field<Button>(engine, "swipeUpButton")) && Playing(engine), 3000));
+                var streams = Field<RALNOFEN.Audio.IBGCStream[]>(engine, "streams");
+                bool target = streams[Field<int>(engine, "currentInterval")].ChannelSamples == streams[0].ChannelSamples;
+                Answer(run, Field<Button>(engine, target == (i < wrongFrom) ? toward : away));
             }
             Assert.True(run.Until(BatteryEnded, 3000));
 
@@ -89,8 +90,8 @@ namespace Program.Tests.Auditory
             task.StepRange = 3;
             var engine = Run<DialTaskEngine>(run, assessment);
 
-            var up = Get<Button>(engine, "increaseButton");
-            var submit = Get<Button>(engine, "submitButton");
+            var up = Field<Button>(engine, "increaseButton");
+            var submit = Field<Button>(engine, "submitButton");
             Assert.True(run.Until(() => Playing(engine) && CanPress(submit), 3000));
             for (int i = 0; i < 5 && CanPress(up); i++) Press(up);
             Assert.False(up.interactable);
@@ -105,7 +106,7 @@ namespace Program.Tests.Auditory
         public void TaskWithoutItsModuleShowsAnErrorBreak()
         {
             using var run = new ProgramRun();
-            ModuleFolder(typeof(DichoticSentencesLibrary), "dsiModuleDirectory", "DSI");
+            ModuleFolder("DSI");
             BatteryManager.RunTestAssessment(Assessment(new DSITask(), new DichoticSentencesStimulus()), run.Menu);
 
             Assert.True(run.Until(() => run.Find<BreakPanelUI>() != null, 600), "no error break");

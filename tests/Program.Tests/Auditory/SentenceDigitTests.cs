@@ -7,6 +7,7 @@ using Stimuli.DigitSequence;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.Auditory.AuditoryTask;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
@@ -19,8 +20,8 @@ namespace Program.Tests.Auditory
             WriteDsiModule();
             var task = new DSITask { Algorithm = new FixedPresentationAlgorithm { Trials = 2 } };
             var engine = Run<DichoticSentencesTaskEngine>(run, Assessment(task, new DichoticSentencesStimulus()));
-            var buttons = Get<Button[]>(engine, "taskButtons");
-            var renderer = Get<DichoticSentencesRenderer>(engine, "dichoticSentencesStim");
+            var buttons = Field<Button[]>(engine, "taskButtons");
+            var renderer = Field<DichoticSentencesRenderer>(engine, "dichoticSentencesStim");
 
             // First trial: the two sentences played; second: one of them and another
             foreach (bool correct in new[] { true, false })
@@ -44,8 +45,8 @@ namespace Program.Tests.Auditory
             WriteDigitsModule();
             var task = new DigitSequenceTask { Algorithm = new FixedPresentationAlgorithm { Trials = 2 } };
             var engine = Run<DigitSequenceEngine>(run, Assessment(task, new DigitSequenceStimulus()));
-            var renderer = Get<DigitSequenceRenderer>(engine, "digitRenderer");
-            var digitButtons = Get<Button[]>(engine, "digitButtons");
+            var renderer = Field<DigitSequenceRenderer>(engine, "digitRenderer");
+            var digitButtons = Field<Button[]>(engine, "digitButtons");
 
             // First trial: the digits heard; second: the last digit wrong
             foreach (bool correct in new[] { true, false })

@@ -7,6 +7,7 @@ using Stimuli.REABXTask;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.Auditory.AuditoryTask;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
@@ -28,16 +29,16 @@ namespace Program.Tests.Auditory
         // Swipes each interval of the block: towards the target direction when it heard the target, or the other way when wrong
         private static void SwipeBlock(ProgramRun run, SwipeTaskEngine engine, int intervals, int wrongFrom = int.MaxValue)
         {
-            var task = Get<IREABXTask>(engine, "reabxTask");
+            var task = Field<IREABXTask>(engine, "reabxTask");
             string toward = "swipe" + task.SwipeTargetDirection + "Button";
             string away = toward == "swipeLeftButton" ? "swipeRightButton" : "swipeLeftButton";
             for (int i = 0; i < intervals; i++)
             {
-                var up = Get<Button>(engine, "swipeUpButton");
+                var up = Field<Button>(engine, "swipeUpButton");
                 Assert.True(run.Until(() => CanPress(up) && Playing(engine), 3000), "no interval played");
-                var streams = Get<IBGCStream[]>(engine, "streams");
-                bool target = streams[Get<int>(engine, "currentInterval")].ChannelSamples == streams[0].ChannelSamples;
-                Answer(run, Get<Button>(engine, target == (i < wrongFrom) ? toward : away));
+                var streams = Field<IBGCStream[]>(engine, "streams");
+                bool target = streams[Field<int>(engine, "currentInterval")].ChannelSamples == streams[0].ChannelSamples;
+                Answer(run, Field<Button>(engine, target == (i < wrongFrom) ? toward : away));
             }
         }
 

@@ -9,6 +9,7 @@ using Stimuli.YesNo;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.Auditory.AuditoryTask;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Auditory
 {
@@ -25,7 +26,7 @@ namespace Program.Tests.Auditory
 
             foreach (string answer in new[] { "yesButton", "noButton", "yesButton" })
             {
-                Answer(run, Get<Button>(engine, answer));
+                Answer(run, Field<Button>(engine, answer));
             }
             Assert.True(run.Until(BatteryEnded, 3000), "the battery did not end");
 
@@ -43,8 +44,8 @@ namespace Program.Tests.Auditory
             var engine = Run<OpenIntervalTaskEngine>(run, Assessment(task, Noise()));
 
             // Press during the first presentation, let the second one pass
-            Assert.True(run.Until(() => Get<bool>(engine, "windowOpen"), 3000), "nothing presented");
-            Press(Get<Button>(engine, "responseButton"));
+            Assert.True(run.Until(() => Field<bool>(engine, "windowOpen"), 3000), "nothing presented");
+            Press(Field<Button>(engine, "responseButton"));
             Assert.True(run.Until(BatteryEnded, 3000), "the battery did not end");
 
             string[][] trials = Log(run);
@@ -59,13 +60,13 @@ namespace Program.Tests.Auditory
             var task = new CustomSelectionTask { Algorithm = new FixedCollectionAlgorithm { Trials = 2 } };
             var engine = Run<CustomSelectionTaskEngine>(run, Assessment(task, Noise()));
 
-            Answer(run, Get<Button>(engine, "button2"));
-            Answer(run, Get<Button>(engine, "button1"));
+            Answer(run, Field<Button>(engine, "button2"));
+            Answer(run, Field<Button>(engine, "button1"));
             Assert.True(run.Until(BatteryEnded, 3000), "the battery did not end");
 
             Assert.Equal(new[] { "1", "0" }, Log(run).Select(t => t[3]));
             // Unlabelled buttons are not offered
-            Assert.False(Get<Button>(engine, "button3").gameObject.activeSelf);
+            Assert.False(Field<Button>(engine, "button3").gameObject.activeSelf);
         }
 
         [Fact]
@@ -77,9 +78,9 @@ namespace Program.Tests.Auditory
 
             foreach (int ups in new[] { 2, 0 })
             {
-                var submit = Get<Button>(engine, "submitButton");
+                var submit = Field<Button>(engine, "submitButton");
                 Assert.True(run.Until(() => Playing(engine) && CanPress(submit), 3000), "nothing played");
-                for (int i = 0; i < ups; i++) Press(Get<Button>(engine, "increaseButton"));
+                for (int i = 0; i < ups; i++) Press(Field<Button>(engine, "increaseButton"));
                 Answer(run, submit);
             }
             Assert.True(run.Until(BatteryEnded, 3000), "the battery did not end");

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LightJson;
 using RALNOFEN.Parameters;
 using RALNOFEN.UI.Dialogs;
@@ -9,6 +8,7 @@ using Serialization;
 using Stimuli;
 using UnityEngine;
 using UnityEngine.UI;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Battery
 {
@@ -27,11 +27,6 @@ namespace Program.Tests.Battery
             run.Errors.Clear();
             return run;
         }
-
-        public static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-
-        public static void Click(object panel, string button) => Field<Button>(panel, button).onClick.Invoke();
 
         /// <summary>The panel now on screen (the active one of its type), or null.</summary>
         public static T Shown<T>() where T : Component =>
@@ -56,7 +51,7 @@ namespace Program.Tests.Battery
         }
 
         public static void Answer(ModalDialog.Response response) =>
-            Field<Button>(ModalDialog.Instance, response == ModalDialog.Response.Yes ? "button1" : "button2").onClick.Invoke();
+            Click(ModalDialog.Instance, response == ModalDialog.Response.Yes ? "button1" : "button2");
 
         public static T Stage<T>(Action<T> set = null) where T : BatteryStageInfo, new()
         {

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.Battery.Panels;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Battery
 {

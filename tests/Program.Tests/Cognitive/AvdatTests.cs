@@ -1,9 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LightJson;
 using LightJson.Serialization;
 using Stimuli;
@@ -31,18 +29,14 @@ namespace Program.Tests.Cognitive
                     writer.Write((short)(8000 * Math.Sin(2 * Math.PI * (300 + 50 * digit) * i / rate)));
                 }
             }
-            // The library keeps its folder and digits for the life of the program: this run is a new start.
-            Type library = typeof(AVDAT.AVDATLibrary);
-            library.GetField("avdatModuleDirectory", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            ((IDictionary)library.GetField("digitStreams", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }
 
         // Watches the letters go by, then keys them in (as shown, or with the first two swapped).
         private static void Trial(ProgramRun run, AvdatTaskEngine engine, bool correct)
         {
-            Text display = CognitiveRun.Field<Text>(engine, "displayText");
-            Button submit = CognitiveRun.Field<Button>(engine, "submitButton");
-            var letters = CognitiveRun.Field<Button[]>(engine, "letterButtons");
+            Text display = ProgramRun.Field<Text>(engine, "displayText");
+            Button submit = ProgramRun.Field<Button>(engine, "submitButton");
+            var letters = ProgramRun.Field<Button[]>(engine, "letterButtons");
             var shown = new List<string>();
             string last = null;
             CognitiveRun.WaitFor(run, () =>

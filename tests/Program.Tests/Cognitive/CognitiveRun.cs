@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using RALNOFEN.UI.Dialogs;
@@ -21,7 +20,7 @@ namespace Program.Tests.Cognitive
             {
                 ModalDialog.Instance.Respond(ModalDialog.Response.OK);
             }
-            Click(run.Find<SettingsInnerPanel>(), "continueButton");
+            ProgramRun.Click(run.Find<SettingsInnerPanel>(), "continueButton");
             WaitFor(run, () => run.Find<TitleScreenUI>() != null, 600, "the title window");
             run.Frames(30);
             BatteryManager.RunBattery(new BatteryInfo("Cognitive Test", "", stages), run.Menu);
@@ -63,22 +62,7 @@ namespace Program.Tests.Cognitive
             run.Frames(2);
         }
 
-        public static T Field<T>(object owner, string name)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    return (T)f.GetValue(owner);
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        public static void Click(object owner, string buttonField) => Field<Button>(owner, buttonField).onClick.Invoke();
-
-        public static void AnswerDialog(int button) => Click(ModalDialog.Instance, "button" + button);
+        public static void AnswerDialog(int button) => ProgramRun.Click(ModalDialog.Instance, "button" + button);
 
         /// <summary>The records of the logs named <paramref name="logName"/> (header line left out).</summary>
         public static string[] LogLines(ProgramRun run, string logName)

@@ -32,15 +32,15 @@ namespace Program.Tests.Cognitive
             {
                 this.run = run;
                 engine = run.Find<NeoCorsiBlocksEngine>();
-                blocks = CognitiveRun.Field<Button[]>(engine, "corsiButtons");
+                blocks = ProgramRun.Field<Button[]>(engine, "corsiButtons");
             }
 
-            public string State => CognitiveRun.Field<object>(engine, "corsiStateMachine") is object machine
+            public string State => ProgramRun.Field<object>(engine, "corsiStateMachine") is object machine
                 ? ((dynamic)machine).CurrentState.Name : "";
 
             public void Play()
             {
-                Button play = CognitiveRun.Field<Button>(engine, "playButton");
+                Button play = ProgramRun.Field<Button>(engine, "playButton");
                 Assert.True(run.Until(() => play.gameObject.activeInHierarchy && play.interactable, 1200));
                 play.onClick.Invoke();
             }
@@ -81,7 +81,7 @@ namespace Program.Tests.Cognitive
                 {
                     blocks[i].onClick.Invoke();
                 }
-                CognitiveRun.Click(engine, "submitButton");
+                ProgramRun.Click(engine, "submitButton");
                 run.Frames(2);
                 return shown;
             }

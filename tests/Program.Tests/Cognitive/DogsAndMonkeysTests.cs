@@ -23,16 +23,16 @@ namespace Program.Tests.Cognitive
         // (a dog: its own side; a monkey: the other side).
         private static void PlayStage(ProgramRun run, DogsAndMonkeysEngine engine, params bool[] answersCorrect)
         {
-            CognitiveRun.Click(CognitiveRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton");
-            Image left = CognitiveRun.Field<Image>(engine, "leftImage"), right = CognitiveRun.Field<Image>(engine, "rightImage");
-            Sprite dog = CognitiveRun.Field<Sprite>(engine, "targetSprite");
+            ProgramRun.Click(ProgramRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton");
+            Image left = ProgramRun.Field<Image>(engine, "leftImage"), right = ProgramRun.Field<Image>(engine, "rightImage");
+            Sprite dog = ProgramRun.Field<Sprite>(engine, "targetSprite");
             foreach (bool correct in answersCorrect)
             {
                 Assert.True(run.Until(() => left.color.a > 0 || right.color.a > 0, 600));
                 bool shownRight = right.color.a > 0;
                 bool isDog = (shownRight ? right : left).sprite == dog;
                 bool pressRight = (isDog == shownRight) == correct;
-                CognitiveRun.Click(engine, pressRight ? "rightButton" : "leftButton");
+                ProgramRun.Click(engine, pressRight ? "rightButton" : "leftButton");
             }
         }
 
@@ -46,12 +46,12 @@ namespace Program.Tests.Cognitive
             CognitiveRun.RunStage(run, Stage(1, 2, 1, 1));
             var engine = run.Find<DogsAndMonkeysEngine>();
 
-            CognitiveRun.Click(CognitiveRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton"); // title
+            ProgramRun.Click(ProgramRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton"); // title
             PlayStage(run, engine, true, true);   // dogs practice
             PlayStage(run, engine, true, true);   // monkeys practice
             PlayStage(run, engine, true, false);  // mixed (dogs, monkeys and mixed practice have no rounds)
 
-            Assert.Equal("Done", CognitiveRun.Field<object>(engine, "currentStage").ToString());
+            Assert.Equal("Done", ProgramRun.Field<object>(engine, "currentStage").ToString());
             string summary = Assert.Single(CognitiveRun.Events(run, "DogsAndMonkeys"));
             Assert.EndsWith("|1|1|0", summary);
             Assert.Equal(new[] { 2, 2, 4, 4, 7, 7 }, LoggedStages(run));
@@ -65,14 +65,14 @@ namespace Program.Tests.Cognitive
             CognitiveRun.RunStage(run, Stage(1, 2, 0, 0));
             var engine = run.Find<DogsAndMonkeysEngine>();
 
-            CognitiveRun.Click(CognitiveRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton");
+            ProgramRun.Click(ProgramRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton");
             PlayStage(run, engine, true, false);  // 1 of 2: dogs practice again
             PlayStage(run, engine, true, true);
             PlayStage(run, engine, false, true);  // monkeys practice again
             PlayStage(run, engine, true, true);
 
             Assert.Equal(new[] { 2, 2, 2, 2, 4, 4, 4, 4 }, LoggedStages(run));
-            Assert.Equal("Done", CognitiveRun.Field<object>(engine, "currentStage").ToString());
+            Assert.Equal("Done", ProgramRun.Field<object>(engine, "currentStage").ToString());
         }
 
         [Fact]
@@ -82,8 +82,8 @@ namespace Program.Tests.Cognitive
             CognitiveRun.RunStage(run, Stage(0, 0, 1, 0));
             var engine = run.Find<DogsAndMonkeysEngine>();
 
-            CognitiveRun.Click(CognitiveRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton");
-            CognitiveRun.Click(CognitiveRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton");
+            ProgramRun.Click(ProgramRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton");
+            ProgramRun.Click(ProgramRun.Field<DogsAndMonkeysStats>(engine, "statsPanel"), "playButton");
             Assert.True(run.Until(() => CognitiveRun.Events(run, "DogsAndMonkeys").Length > 0, 60 * 20));
 
             Assert.EndsWith("|0|0|1", CognitiveRun.Events(run, "DogsAndMonkeys")[0]);

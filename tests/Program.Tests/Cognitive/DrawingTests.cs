@@ -15,11 +15,11 @@ namespace Program.Tests.Cognitive
         {
             CognitiveRun.RunStage(run, stage);
             var engine = run.Find<DrawingTaskEngine>();
-            CognitiveRun.WaitFor(run, () => !CognitiveRun.Field<bool>(engine, "starting"), 600, "the drawing canvas");
+            CognitiveRun.WaitFor(run, () => !ProgramRun.Field<bool>(engine, "starting"), 600, "the drawing canvas");
             return engine;
         }
 
-        private static DrawingImageClient Canvas(DrawingTaskEngine engine) => CognitiveRun.Field<DrawingImageClient>(engine, "drawingImageClient");
+        private static DrawingImageClient Canvas(DrawingTaskEngine engine) => ProgramRun.Field<DrawingImageClient>(engine, "drawingImageClient");
 
         // The kinds of the drawings the task logged ("Submit", "Clear"), in order.
         private static string[] Images(ProgramRun run)
@@ -33,13 +33,13 @@ namespace Program.Tests.Cognitive
         {
             using var run = new ProgramRun();
             var engine = Start(run, new DrawingFreehandStageInfo { StageLabel = "Draw", TimeLimit = 600, SubmitMultiple = true, AllowErase = true });
-            Assert.True(CognitiveRun.Field<Button>(engine, "submitButton").gameObject.activeSelf);
+            Assert.True(ProgramRun.Field<Button>(engine, "submitButton").gameObject.activeSelf);
 
             CognitiveRun.Draw(run, Canvas(engine), new Vector2(20, 20), new Vector2(50, 50), new Vector2(80, 80));
-            CognitiveRun.Click(engine, "submitButton");
-            CognitiveRun.Click(engine, "submitButton");  // an empty canvas submits nothing
+            ProgramRun.Click(engine, "submitButton");
+            ProgramRun.Click(engine, "submitButton");  // an empty canvas submits nothing
             CognitiveRun.Draw(run, Canvas(engine), new Vector2(20, 70), new Vector2(80, 70));
-            CognitiveRun.Click(engine, "continueButton"); // the drawing on the canvas goes in with the end
+            ProgramRun.Click(engine, "continueButton"); // the drawing on the canvas goes in with the end
             run.Frames(5);
 
             Assert.Equal(new[] { "Submit", "Submit" }, Images(run));
@@ -61,13 +61,13 @@ namespace Program.Tests.Cognitive
             var canvas = Canvas(engine);
 
             CognitiveRun.Draw(run, canvas, new Vector2(20, 20), new Vector2(80, 80));
-            CognitiveRun.Click(engine, "clearButton");
+            ProgramRun.Click(engine, "clearButton");
             CognitiveRun.AnswerDialog(2);                 // Cancel: the drawing stays
             Assert.NotNull(canvas.GetCroppedTexture());
-            CognitiveRun.Click(engine, "clearButton");
+            ProgramRun.Click(engine, "clearButton");
             CognitiveRun.AnswerDialog(1);                 // Confirm
             Assert.Null(canvas.GetCroppedTexture());
-            CognitiveRun.Click(engine, "continueButton");  // nothing left to submit
+            ProgramRun.Click(engine, "continueButton");  // nothing left to submit
 
             Assert.Equal(new[] { "Clear" }, Images(run));
             Assert.Single(Directory.GetFiles(run.DataFolder, "*ClearedDrawing*.png", SearchOption.AllDirectories));

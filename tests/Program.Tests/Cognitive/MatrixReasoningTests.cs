@@ -25,8 +25,8 @@ namespace Program.Tests.Cognitive
 
         // The eight answer buttons, in their order.
         private static Button[] Choices(MatrixReasoningEngine engine)
-            => CognitiveRun.Field<MatrixPanel>(engine, "responsePanel").GetComponentsInChildren<MatrixReasoningButton>()
-                .Select(b => CognitiveRun.Field<Button>(b, "button")).ToArray();
+            => ProgramRun.Field<MatrixPanel>(engine, "responsePanel").GetComponentsInChildren<MatrixReasoningButton>()
+                .Select(b => ProgramRun.Field<Button>(b, "button")).ToArray();
 
         [Fact]
         public void AssessmentRunsFromBatteryAndLogsScore()
@@ -37,15 +37,15 @@ namespace Program.Tests.Cognitive
             CognitiveRun.RunStage(run, new MatrixReasoningStageInfo { StageLabel = "MR", ShowTutorial = false, ShowEndingScore = true, FormNumber = 0 });
             var engine = run.Find<MatrixReasoningEngine>();
             Assert.NotNull(engine);
-            var stats = CognitiveRun.Field<MatrixReasoningStats>(engine, "statsPanel");
+            var stats = ProgramRun.Field<MatrixReasoningStats>(engine, "statsPanel");
 
-            CognitiveRun.Click(stats, "continueButton"); // Begin (tutorial skipped: straight to the test's instructions)
-            CognitiveRun.Click(stats, "continueButton"); // Begin Test
+            ProgramRun.Click(stats, "continueButton"); // Begin (tutorial skipped: straight to the test's instructions)
+            ProgramRun.Click(stats, "continueButton"); // Begin Test
             run.Frames(5);
             Choices(engine)[2].onClick.Invoke();         // item 1: answer 3 (right)
-            CognitiveRun.Click(engine, "nextButton");
+            ProgramRun.Click(engine, "nextButton");
             Choices(engine)[0].onClick.Invoke();         // item 2: answer 1 (wrong)
-            CognitiveRun.Click(engine, "nextButton");
+            ProgramRun.Click(engine, "nextButton");
             CognitiveRun.AnswerDialog(1);                // Submit
             run.Frames(5);
 
@@ -65,23 +65,23 @@ namespace Program.Tests.Cognitive
             WriteItems(run, "MSetA.txt", "A.001,3");
             CognitiveRun.RunStage(run, new MatrixReasoningStageInfo { StageLabel = "MR", ShowTutorial = true, FormNumber = 0 });
             var engine = run.Find<MatrixReasoningEngine>();
-            var stats = CognitiveRun.Field<MatrixReasoningStats>(engine, "statsPanel");
+            var stats = ProgramRun.Field<MatrixReasoningStats>(engine, "statsPanel");
 
             for (int page = 0; page < 7; page++)
             {
-                CognitiveRun.Click(stats, "continueButton");  // six tutorial pages, then the practice's instructions
+                ProgramRun.Click(stats, "continueButton");  // six tutorial pages, then the practice's instructions
             }
             for (int item = 0; item < 2; item++)
             {
                 Choices(engine)[4].onClick.Invoke();          // wrong
-                CognitiveRun.Click(engine, "nextButton");     // the explanation
-                CognitiveRun.Click(engine, "nextButton");
+                ProgramRun.Click(engine, "nextButton");     // the explanation
+                ProgramRun.Click(engine, "nextButton");
             }
-            CognitiveRun.Click(stats, "continueButton");      // "a few errors": the practice again
+            ProgramRun.Click(stats, "continueButton");      // "a few errors": the practice again
             Choices(engine)[7].onClick.Invoke();
-            CognitiveRun.Click(engine, "nextButton");
-            CognitiveRun.Click(engine, "nextButton");
-            Assert.Equal("Assessment", CognitiveRun.Field<object>(engine, "currentStage").ToString());
+            ProgramRun.Click(engine, "nextButton");
+            ProgramRun.Click(engine, "nextButton");
+            Assert.Equal("Assessment", ProgramRun.Field<object>(engine, "currentStage").ToString());
 
             // Practice records (stage 7): the first set's answer is 1, the second set's 8.
             string[] correct = CognitiveRun.LogLines(run, "MatrixReasoningLog").Select(l => l.Split('|')).Where(f => f[0] == "7").Select(f => f[3]).Distinct().ToArray();

@@ -47,8 +47,8 @@ namespace Program.Tests.Cognitive
             using var run = new ProgramRun();
             CognitiveRun.RunBattery(run, Single("B"), Multi(grid: true));
             var engine = run.Find<QuestionTaskEngine>();
-            Button next = CognitiveRun.Field<Button>(engine, "continueButton");
-            var single = CognitiveRun.Field<List<GameObject>>(engine, "singleAnswerObjects");
+            Button next = ProgramRun.Field<Button>(engine, "continueButton");
+            var single = ProgramRun.Field<List<GameObject>>(engine, "singleAnswerObjects");
 
             CognitiveRun.WaitFor(run, () => single.Count == 2 && single[1].activeSelf, 600, "the answers");
             Assert.Equal("Banana", single[1].GetComponentInChildren<Text>().text);
@@ -56,7 +56,7 @@ namespace Program.Tests.Cognitive
             next.onClick.Invoke();
             Assert.True(single[1].transform.Find("CorrectImage").gameObject.activeSelf);   // shown for two seconds, then on
 
-            var grid = CognitiveRun.Field<List<List<GameObject>>>(engine, "multiAnswerButtonObjects");
+            var grid = ProgramRun.Field<List<List<GameObject>>>(engine, "multiAnswerButtonObjects");
             CognitiveRun.WaitFor(run, () => grid.Count == 2 && grid[1].Count == 3 && grid[1][2].activeInHierarchy, 600, "the grid");
             Press(grid[0][2]);
             Assert.False(next.gameObject.activeSelf);                                        // not before every row has its answer
@@ -77,9 +77,9 @@ namespace Program.Tests.Cognitive
             using var run = new ProgramRun();
             CognitiveRun.RunBattery(run, Single("A"), Multi(grid: false));
             var engine = run.Find<QuestionTaskEngine>();
-            Button next = CognitiveRun.Field<Button>(engine, "continueButton");
-            Text question = CognitiveRun.Field<Text>(engine, "singleQuestionText");
-            var answers = CognitiveRun.Field<List<GameObject>>(engine, "singleAnswerObjects");
+            Button next = ProgramRun.Field<Button>(engine, "continueButton");
+            Text question = ProgramRun.Field<Text>(engine, "singleQuestionText");
+            var answers = ProgramRun.Field<List<GameObject>>(engine, "singleAnswerObjects");
 
             CognitiveRun.WaitFor(run, () => answers.Count == 2 && answers[1].activeSelf, 600, "the answers");
             Press(answers[1]);

@@ -14,12 +14,12 @@ namespace Program.Tests.Cognitive
             using var run = new ProgramRun();
             CognitiveRun.RunStage(run, new ReadingSpeedStageInfo { StageLabel = "Read", Story = "The cat sat. It slept!\nThen it left", Delay = 250 });
             var engine = run.Find<ReadingSpeedTaskEngine>();
-            Text story = CognitiveRun.Field<Text>(engine, "storyText");
+            Text story = ProgramRun.Field<Text>(engine, "storyText");
 
             foreach (string sentence in new[] { "The cat sat.", "It slept!", "Then it left" })
             {
                 CognitiveRun.WaitFor(run, () => story.text == sentence, 60, sentence);
-                CognitiveRun.Click(engine, "nextButton");
+                ProgramRun.Click(engine, "nextButton");
                 run.Frames(2);
                 Assert.Equal("", story.text);             // off for the delay
             }

@@ -25,18 +25,18 @@ namespace Program.Tests.Cognitive
         {
             CognitiveRun.RunStage(run, stage);
             var engine = run.Find<TrailMakingTaskEngine>();
-            CognitiveRun.WaitFor(run, () => CognitiveRun.Field<object>(engine, "summaryData") != null, 600, "the trail's circles");
+            CognitiveRun.WaitFor(run, () => ProgramRun.Field<object>(engine, "summaryData") != null, 600, "the trail's circles");
             return engine;
         }
 
-        private static DrawingImageClient Canvas(TrailMakingTaskEngine engine) => CognitiveRun.Field<DrawingImageClient>(engine, "drawingImageClient");
+        private static DrawingImageClient Canvas(TrailMakingTaskEngine engine) => ProgramRun.Field<DrawingImageClient>(engine, "drawingImageClient");
 
         // Where each circle shows on the canvas, by its label, in canvas pixels (as a person sees them).
         private static Dictionary<string, Vector2> Circles(TrailMakingTaskEngine engine)
         {
             var canvas = Canvas(engine).GetComponent<RectTransform>();
             Vector2 half = canvas.rect.size * 0.5f;
-            return CognitiveRun.Field<List<GameObject>>(engine, "circleGameObjects")
+            return ProgramRun.Field<List<GameObject>>(engine, "circleGameObjects")
                 .ToDictionary(c => c.GetComponentInChildren<Text>().text, c => (Vector2)c.transform.localPosition + half);
         }
 
@@ -49,7 +49,7 @@ namespace Program.Tests.Cognitive
             using var run = new ProgramRun();
             var engine = Start(run, Stage(new TrailMakingErrorBehaviorIgnore()));
             var circles = Circles(engine);
-            Button next = CognitiveRun.Field<Button>(engine, "continueButton");
+            Button next = ProgramRun.Field<Button>(engine, "continueButton");
             Assert.False(next.gameObject.activeSelf);
 
             CognitiveRun.Draw(run, Canvas(engine), Enumerable.Range(1, 8).Select(i => circles[i.ToString()]).ToArray());
@@ -78,9 +78,9 @@ namespace Program.Tests.Cognitive
 
             CognitiveRun.Draw(run, Canvas(engine), circles["1"], circles["2"], circles["5"]);   // 5 before 3: an error
             run.Frames(2);
-            Assert.Equal("That's fine", CognitiveRun.Field<Text>(engine, "completeText").text);
+            Assert.Equal("That's fine", ProgramRun.Field<Text>(engine, "completeText").text);
             CognitiveRun.Draw(run, Canvas(engine), Enumerable.Range(2, 7).Select(i => circles[i.ToString()]).ToArray());
-            CognitiveRun.Click(engine, "continueButton");
+            ProgramRun.Click(engine, "continueButton");
             run.Frames(5);
 
             string[] fields = Assert.Single(CognitiveRun.Events(run, "TrailMakingTask")).Split('|');
@@ -101,9 +101,9 @@ namespace Program.Tests.Cognitive
 
             CognitiveRun.Draw(run, Canvas(engine), circles["1"], circles["2"], circles["5"]);
             CognitiveRun.Draw(run, Canvas(engine), circles["5"], circles["3"]);               // not from the last correct circle: ignored
-            Assert.False(CognitiveRun.Field<Button>(engine, "continueButton").gameObject.activeSelf);
+            Assert.False(ProgramRun.Field<Button>(engine, "continueButton").gameObject.activeSelf);
             CognitiveRun.Draw(run, Canvas(engine), Enumerable.Range(2, 7).Select(i => circles[i.ToString()]).ToArray());
-            CognitiveRun.Click(engine, "continueButton");
+            ProgramRun.Click(engine, "continueButton");
             run.Frames(5);
 
             JsonObject summary = Summary(run);

@@ -41,13 +41,13 @@ namespace Program.Tests.Cognitive
             // The words go by on their own, then the recording starts: a second of the microphone, then done.
             Button next = null;
             CognitiveRun.WaitFor(run, () => (engine = engine ?? run.Find<WordListTaskEngine>()) != null
-                && (next = CognitiveRun.Field<Button>(engine, "continueButton")).gameObject.activeSelf
+                && (next = ProgramRun.Field<Button>(engine, "continueButton")).gameObject.activeSelf
                 && CognitiveRun.Events(run, "WordListShowWords").Length == 1, 3000, "the recall's continue button");
             run.Frames(60);
             next.onClick.Invoke();
 
             // Recognition: each answer waits for the buttons to come back.
-            Button yes = CognitiveRun.Field<Button>(engine, "yesButton"), no = CognitiveRun.Field<Button>(engine, "noButton");
+            Button yes = ProgramRun.Field<Button>(engine, "yesButton"), no = ProgramRun.Field<Button>(engine, "noButton");
             foreach (Button answer in new[] { yes, no, no })
             {
                 CognitiveRun.WaitFor(run, () => answer.gameObject.activeSelf && answer.interactable, 3000, "the yes/no buttons");

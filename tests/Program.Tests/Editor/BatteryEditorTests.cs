@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LightJson;
 using RALNOFEN.IO;
 using RALNOFEN.Parameters;
@@ -11,6 +10,7 @@ using Stimuli;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Editor
 {
@@ -31,18 +31,6 @@ namespace Program.Tests.Editor
             File.WriteAllText(DataManagement.PathForDataFile(folder, name + ".json"), data.ToString(false));
         }
 
-        public static T Field<T>(object owner, string name)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (f != null) return (T)f.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        public static void Press(object owner, string button) => Field<Button>(owner, button).onClick.Invoke();
-
         public void Answer(ModalDialog.Response response)
         {
             ModalDialog.Instance.Respond(response);
@@ -53,7 +41,7 @@ namespace Program.Tests.Editor
         public TitleScreenUI OpenTitle()
         {
             while (ModalDialog.Instance.IsShowing) ModalDialog.Instance.Respond(ModalDialog.Response.OK);
-            Press(Run.Find<SettingsInnerPanel>(), "continueButton");
+            Click(Run.Find<SettingsInnerPanel>(), "continueButton");
             Assert.True(Run.Until(() => Run.Find<TitleScreenUI>() != null, 600));
             Run.Frames(30);
             return Run.Find<TitleScreenUI>();
@@ -67,12 +55,12 @@ namespace Program.Tests.Editor
             TitleScreenUI title = Run.Find<TitleScreenUI>() ?? OpenTitle();
             if (battery == "")
             {
-                Press(title, "newBatteryButton");
+                Click(title, "newBatteryButton");
             }
             else
             {
                 Field<Dropdown>(title, "batteryDropdown").value = Array.IndexOf(TitleBatteries, battery);
-                Press(title, "editBatteryButton");
+                Click(title, "editBatteryButton");
             }
             Assert.True(Run.Until(() => Ui != null, 600));
             Run.Frames(30);
@@ -80,13 +68,13 @@ namespace Program.Tests.Editor
 
         public void AddStage(string kind, string name = "")
         {
-            Press(Ui, "addSpecialButton");
+            Click(Ui, "addSpecialButton");
             Dropdown dropdown = Field<Dropdown>(Add, "stageTypeDropdown");
             int index = dropdown.options.FindIndex(o => o.text == kind);
             Assert.True(index >= 0, kind + " not offered");
             dropdown.value = index;
             Field<InputField>(Add, "nameInputField").text = name;
-            Press(Add, "addButton");
+            Click(Add, "addButton");
             Run.Frames(2);
         }
 
@@ -109,7 +97,7 @@ namespace Program.Tests.Editor
 
         public void Save()
         {
-            Press(Ui, "saveButton");
+            Click(Ui, "saveButton");
             Run.Frames(2);
         }
     }
@@ -141,7 +129,7 @@ namespace Program.Tests.Editor
             Assert.Equal(new[] { "Welcome", "Rest" }, Labels(file));
 
             // Saved: leaving asks nothing and the title window lists it
-            EditorUi.Press(editor.Ui, "cancelButton");
+            Click(editor.Ui, "cancelButton");
             Assert.True(run.Until(() => run.Find<BatteryCustomizationUI>() == null || !run.Find<BatteryCustomizationUI>().gameObject.activeInHierarchy, 600));
             Assert.False(ModalDialog.Instance.IsShowing);
             Assert.Equal(new[] { "My Battery" }, editor.TitleBatteries);
@@ -152,8 +140,8 @@ namespace Program.Tests.Editor
             editor.OpenTitle();
             Assert.Equal(new[] { "My Battery" }, editor.TitleBatteries);
             editor.OpenEditor("My Battery");
-            Assert.Equal("My Battery", EditorUi.Field<InputField>(editor.Ui, "batteryNameInputField").text);
-            Assert.Equal("Two stages", EditorUi.Field<InputField>(editor.Ui, "batteryDescriptionInputField").text);
+            Assert.Equal("My Battery", ProgramRun.Field<InputField>(editor.Ui, "batteryNameInputField").text);
+            Assert.Equal("Two stages", ProgramRun.Field<InputField>(editor.Ui, "batteryDescriptionInputField").text);
             Assert.Equal(new[] { "Welcome", "Rest (1 minutes)" }, editor.StageTexts);
             Assert.Empty(again.Errors);
         }
@@ -164,8 +152,8 @@ namespace Program.Tests.Editor
             using var run = new ProgramRun();
             var editor = new EditorUi(run);
             editor.OpenEditor("");
-            EditorUi.Press(editor.Ui, "addSpecialButton");
-            string[] kinds = EditorUi.Field<Dropdown>(editor.Add, "stageTypeDropdown").options.Select(o => o.text).ToArray();
+            Click(editor.Ui, "addSpecialButton");
+            string[] kinds = ProgramRun.Field<Dropdown>(editor.Add, "stageTypeDropdown").options.Select(o => o.text).ToArray();
             Assert.Equal(BatterySerializationTests.StageTypes().Count() + 1, kinds.Length);
 
             foreach (string kind in kinds)
@@ -223,18 +211,18 @@ namespace Program.Tests.Editor
             editor.AddStage("New Auditory Assessment", "Tone");
             editor.AddStage("Break", "Rest");
             editor.Select(0);
-            EditorUi.Press(editor.Ui, "editStageButton");
+            Click(editor.Ui, "editStageButton");
             Assert.True(run.Until(() => run.Find<AssessmentSettingsUI>() != null, 600));
             run.Frames(30);
-            Assert.Equal("Local Assessment", EditorUi.Field<Text>(run.Find<AssessmentSettingsUI>(), "titleText").text);
+            Assert.Equal("Local Assessment", ProgramRun.Field<Text>(run.Find<AssessmentSettingsUI>(), "titleText").text);
 
-            EditorUi.Press(run.Find<AssessmentSettingsUI>(), "cancelButton");
+            Click(run.Find<AssessmentSettingsUI>(), "cancelButton");
             Assert.True(run.Until(() => editor.Ui != null && editor.Ui.gameObject.activeInHierarchy, 600));
             run.Frames(30);
 
             Assert.True(editor.StageButtons[0].GetComponent<ListViewButtonControl>().Active);
             Assert.False(editor.StageButtons[1].GetComponent<ListViewButtonControl>().Active);
-            Assert.Equal("Local Assessment", EditorUi.Field<Text>(EditorUi.Field<InfoPanelControl>(editor.Ui, "infoPanelControl"), "stageTypeText").text);
+            Assert.Equal("Local Assessment", ProgramRun.Field<Text>(ProgramRun.Field<InfoPanelControl>(editor.Ui, "infoPanelControl"), "stageTypeText").text);
             Assert.Empty(run.Errors);
         }
 
@@ -245,25 +233,25 @@ namespace Program.Tests.Editor
             var editor = new EditorUi(run);
             editor.OpenEditor("");
             foreach (string label in new[] { "A", "B", "C" }) editor.AddStage("Instructions", label);
-            Button up = EditorUi.Field<Button>(editor.Ui, "moveUpButton");
-            Button down = EditorUi.Field<Button>(editor.Ui, "moveDownButton");
+            Button up = ProgramRun.Field<Button>(editor.Ui, "moveUpButton");
+            Button down = ProgramRun.Field<Button>(editor.Ui, "moveDownButton");
             Assert.False(down.interactable);    // the added stage is selected, and last
 
             editor.Select(1);
-            EditorUi.Press(editor.Ui, "moveUpButton");
+            Click(editor.Ui, "moveUpButton");
             Assert.Equal(new[] { "B", "A", "C" }, editor.StageTexts);
             Assert.False(up.interactable);
-            EditorUi.Press(editor.Ui, "moveUpButton");
+            Click(editor.Ui, "moveUpButton");
             Assert.Equal(new[] { "B", "A", "C" }, editor.StageTexts);
-            EditorUi.Press(editor.Ui, "moveDownButton");
-            EditorUi.Press(editor.Ui, "moveDownButton");
+            Click(editor.Ui, "moveDownButton");
+            Click(editor.Ui, "moveDownButton");
             Assert.Equal(new[] { "A", "C", "B" }, editor.StageTexts);
             Assert.False(down.interactable);
 
             editor.Select(0);
-            EditorUi.Press(editor.Ui, "removeButton");
-            Assert.False(EditorUi.Field<Button>(editor.Ui, "removeButton").interactable);
-            EditorUi.Press(editor.Ui, "removeButton");     // nothing selected: nothing removed
+            Click(editor.Ui, "removeButton");
+            Assert.False(ProgramRun.Field<Button>(editor.Ui, "removeButton").interactable);
+            Click(editor.Ui, "removeButton");     // nothing selected: nothing removed
             Assert.Equal(new[] { "C", "B" }, editor.StageTexts);
 
             editor.Type("batteryNameInputField", "Order");
@@ -281,15 +269,15 @@ namespace Program.Tests.Editor
             editor.AddStage("Break", "Rest");
             editor.Select(0);
             editor.Select(0);
-            EditorUi.Press(editor.Ui, "editStageButton");
-            GameObject panel = EditorUi.Field<GameObject>(editor.Add, "editPanel");
-            InputField json = EditorUi.Field<InputField>(editor.Add, "stageJsonInputField");
+            Click(editor.Ui, "editStageButton");
+            GameObject panel = ProgramRun.Field<GameObject>(editor.Add, "editPanel");
+            InputField json = ProgramRun.Field<InputField>(editor.Add, "stageJsonInputField");
             Assert.True(panel.activeSelf);
             JsonObject stage = JsonValue.Parse(json.text).AsJsonObject;
             Assert.Equal("Rest", stage["StageLabel"].AsString);
 
             json.text = "{ \"StageLabel\": ";
-            EditorUi.Press(editor.Add, "saveEditButton");
+            Click(editor.Add, "saveEditButton");
             Assert.Equal("Invalid Stage", ModalDialog.Instance.Title);
             editor.Answer(ModalDialog.Response.OK);
             Assert.True(panel.activeSelf);
@@ -297,10 +285,10 @@ namespace Program.Tests.Editor
             stage["StageLabel"] = "Long Rest";
             stage["Duration"] = 5;
             json.text = stage.ToString(true);
-            EditorUi.Press(editor.Add, "saveEditButton");
+            Click(editor.Add, "saveEditButton");
             Assert.False(panel.activeSelf);
             Assert.Equal(new[] { "Long Rest (5 seconds)" }, editor.StageTexts);
-            Assert.Equal("Long Rest (5 seconds)", EditorUi.Field<Text>(EditorUi.Field<InfoPanelControl>(editor.Ui, "infoPanelControl"), "stageNameText").text);
+            Assert.Equal("Long Rest (5 seconds)", ProgramRun.Field<Text>(ProgramRun.Field<InfoPanelControl>(editor.Ui, "infoPanelControl"), "stageNameText").text);
             Assert.Empty(run.Errors);
         }
 
@@ -356,7 +344,7 @@ namespace Program.Tests.Editor
             editor.OpenEditor("");
             editor.AddStage("Break", "Rest");
             editor.Type("batteryNameInputField", "Unsaved");
-            EditorUi.Press(editor.Ui, "cancelButton");
+            Click(editor.Ui, "cancelButton");
 
             Assert.Equal("Unsaved Changes", ModalDialog.Instance.Title);
             editor.Answer(answer);

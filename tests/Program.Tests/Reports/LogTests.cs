@@ -9,6 +9,7 @@ using RALNOFEN.Users;
 using Stimuli;
 using Study;
 using Xunit;
+using static Program.Tests.ProgramRun;
 using static Program.Tests.Reports.ReportRun;
 
 namespace Program.Tests.Reports
@@ -96,7 +97,6 @@ namespace Program.Tests.Reports
             Assert.Equal(2, Logs(staging, "BatteryEvents").Sum(f => File.ReadAllLines(f).Length - 1));
             string task = Assert.Single(Directory.GetFiles(staging, "*.log").Except(Logs(staging, "SessionLog")).Except(Logs(staging, "BatteryEvents")));
             Assert.Single(File.ReadAllLines(task).Skip(1));
-            LogManager.ClearAllLogs();
         }
     }
 }

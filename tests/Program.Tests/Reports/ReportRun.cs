@@ -1,32 +1,19 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Parameters;
 using Serialization;
 using Stimuli;
 using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Reports
 {
     /// <summary>What the report and log tests do as a user: sign in, reach the title window, run a saved battery, press buttons.</summary>
     internal static class ReportRun
     {
-        public static T Field<T>(object owner, string name)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    return (T)f.GetValue(owner);
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
         public static void Press(object owner, string button)
         {
             Button b = Field<Button>(owner, button);
@@ -79,10 +66,6 @@ namespace Program.Tests.Reports
             }
             return stage;
         }
-
-        /// <summary>The battery under way (null once it has ended).</summary>
-        public static object BatteryRunning() =>
-            typeof(BatteryManager).GetField("batteryStageRunner", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
         /// <summary>The battery reports saved under the data folder.</summary>
         public static string[] SavedReports(ProgramRun run)

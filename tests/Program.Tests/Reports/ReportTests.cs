@@ -10,6 +10,7 @@ using Stimuli;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.ProgramRun;
 using static Program.Tests.Reports.ReportRun;
 
 namespace Program.Tests.Reports
@@ -29,7 +30,7 @@ namespace Program.Tests.Reports
             Assert.NotNull(report);
             Press(report, "continueButton");
             run.Frames(10);
-            Assert.Null(BatteryRunning());
+            Assert.True(BatteryEnded());
 
             string saved = Assert.Single(SavedReports(run));
             Assert.Equal(Path.Combine("BatteryReports", "Ann"), Path.GetRelativePath(Path.Combine(run.DataFolder, "PersistentData"), Path.GetDirectoryName(saved)));

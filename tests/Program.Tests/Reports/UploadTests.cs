@@ -10,6 +10,7 @@ using Program.Tests.Web;
 using Study;
 using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.ProgramRun;
 using static Program.Tests.Reports.ReportRun;
 
 namespace Program.Tests.Reports
@@ -28,10 +29,9 @@ namespace Program.Tests.Reports
 
         private static StatusPanel Status(ProgramRun run) => Field<StatusPanel>(run.Menu, "statusPanel");
 
-        // The user's protocol: one session of these elements. (No session log is left open by an earlier run in this process.)
+        // The user's protocol: one session of these elements.
         private static void WriteSession(params SessionElement[] elements)
         {
-            LogManager.ClearAllLogs();
             JsonObject set = new JsonObject
             {
                 { "Version", 1 },

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using RALNOFEN.Parameters;
 using Stimuli;
 using Stimuli.Pipes;
@@ -9,6 +8,7 @@ using Stimuli.SpatialRelease;
 using Stimuli.Transforms;
 using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.SpaceRace
 {
@@ -16,13 +16,9 @@ namespace Program.Tests.SpaceRace
     internal static class SpaceRaceRun
     {
         // The English CRM corpus as its download leaves it (a folder per talker): every sentence of talker 0 with the callsign
-        // Charlie, one of each other talker, a short tone each. The libraries keep the folder they first read: read it anew.
+        // Charlie, one of each other talker, a short tone each.
         public static void WriteCrmModule()
         {
-            foreach (Type library in new[] { typeof(SpatialReleaseLibrary), typeof(SpaceRaceEngineTutorial) })
-            {
-                library.GetField("crmModuleDirectory", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            }
             string corpus = RALNOFEN.IO.DataManagement.PathForDataSubDirectory("Modules", "CRMCorpus");
             for (var talker = Talker._0; talker < Talker.MAX; talker++)
             for (var color = SelectionColor.Blue; color < SelectionColor.MAX; color++)
@@ -54,23 +50,23 @@ namespace Program.Tests.SpaceRace
             assessment.BuildPartialPropertyGroup();
             BatteryManager.RunTestAssessment(assessment, run.Menu);
             SpaceRaceEngine engine = null;
-            Assert.True(run.Until(() => (engine = run.Find<SpaceRaceEngine>()) != null && Get<object>(engine, "assessment") != null, 3000),
+            Assert.True(run.Until(() => (engine = run.Find<SpaceRaceEngine>()) != null && Field<object>(engine, "assessment") != null, 3000),
                 "the race did not begin\n" + string.Join("\n", run.Errors));
             return engine;
         }
 
-        public static string State(SpaceRaceEngine engine) => Get<object>(engine, "listenState").ToString();
+        public static string State(SpaceRaceEngine engine) => Field<object>(engine, "listenState").ToString();
 
-        public static Button Pipe(SpaceRaceEngine engine, int cell) => Get<Button[]>(engine, "pipeButtons")[cell];
+        public static Button Pipe(SpaceRaceEngine engine, int cell) => Field<Button[]>(engine, "pipeButtons")[cell];
 
         // Listens to the next sentence and presses the pipe it named (or another one), once that pipe is shown; then watches
         // the racers move for a second
         public static void Answer(ProgramRun run, SpaceRaceEngine engine, bool right)
         {
-            Assert.True(run.Until(() => State(engine) == "ReadyToPlay" && CanPress(Get<Button>(engine, "listenButton")), 3000), "listening was not offered");
-            Press(Get<Button>(engine, "listenButton"));
+            Assert.True(run.Until(() => State(engine) == "ReadyToPlay" && CanPress(Field<Button>(engine, "listenButton")), 3000), "listening was not offered");
+            Press(Field<Button>(engine, "listenButton"));
             Assert.True(run.Until(() => State(engine) == "FinishedPlaying", 3000), "nothing was played");
-            int cell = Get<int>(engine, right ? "correctButton" : "incorrectButton0");
+            int cell = Field<int>(engine, right ? "correctButton" : "incorrectButton0");
             Assert.True(run.Until(() => CanPress(Pipe(engine, cell)), 300), "the pipe was not shown");
             Press(Pipe(engine, cell));
             run.Frames(70);
@@ -80,7 +76,7 @@ namespace Program.Tests.SpaceRace
         // board is to be solved
         public static void RaceToBoost(ProgramRun run, SpaceRaceEngine engine, Func<bool> right = null)
         {
-            Button boost = Get<Button>(engine, "solveButton");
+            Button boost = Field<Button>(engine, "solveButton");
             while (true)
             {
                 Assert.True(run.Until(() => State(engine) == "ReadyToPlay", 3000), "the next sentence did not come");
@@ -98,7 +94,7 @@ namespace Program.Tests.SpaceRace
         // at each press); waits a frame when no such pipe is shown
         public static void Solve(ProgramRun run, SpaceRaceEngine engine)
         {
-            var grid = Get<SpaceRacePipeGrid>(engine, "pipeGrid");
+            var grid = Field<SpaceRacePipeGrid>(engine, "pipeGrid");
             bool inPlace = Enumerable.Range(0, grid.CellCorrect.Length).All(i => !grid.CellCorrect[i] || grid.CellState[i] == SpaceRacePipeState.Correct);
             int cell = Enumerable.Range(0, grid.CellCorrect.Length)
                 .FirstOrDefault(i => (inPlace ? !grid.CellCorrect[i] : grid.CellCorrect[i] && grid.CellState[i] != SpaceRacePipeState.Correct) && CanPress(Pipe(engine, i)), -1);
@@ -108,32 +104,6 @@ namespace Program.Tests.SpaceRace
             }
             run.Frames(1);
         }
-
-        public static T Get<T>(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    return (T)f.GetValue(target);
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        public static bool CanPress(Button button) => button != null && button.gameObject.activeInHierarchy && button.interactable;
-
-        // A player presses a button they can see and use
-        public static void Press(Button button)
-        {
-            Assert.True(CanPress(button), (button != null ? button.name : "a missing button") + " can't be pressed");
-            button.onClick.Invoke();
-        }
-
-        // The battery has run its last stage
-        public static bool BatteryEnded() =>
-            typeof(BatteryManager).GetField("batteryStageRunner", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null;
 
         // The race's log records (after its JSON header), split by the delimiter
         public static string[][] Log(ProgramRun run)

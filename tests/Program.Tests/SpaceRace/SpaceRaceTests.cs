@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.ProgramRun;
 using static Program.Tests.SpaceRace.SpaceRaceRun;
 
 namespace Program.Tests.SpaceRace
@@ -25,11 +26,11 @@ namespace Program.Tests.SpaceRace
             // Two races: the listener answers the sentences (the second one wrongly), boosts once when it is offered, turns
             // the pipes of the path into place, and goes on when a race is over
             int answers = 0, boosted = 0;
-            Button boost = Get<Button>(engine, "solveButton");
+            Button boost = Field<Button>(engine, "solveButton");
             for (int frame = 0; frame < 20000 && !BatteryEnded(); frame++)
             {
-                int race = Get<int>(engine, "roundCnt");
-                if (State(engine) == "ReadyToPlay" && CanPress(Get<Button>(engine, "listenButton")))
+                int race = Field<int>(engine, "roundCnt");
+                if (State(engine) == "ReadyToPlay" && CanPress(Field<Button>(engine, "listenButton")))
                 {
                     Answer(run, engine, answers++ != 1);
                 }
@@ -79,21 +80,21 @@ namespace Program.Tests.SpaceRace
             SpaceRaceEngineTutorial tutorial = null;
             Assert.True(run.Until(() => (tutorial = run.Find<SpaceRaceEngineTutorial>()) != null, 3000), "the tutorial did not open");
             run.Frames(2);
-            var dialogue = Get<DialogueManager>(tutorial, "dialogueManager");
-            Button next = Get<Button>(dialogue, "continueButton");
-            Button listen = Get<Button>(tutorial, "listenButton");
-            Button first = Get<Button>(tutorial, "correctAnswerButton1");
-            Button second = Get<Button>(tutorial, "correctAnswerButton2");
-            Button wrong = Get<Button>(tutorial, "incorrectAnswerButton");
-            var player = Get<RALNOFENClipPlayer>(tutorial, "clipPlayerTutorial");
+            var dialogue = Field<DialogueManager>(tutorial, "dialogueManager");
+            Button next = Field<Button>(dialogue, "continueButton");
+            Button listen = Field<Button>(tutorial, "listenButton");
+            Button first = Field<Button>(tutorial, "correctAnswerButton1");
+            Button second = Field<Button>(tutorial, "correctAnswerButton2");
+            Button wrong = Field<Button>(tutorial, "incorrectAnswerButton");
+            var player = Field<RALNOFENClipPlayer>(tutorial, "clipPlayerTutorial");
 
             // The dialogue, a line at a time; the practice board only once it is read
-            Assert.Equal("Welcome, pilot.", Get<Text>(dialogue, "dialogueText").text);
+            Assert.Equal("Welcome, pilot.", Field<Text>(dialogue, "dialogueText").text);
             Assert.False(CanPress(listen));
             Press(next);
-            Assert.Equal("Press the pipe the talker names.", Get<Text>(dialogue, "dialogueText").text);
+            Assert.Equal("Press the pipe the talker names.", Field<Text>(dialogue, "dialogueText").text);
             Press(next);
-            Assert.False(Get<GameObject>(dialogue, "dialoguePanel").activeSelf);
+            Assert.False(Field<GameObject>(dialogue, "dialoguePanel").activeSelf);
 
             // A wrong answer to the first sentence has it played again; then the first and the second answer
             Press(listen);
@@ -127,17 +128,17 @@ namespace Program.Tests.SpaceRace
             {
                 Algorithm = new FixedPresentationAlgorithm { Trials = 4 }, numOfRaces = 1, enableSpaceRaceDistractors = true, enableDistractionSync = true,
             });
-            var distractions = Get<DistractionTaskEngine>(engine, "distractionTaskEngine");
+            var distractions = Field<DistractionTaskEngine>(engine, "distractionTaskEngine");
             int left = DistractionTaskEngine.distractionObjects.Count;
 
             Answer(run, engine, true);
-            var target = Get<SpatialReleasePipesRenderer>(engine, "spatialReleaseStim");
+            var target = Field<SpatialReleasePipesRenderer>(engine, "spatialReleaseStim");
             Assert.Equal("DistractionPlaying", State(engine));
             Assert.Equal(target.GetTargetColor().ToString()[0] + ((int)target.GetTargetNumber() + 1).ToString(),
-                Get<Text>(distractions, "distractionTimerText").text);
+                Field<Text>(distractions, "distractionTimerText").text);
             run.Frames(30);
             Assert.Equal("DistractionPlaying", State(engine));
-            Assert.Equal(1, Get<int>(engine, "streakCnt"));
+            Assert.Equal(1, Field<int>(engine, "streakCnt"));
 
             if (repair == "no tool")
             {
@@ -146,7 +147,7 @@ namespace Program.Tests.SpaceRace
             else
             {
                 // Drag a tool from the panel and drop it on the pipe
-                Tool tool = Get<Tool[]>(distractions, "toolsArray").Single(t => (t.GetToolType() == distractions.currentRandToolType) == (repair == "own tool"));
+                Tool tool = Field<Tool[]>(distractions, "toolsArray").Single(t => (t.GetToolType() == distractions.currentRandToolType) == (repair == "own tool"));
                 var drag = new PointerEventData(EventSystem.current) { pointerDrag = tool.gameObject, delta = new Vector2(40f, 0f) };
                 ((IBeginDragHandler)tool).OnBeginDrag(drag);
                 ((IDragHandler)tool).OnDrag(drag);
@@ -165,9 +166,9 @@ namespace Program.Tests.SpaceRace
                     broken.GetComponent<Distraction>().GetDistractionType());
             }
 
-            Press(Get<Button>(engine, "listenButton"));
+            Press(Field<Button>(engine, "listenButton"));
             Assert.True(run.Until(() => State(engine) == "FinishedPlaying", 600), "nothing was played");
-            Assert.Equal(repaired ? 1 : 0, Get<int>(engine, "streakCnt"));
+            Assert.Equal(repaired ? 1 : 0, Field<int>(engine, "streakCnt"));
             Assert.Empty(run.Errors);
         }
 
@@ -181,14 +182,14 @@ namespace Program.Tests.SpaceRace
             {
                 Algorithm = new FixedPresentationAlgorithm { Trials = 4 }, numOfRaces = 1, enableSpaceRaceDistractors = true,
             });
-            var distractions = Get<DistractionTaskEngine>(engine, "distractionTaskEngine");
+            var distractions = Field<DistractionTaskEngine>(engine, "distractionTaskEngine");
             float begun = Time.time;
             Assert.True(run.Until(() => State(engine) == "ReadyToPlay", 600));
-            Press(Get<Button>(engine, "listenButton"));
+            Press(Field<Button>(engine, "listenButton"));
             Assert.True(run.Until(() => State(engine) == "FinishedPlaying", 600), "nothing was played");
             float ended = Time.time;
 
-            Assert.True(run.Until(() => Get<object>(distractions, "distractionState").ToString() == "DistractionPlaying", 600), "no distraction came");
+            Assert.True(run.Until(() => Field<object>(distractions, "distractionState").ToString() == "DistractionPlaying", 600), "no distraction came");
             Assert.InRange(Time.time - begun, 5f, 7.2f);
             Assert.True(run.Until(() => State(engine) != "FinishedPlaying", 900), "the sentence stayed");
             Assert.InRange(Time.time - ended, 9.8f, 10.2f);
@@ -211,15 +212,15 @@ namespace Program.Tests.SpaceRace
             if (wait)
             {
                 Assert.True(run.Until(() => State(engine) == "ShowingFailedState", 2000), "the others did not finish");
-                Assert.True(run.Until(() => CanPress(Get<Button>(engine, "solveButton")), 60), "going on was not offered");
+                Assert.True(run.Until(() => CanPress(Field<Button>(engine, "solveButton")), 60), "going on was not offered");
                 Assert.False(BatteryEnded());
-                Press(Get<Button>(engine, "solveButton"));
+                Press(Field<Button>(engine, "solveButton"));
             }
             else
             {
                 // Turn the pipe of the path at the third value out of place, then only the first pipe off the path (on the
                 // short board no path is then complete), each time it is shown, until the presses run out
-                var grid = Get<SpaceRacePipeGrid>(engine, "pipeGrid");
+                var grid = Field<SpaceRacePipeGrid>(engine, "pipeGrid");
                 if (grid.CurrentGrid[9] == grid.CorrectGrid[9])
                 {
                     Press(Pipe(engine, 9));

@@ -16,9 +16,9 @@ namespace Program.Tests.Startup
         private static (SettingsInnerPanel, CalibrationPanel, RALNOFENClipPlayer) OpenCalibration(ProgramRun run)
         {
             SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
-            CalibrationPanel calibration = Ui.Field<CalibrationPanel>(settings, "calibrationPanel");
+            CalibrationPanel calibration = ProgramRun.Field<CalibrationPanel>(settings, "calibrationPanel");
             Ui.Press(settings, "calibrateButton");
-            return (settings, calibration, Ui.Field<RALNOFENClipPlayer>(calibration, "clipPlayer"));
+            return (settings, calibration, ProgramRun.Field<RALNOFENClipPlayer>(calibration, "clipPlayer"));
         }
 
         // The program's calibration check stimulus: a 1 kHz tone at a level in dB SPL, in one ear.
@@ -57,16 +57,16 @@ namespace Program.Tests.Startup
             {
                 double leftBefore = RenderedRms(AudioChannel.Left, 70);
                 (SettingsInnerPanel settings, CalibrationPanel calibration, RALNOFENClipPlayer player) = OpenCalibration(run);
-                InputField measured = Ui.Field<InputField>(calibration, "measuredLevelInputField");
+                InputField measured = ProgramRun.Field<InputField>(calibration, "measuredLevelInputField");
                 Assert.True(calibration.gameObject.activeInHierarchy);
-                Assert.False(Ui.Field<GameObject>(settings, "settingsFrame").activeSelf);
+                Assert.False(ProgramRun.Field<GameObject>(settings, "settingsFrame").activeSelf);
                 Assert.False(measured.interactable);
 
                 // Begin: the left ear's tone, at the reference RMS, starting from the stored level
                 Ui.Press(calibration, "nextToneButton");
                 run.Frames(5);
                 Assert.True(player.IsPlaying);
-                Assert.Equal("Left", Ui.Field<Text>(calibration, "calibrationChannelText").text);
+                Assert.Equal("Left", ProgramRun.Field<Text>(calibration, "calibrationChannelText").text);
                 Assert.Equal("90", measured.text);
                 double[] tone = Ui.ChannelRms(player.Stream);
                 Assert.Equal(Calibration.ReferenceRMS, tone[0], 4);
@@ -75,8 +75,8 @@ namespace Program.Tests.Startup
                 Ui.Enter(measured, "95");
                 Ui.Press(calibration, "nextToneButton");
                 run.Frames(5);
-                Assert.Equal("Right", Ui.Field<Text>(calibration, "calibrationChannelText").text);
-                Assert.Equal("Finish", Ui.Field<Text>(calibration, "nextToneText").text);
+                Assert.Equal("Right", ProgramRun.Field<Text>(calibration, "calibrationChannelText").text);
+                Assert.Equal("Finish", ProgramRun.Field<Text>(calibration, "nextToneText").text);
                 tone = Ui.ChannelRms(player.Stream);
                 Assert.Equal(0.0, tone[0], 6);
                 Assert.Equal(Calibration.ReferenceRMS, tone[1], 4);
@@ -87,7 +87,7 @@ namespace Program.Tests.Startup
 
                 Assert.False(player.IsPlaying);
                 Assert.False(calibration.gameObject.activeSelf);
-                Assert.True(Ui.Field<GameObject>(settings, "settingsFrame").activeSelf);
+                Assert.True(ProgramRun.Field<GameObject>(settings, "settingsFrame").activeSelf);
                 Assert.Equal(95.0, Calibration.GetLevel(AudioChannel.Left));
                 Assert.Equal(85.0, Calibration.GetLevel(AudioChannel.Right));
 
@@ -108,7 +108,7 @@ namespace Program.Tests.Startup
             {
                 (SettingsInnerPanel settings, CalibrationPanel calibration, RALNOFENClipPlayer player) = OpenCalibration(run);
                 Ui.Press(calibration, "nextToneButton");
-                Ui.Enter(Ui.Field<InputField>(calibration, "measuredLevelInputField"), "70");
+                Ui.Enter(ProgramRun.Field<InputField>(calibration, "measuredLevelInputField"), "70");
                 Ui.Press(calibration, "nextToneButton");
                 run.Frames(5);
 
@@ -117,8 +117,8 @@ namespace Program.Tests.Startup
 
                 Assert.False(player.IsPlaying);
                 Assert.False(calibration.gameObject.activeSelf);
-                Assert.True(Ui.Field<GameObject>(settings, "settingsFrame").activeSelf);
-                Assert.False(Ui.Field<Button>(settings, "closeFrameButton").gameObject.activeSelf);
+                Assert.True(ProgramRun.Field<GameObject>(settings, "settingsFrame").activeSelf);
+                Assert.False(ProgramRun.Field<Button>(settings, "closeFrameButton").gameObject.activeSelf);
                 Assert.Equal(Calibration.DefaultLevel, Calibration.GetLevel(AudioChannel.Left));
                 Assert.Equal(Calibration.DefaultLevel, Calibration.GetLevel(AudioChannel.Right));
             }
@@ -130,8 +130,8 @@ namespace Program.Tests.Startup
             using (ProgramRun run = new ProgramRun())
             {
                 (_, CalibrationPanel calibration, _) = OpenCalibration(run);
-                Button next = Ui.Field<Button>(calibration, "nextToneButton");
-                InputField measured = Ui.Field<InputField>(calibration, "measuredLevelInputField");
+                Button next = ProgramRun.Field<Button>(calibration, "nextToneButton");
+                InputField measured = ProgramRun.Field<InputField>(calibration, "measuredLevelInputField");
                 Ui.Press(next);
 
                 Ui.Enter(measured, "loud");
@@ -147,8 +147,8 @@ namespace Program.Tests.Startup
             using (ProgramRun run = new ProgramRun())
             {
                 (_, CalibrationPanel calibration, RALNOFENClipPlayer player) = OpenCalibration(run);
-                Text label = Ui.Field<Button>(calibration, "playToneButton").GetComponentInChildren<Text>();
-                Assert.False(Ui.Field<Button>(calibration, "playToneButton").interactable);
+                Text label = ProgramRun.Field<Button>(calibration, "playToneButton").GetComponentInChildren<Text>();
+                Assert.False(ProgramRun.Field<Button>(calibration, "playToneButton").interactable);
                 Ui.Press(calibration, "nextToneButton");
                 Assert.Equal("Stop", label.text);
 
@@ -173,7 +173,7 @@ namespace Program.Tests.Startup
                 Ui.Press(calibration, "nextToneButton");
                 Assert.InRange(LeftCrossingsPerSecond(player.Stream), 1990, 2010);
 
-                Ui.Field<Dropdown>(calibration, "stimDropdown").value = (int)Calibration.Tone.Fourk;
+                ProgramRun.Field<Dropdown>(calibration, "stimDropdown").value = (int)Calibration.Tone.Fourk;
                 Assert.True(player.IsPlaying);
                 Assert.InRange(LeftCrossingsPerSecond(player.Stream), 7990, 8010);
 
@@ -191,9 +191,9 @@ namespace Program.Tests.Startup
             using (ProgramRun run = new ProgramRun())
             {
                 SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
-                PodCalibrationPanel pod = Ui.Field<PodCalibrationPanel>(settings, "podCalibrationPanel");
-                Text instructions = Ui.Field<Text>(pod, "instructionsText");
-                Dropdown ports = Ui.Field<Dropdown>(pod, "comPortDropdown");
+                PodCalibrationPanel pod = ProgramRun.Field<PodCalibrationPanel>(settings, "podCalibrationPanel");
+                Text instructions = ProgramRun.Field<Text>(pod, "instructionsText");
+                Dropdown ports = ProgramRun.Field<Dropdown>(pod, "comPortDropdown");
                 Ui.Press(settings, "podCalibrateButton");
                 run.Frames(2);
                 Assert.True(pod.isActiveAndEnabled);
@@ -209,10 +209,10 @@ namespace Program.Tests.Startup
                 run.Frames(2);
                 string error = ports.options.Count > 0 ? "Failed to connect to Pod" : "No ComPort selected for Pod";
                 Assert.Equal("Calibration Error: " + error, instructions.text);
-                Assert.Equal("Finish", Ui.Field<Text>(pod, "continueButtonText").text);
+                Assert.Equal("Finish", ProgramRun.Field<Text>(pod, "continueButtonText").text);
                 Assert.Contains(run.Errors, e => e.StartsWith("Unexpected Calibration Error: " + error));
                 Assert.False(PodManager.PodInUse);
-                Assert.Null(Ui.Field<SoundLevelMeter>(pod, "soundLevelMeter"));
+                Assert.Null(ProgramRun.Field<SoundLevelMeter>(pod, "soundLevelMeter"));
 
                 Ui.Press(pod, "continueButton");
                 run.Frames(2);
@@ -220,7 +220,7 @@ namespace Program.Tests.Startup
 
                 Ui.Press(pod, "cancelCalibrationButton");
                 Assert.False(pod.gameObject.activeSelf);
-                Assert.True(Ui.Field<GameObject>(settings, "settingsFrame").activeSelf);
+                Assert.True(ProgramRun.Field<GameObject>(settings, "settingsFrame").activeSelf);
             }
         }
     }

@@ -28,12 +28,12 @@ namespace Program.Tests.Startup
             {
                 SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
                 Assert.True(Ui.Shown("SettingsMenuScene"));
-                Assert.Equal(PlayerData.UserName, Ui.Field<InputField>(settings, "userNameInputField").text);
-                Assert.True(Ui.Field<UnityEngine.GameObject>(settings, "settingsFrame").activeSelf);
-                Assert.False(Ui.Field<CalibrationPanel>(settings, "calibrationPanel").gameObject.activeSelf);
+                Assert.Equal(PlayerData.UserName, ProgramRun.Field<InputField>(settings, "userNameInputField").text);
+                Assert.True(ProgramRun.Field<UnityEngine.GameObject>(settings, "settingsFrame").activeSelf);
+                Assert.False(ProgramRun.Field<CalibrationPanel>(settings, "calibrationPanel").gameObject.activeSelf);
 
                 // Never calibrated: the prompt comes first, the version check waits for its answer
-                StatusPanel status = Ui.Field<StatusPanel>(run.Menu, "statusPanel");
+                StatusPanel status = ProgramRun.Field<StatusPanel>(run.Menu, "statusPanel");
                 Assert.True(ModalDialog.Instance.IsShowing);
                 Assert.Equal("Recalibration", ModalDialog.Instance.Title);
                 Assert.Equal("", status.Title);
@@ -59,7 +59,7 @@ namespace Program.Tests.Startup
 
                 using (ProgramRun again = new ProgramRun(true, first.DataFolder))
                 {
-                    StatusPanel status = Ui.Field<StatusPanel>(again.Menu, "statusPanel");
+                    StatusPanel status = ProgramRun.Field<StatusPanel>(again.Menu, "statusPanel");
                     Assert.False(ModalDialog.Instance.IsShowing);
                     Assert.Equal("Connecting", status.Title);
                     Assert.False(status.gameObject.activeSelf);

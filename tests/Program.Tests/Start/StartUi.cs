@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using RALNOFEN.Audio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,22 +8,9 @@ using Xunit;
 
 namespace Program.Tests.Startup
 {
-    // What a user sees and touches in the windows: the scene's serialized fields, buttons, fields, loaded scenes.
+    // What a user sees and touches in the windows: buttons, fields, loaded scenes.
     internal static class Ui
     {
-        public static T Field<T>(object owner, string name)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return (T)field.GetValue(owner);
-                }
-            }
-            throw new ArgumentException($"{owner.GetType().Name} has no field {name}");
-        }
-
         // A user can only press a button that is shown and enabled.
         public static void Press(Button button)
         {
@@ -33,7 +19,7 @@ namespace Program.Tests.Startup
             button.onClick.Invoke();
         }
 
-        public static void Press(object owner, string button) => Press(Field<Button>(owner, button));
+        public static void Press(object owner, string button) => Press(ProgramRun.Field<Button>(owner, button));
 
         public static void Enter(InputField field, string text)
         {

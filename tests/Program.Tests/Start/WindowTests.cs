@@ -13,7 +13,7 @@ namespace Program.Tests.Startup
             SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
             if (userName != null)
             {
-                Ui.Field<InputField>(settings, "userNameInputField").text = userName;
+                ProgramRun.Field<InputField>(settings, "userNameInputField").text = userName;
             }
             Ui.Press(settings, "continueButton");
             run.Frames(30);
@@ -39,7 +39,7 @@ namespace Program.Tests.Startup
                 Assert.False(Ui.Loaded("TitleScene"));
                 Assert.True(Ui.Shown("SettingsMenuScene"));
                 Assert.Same(settings, run.Find<SettingsInnerPanel>());
-                Assert.Equal("alice", Ui.Field<InputField>(settings, "userNameInputField").text);
+                Assert.Equal("alice", ProgramRun.Field<InputField>(settings, "userNameInputField").text);
                 Assert.Empty(run.Errors);
             }
         }
@@ -99,11 +99,11 @@ namespace Program.Tests.Startup
             using (ProgramRun run = new ProgramRun())
             {
                 SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
-                CalibrationPanel calibration = Ui.Field<CalibrationPanel>(settings, "calibrationPanel");
+                CalibrationPanel calibration = ProgramRun.Field<CalibrationPanel>(settings, "calibrationPanel");
                 Ui.Press(settings, "calibrateButton");
                 Ui.Press(calibration, "nextToneButton");
                 run.Frames(5);
-                Assert.True(Ui.Field<RALNOFENClipPlayer>(calibration, "clipPlayer").IsPlaying);
+                Assert.True(ProgramRun.Field<RALNOFENClipPlayer>(calibration, "clipPlayer").IsPlaying);
 
                 run.Menu.SetWindowState(MenuManager.WindowState.Settings);
                 run.Frames(30);
@@ -111,8 +111,8 @@ namespace Program.Tests.Startup
                 Assert.Same(settings, run.Find<SettingsInnerPanel>());
                 Assert.True(Ui.Shown("SettingsMenuScene"));
                 Assert.False(calibration.gameObject.activeSelf);
-                Assert.True(Ui.Field<UnityEngine.GameObject>(settings, "settingsFrame").activeSelf);
-                Assert.False(Ui.Field<RALNOFENClipPlayer>(calibration, "clipPlayer").IsPlaying);
+                Assert.True(ProgramRun.Field<UnityEngine.GameObject>(settings, "settingsFrame").activeSelf);
+                Assert.False(ProgramRun.Field<RALNOFENClipPlayer>(calibration, "clipPlayer").IsPlaying);
                 Assert.Empty(run.Errors);
             }
         }
@@ -125,7 +125,7 @@ namespace Program.Tests.Startup
         {
             using (ProgramRun run = new ProgramRun())
             {
-                CopyPanel copy = Ui.Field<CopyPanel>(run.Menu, "copyPanel");
+                CopyPanel copy = ProgramRun.Field<CopyPanel>(run.Menu, "copyPanel");
                 Assert.False(copy.gameObject.activeSelf);
 
                 run.Menu.SetWindowState(MenuManager.WindowState.Title, mode);

@@ -1,21 +1,18 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using RALNOFEN.Audio;
 using RALNOFEN.UI.Dialogs;
 using Stimuli;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Stimuli
 {
     public class AssessmentEditorTests
     {
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
         // The first of the editor's rows titled label that holds a widget W.
         private static W Row<W>(AssessmentSettingsUI ui, string label) where W : Component =>
             Field<GameObject>(ui, "editorArea").GetComponentsInChildren<Text>()

@@ -1,10 +1,7 @@
 using System;
 using System.IO;
-using System.Reflection;
 using RALNOFEN.Audio;
 using RALNOFEN.IO;
-using Stimuli.DichoticSentences;
-using Stimuli.DigitSequence;
 using Stimuli.SpatialRelease;
 
 namespace Program.Tests.Stimuli
@@ -17,12 +14,6 @@ namespace Program.Tests.Stimuli
 
         public static void Write()
         {
-            // The libraries keep the module folder of the first data folder they saw; each run has its own.
-            foreach (var (type, field) in new[] { (typeof(SpatialReleaseLibrary), "crmModuleDirectory"),
-                (typeof(DigitSequenceLibrary), "digitsModuleDirectory"), (typeof(DichoticSentencesLibrary), "dsiModuleDirectory") })
-            {
-                type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            }
             string clip = Path.Combine(DataManagement.PathForDataSubDirectory("Modules", "Custom"), "test.wav");
             WaveEncoding.SaveStream(clip, new SineWave(0.5, 1000.0).Truncate(ClipDuration), true);
             File.Copy(clip, Path.Combine(Path.GetDirectoryName(clip), "standard.wav"), true);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LightJson;
 using RALNOFEN.IO;
 using RALNOFEN.Study;
@@ -10,6 +9,7 @@ using Stimuli;
 using Study;
 using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.ProgramRun;
 
 namespace Program.Tests.Study
 {
@@ -17,27 +17,10 @@ namespace Program.Tests.Study
     {
         private const string BatteryName = "Study Battery";
 
-        // Each test is a program started anew: no session log is left open by an earlier test's session (the static
-        // would otherwise outlive that test's data folder in this process).
-        public ProtocolSessionTests()
-        {
-            typeof(LogManager).GetField("sessionLog", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
-        }
-
-        private static void Press(object panel, string button)
-        {
-            Field<Button>(panel, button).onClick.Invoke();
-        }
-
         // Settings window -> Continue -> title window, as the user goes
         private static TitleScreenUI OpenTitle(ProgramRun run)
         {
-            Press(run.Find<SettingsInnerPanel>(), "continueButton");
+            Click(run.Find<SettingsInnerPanel>(), "continueButton");
             Assert.True(run.Until(() => run.Find<TitleScreenUI>() != null));
             run.Frames(30);
             return run.Find<TitleScreenUI>();
@@ -98,13 +81,13 @@ namespace Program.Tests.Study
                 new EndSessionElement("See you tomorrow", 60)
             });
 
-            Press(OpenTitle(run), "sessionButton");
+            Click(OpenTitle(run), "sessionButton");
 
             // The battery element runs its battery through BatteryManager: its instructions stage shows
             Assert.True(run.Until(() => Showing<InstructionsPanelUI>(run, "titleText", "Welcome")));
             Assert.True(ProtocolManager.SessionInProgress);
             Assert.Equal(0, ProtocolManager.ElementNumber);
-            Press(run.Find<InstructionsPanelUI>(), "continueButton");
+            Click(run.Find<InstructionsPanelUI>(), "continueButton");
 
             // The message element shows as a break that ends by itself after its time limit
             Assert.True(run.Until(() => Showing<BreakPanelUI>(run, "breakText", "Rest a moment")));
@@ -131,9 +114,9 @@ namespace Program.Tests.Study
                 new MessageSessionElement("Rest a moment", "Go", true, timeLimit: 2),
                 new EndSessionElement("Done")
             });
-            Press(OpenTitle(first), "sessionButton");
+            Click(OpenTitle(first), "sessionButton");
             Assert.True(first.Until(() => Showing<InstructionsPanelUI>(first, "titleText", "Welcome")));
-            Press(first.Find<InstructionsPanelUI>(), "continueButton");
+            Click(first.Find<InstructionsPanelUI>(), "continueButton");
             Assert.True(first.Until(() => Showing<BreakPanelUI>(first, "breakText", "Rest a moment")));
 
             // The program stops during the message element and starts again over the same data
@@ -141,7 +124,7 @@ namespace Program.Tests.Study
             Assert.True(ProtocolManager.SessionInProgress);
             Assert.Equal(1, ProtocolManager.ElementNumber);
 
-            Press(OpenTitle(second), "sessionButton");
+            Click(OpenTitle(second), "sessionButton");
 
             Assert.True(second.Until(() => Showing<BreakPanelUI>(second, "breakText", "Rest a moment")));
             Assert.True(second.Until(() => Showing<InstructionsPanelUI>(second, "titleText", "Session Completed")));
@@ -166,7 +149,7 @@ namespace Program.Tests.Study
                 protocol[i] = new SessionElement[] { new MessageSessionElement("Second session", "Go", false, timeLimit: 2), new EndSessionElement("Second done") };
             }
             WriteProtocol(protocol);
-            Press(OpenTitle(first), "sessionButton");
+            Click(OpenTitle(first), "sessionButton");
             Assert.True(first.Until(() => Showing<InstructionsPanelUI>(first, "titleText", "Session Completed")));
 
             using var second = new ProgramRun(dataFolder: first.DataFolder);
@@ -175,7 +158,7 @@ namespace Program.Tests.Study
             Assert.Equal(opens, Field<Button>(title, "sessionButton").interactable);
             if (opens)
             {
-                Press(title, "sessionButton");
+                Click(title, "sessionButton");
                 Assert.True(second.Until(() => Showing<BreakPanelUI>(second, "breakText", "Second session")));
                 Assert.Equal(1, ProtocolManager.SessionNumber);
             }
@@ -190,7 +173,7 @@ namespace Program.Tests.Study
             using var run = new ProgramRun();
             WriteProtocol(new SessionElement[] { new MessageSessionElement("Wait here", "Go", false, preventSkip, 2), new EndSessionElement("Done") });
 
-            Press(OpenTitle(run), "sessionButton");
+            Click(OpenTitle(run), "sessionButton");
 
             Assert.True(run.Until(() => Showing<BreakPanelUI>(run, "breakText", "Wait here")));
             Assert.Equal(skipOffered, Field<Button>(run.Find<BreakPanelUI>(), "skipBreakButton").gameObject.activeSelf);
@@ -205,7 +188,7 @@ namespace Program.Tests.Study
             using var run = new ProgramRun();
             WriteProtocol(new SessionElement[] { new ScriptedEndSessionElement("Done", endScript, 5) });
 
-            Press(OpenTitle(run), "sessionButton");
+            Click(OpenTitle(run), "sessionButton");
 
             Assert.True(run.Until(() => Showing<InstructionsPanelUI>(run, "titleText", "Session Completed")));
             Assert.InRange((RALNOFENScience.LockoutRelease - DateTime.Now).TotalMinutes, expectedMinutes - 1, expectedMinutes);
@@ -222,7 +205,7 @@ namespace Program.Tests.Study
                 new JsonObject { { "Type", "Video" } },
                 new EndSessionElement("Done").ToJSONObject())));
 
-            Press(OpenTitle(run), "sessionButton");
+            Click(OpenTitle(run), "sessionButton");
 
             Assert.True(run.Until(() => Showing<InstructionsPanelUI>(run, "titleText", "Session Completed")));
             Assert.Contains(run.Errors, e => e.Contains("\"Video\""));
@@ -238,9 +221,9 @@ namespace Program.Tests.Study
             TitleScreenUI title = OpenTitle(run);
             Field<Dropdown>(title, "batteryDropdown").value = Field<Dropdown>(title, "batteryDropdown").options.FindIndex(o => o.text == BatteryName);
 
-            Press(title, "runBatteryButton");
+            Click(title, "runBatteryButton");
             Assert.True(run.Until(() => Showing<InstructionsPanelUI>(run, "titleText", "Welcome")));
-            Press(run.Find<InstructionsPanelUI>(), "continueButton");
+            Click(run.Find<InstructionsPanelUI>(), "continueButton");
             run.Frames(300);
 
             Assert.False(ProtocolManager.SessionInProgress);

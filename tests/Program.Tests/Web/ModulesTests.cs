@@ -25,8 +25,8 @@ namespace Program.Tests.Web
         {
             Web.AnswerRecalibration();
             SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
-            Web.Click(Web.Field<Button>(settings, "modulesButton"));
-            return Web.Field<ModulesUI>(settings, "modulesUI");
+            Web.Click(ProgramRun.Field<Button>(settings, "modulesButton"));
+            return ProgramRun.Field<ModulesUI>(settings, "modulesUI");
         }
 
         private static Text Label(Button button) => button.GetComponentInChildren<Text>();
@@ -73,9 +73,8 @@ namespace Program.Tests.Web
             using (TestServer server = new TestServer())
             using (ProgramRun run = new ProgramRun())
             {
-                Web.ForgetModuleFolders();
                 ModulesUI modules = OpenModules(run);
-                Button button = Web.Field<Button>(modules, module);
+                Button button = ProgramRun.Field<Button>(modules, module);
                 Assert.Equal("Download", Label(button).text);
 
                 Web.Click(button);
@@ -93,9 +92,8 @@ namespace Program.Tests.Web
             using (TestServer server = new TestServer())
             using (ProgramRun run = new ProgramRun())
             {
-                Web.ForgetModuleFolders();
                 ModulesUI modules = OpenModules(run);
-                Button button = Web.Field<Button>(modules, "dsiButton");
+                Button button = ProgramRun.Field<Button>(modules, "dsiButton");
                 server.Server.Stop();
 
                 Web.Click(button);
@@ -129,7 +127,7 @@ namespace Program.Tests.Web
                 PublishStandards(server);
                 server.Server.ManifestVersion = SystemSettings.StandardDataVersion + 3;
                 ModulesUI modules = OpenModules(run);
-                Button update = Web.Field<Button>(modules, "standardBatteriesButton");
+                Button update = ProgramRun.Field<Button>(modules, "standardBatteriesButton");
                 Assert.True(Web.Until(() => Label(update).text == "Update"));
 
                 Web.Click(update);
@@ -157,7 +155,7 @@ namespace Program.Tests.Web
                     server.Server.Stop();
                 }
                 ModulesUI modules = OpenModules(run);
-                Button update = Web.Field<Button>(modules, "standardBatteriesButton");
+                Button update = ProgramRun.Field<Button>(modules, "standardBatteriesButton");
 
                 Assert.True(Web.Until(() => Label(update).text == label));
                 Assert.False(update.interactable);
@@ -192,7 +190,7 @@ namespace Program.Tests.Web
                 string url = stage.WordsJsonURL;
                 byte[] data = null;
                 string error = null;
-                Web.Field<DownloadCache>(run.Menu, "downloadCache").GetURL(url, d => data = d, e => error = e);
+                ProgramRun.Field<DownloadCache>(run.Menu, "downloadCache").GetURL(url, d => data = d, e => error = e);
 
                 Assert.True(Web.Until(() => data != null || error != null));
                 Assert.Null(error);

@@ -25,7 +25,7 @@ namespace Program.Tests.Web
             return Assert.Single(Directory.GetFiles(LogDirectories.UserStagingDirectory("Ann")));
         }
 
-        private static StatusPanel Status(ProgramRun run) => Web.Field<StatusPanel>(run.Menu, "statusPanel");
+        private static StatusPanel Status(ProgramRun run) => ProgramRun.Field<StatusPanel>(run.Menu, "statusPanel");
 
         [Theory]
         [InlineData(true)]

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using RALNOFEN.Audio;
 using RALNOFEN.UI.Dialogs;
 using StandIn.Server;
@@ -74,40 +73,6 @@ namespace Program.Tests.Web
         {
             EngineHost.RunNextFrame(() => button.onClick.Invoke());
             EngineHost.Tick();
-        }
-
-        public static T Field<T>(object owner, string name)
-        {
-            for (Type t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return (T)field.GetValue(owner);
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        // The module libraries keep their folder (under the data folder) once asked: each run has its own data folder.
-        public static void ForgetModuleFolders()
-        {
-            Forget(typeof(global::Stimuli.SpatialRelease.SpatialReleaseLibrary), "crmModuleDirectory");
-            Forget(typeof(global::Stimuli.DigitSequence.DigitSequenceLibrary), "digitsModuleDirectory");
-            Forget(typeof(global::Stimuli.DichoticSentences.DichoticSentencesLibrary), "dsiModuleDirectory");
-            Forget(typeof(global::Stimuli.PreBuiltNoise.PreBuiltNoiseLibrary), "tenModuleDirectory", "rawNoiseSamples");
-            Forget(typeof(global::ACT.ACTLibrary), "actModuleDirectory");
-            Forget(typeof(global::AVDAT.AVDATLibrary), "avdatModuleDirectory");
-            ((System.Collections.IDictionary)typeof(global::ACT.ACTLibrary).GetField("rmsLookup", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-            ((System.Collections.IDictionary)typeof(global::AVDAT.AVDATLibrary).GetField("digitStreams", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-        }
-
-        private static void Forget(Type library, params string[] fields)
-        {
-            foreach (string name in fields)
-            {
-                library.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            }
         }
 
         // The RMS of a stream rendered (of its first samples when it is endless).
