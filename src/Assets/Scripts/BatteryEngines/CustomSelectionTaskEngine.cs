@@ -7,9 +7,6 @@ using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
-using RALNOFEN.UI.Dialogs;
-using RALNOFEN.UI.Panels;
-using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using LightJson;
 using Stimuli;
@@ -17,11 +14,8 @@ using Stimuli.PreBuiltNoise;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class CustomSelectionTaskEngine : ModePanel
+public class CustomSelectionTaskEngine : AssessmentTaskEngine
 {
-	[Header("Engine References")]
-	[SerializeField] private RALNOFENClipPlayer clipPlayer;
-
 	[Header("Task Displays")]
 	[SerializeField] private Text instructionsText;
 	[SerializeField] private Text ParameterDisplay;
@@ -33,15 +27,8 @@ public class CustomSelectionTaskEngine : ModePanel
 
 	private Button[] selectionButtons;
 
-	private AssessmentInfo assessment;
 	private ICustomSelectionTask selectionTask;
 	private IResponseCollectionAlgorithm algorithm;
-	private StimulusCollectionRenderer stim;
-	private GlobalRuntimeContext scriptContext;
-
-	private string assessmentName;
-	private double taskStartTime;
-	private bool showParams;
 
 	private int selection = -1;
 	private readonly List<int> responses = new List<int>();
@@ -60,19 +47,10 @@ public class CustomSelectionTaskEngine : ModePanel
 
 	public void BeginTask(AssessmentInfo assessmentInfo, GlobalRuntimeContext scriptContext)
 	{
-		this.scriptContext = scriptContext;
-
-		assessment = assessmentInfo.Clone();
-		assessment.InitializeParameters(scriptContext);
+		CloneAssessment(assessmentInfo, scriptContext);
 		selectionTask = assessment.TaskConfiguration as ICustomSelectionTask;
 
-		if (selectionTask == null)
-		{
-			ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Unknown Failure",
-				"CustomSelectionTaskEngine received inappropriate Stimulus type.  Report to developer.",
-				_ => BatteryManager.AdvanceBatteryStage());
-			return;
-		}
+		if (RejectTask(selectionTask)) return;
 
 		stim = assessment.StimulusCollection.ConstructSound(1);
 		assessment.InitializeScripts(scriptContext);
@@ -81,10 +59,7 @@ public class CustomSelectionTaskEngine : ModePanel
 		assessment.InitializeAssessment();
 
 		responses.Clear();
-		taskStartTime = Epoch.Time;
-		assessmentName = assessment.Name;
-		if (string.IsNullOrEmpty(assessmentName)) assessmentName = "Custom_" + string.Join("_", assessment.StimulusCollection.Stimuli.Select(x => x.ItemTitle));
-		assessmentName = FilePath.SanitizeForFilename(assessmentName);
+		NameAssessment();
 
 		LogManager.CreateNewAssessmentLogFile(assessmentName, TaskType.CustomSelection, assessment, scriptContext.Serialize());
 
@@ -134,11 +109,7 @@ public class CustomSelectionTaskEngine : ModePanel
 
 		selectionTask.SubmitAverageResponse(responses.Count > 0 ? responses.Average() : 0.0);
 
-		JsonArray outputs = assessment.PopulateOutputs(scriptContext);
-		LogManager.LogAssessment(assessmentName, taskStartTime, outputs, scriptContext.Serialize(), null);
-		PlayerData.Save();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AdvanceBatteryStage();
+		FinishAssessment(null);
 	}
 
 	private void SetButtonsEnabled(bool enabled)
@@ -146,45 +117,8 @@ public class CustomSelectionTaskEngine : ModePanel
 		foreach (Button button in selectionButtons) button.interactable = enabled;
 	}
 
-	private bool StimulusFailed()
+	protected override void ReleaseTask()
 	{
-		if (string.IsNullOrEmpty(stim.errorReport) && stim.cachedExceptions.Count == 0) return false;
-
-		string report = stim.errorReport ?? stim.cachedExceptions.Peek().Message;
-		stim.errorReport = null;
-		stim.cachedExceptions.Clear();
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Stimulus Error", report);
-		ConfirmQuit();
-		return true;
-	}
-
-	private void QuitButtonPressed()
-	{
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OKCancel, "Confirm Quit", "Are you sure you want to quit the current battery?",
-			response =>
-			{
-				if (response == ModalDialog.Response.OK) ConfirmQuit();
-			});
-	}
-
-	private void ConfirmQuit()
-	{
-		StopAllCoroutines();
-		clipPlayer.Stop();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AbortBattery();
-	}
-
-	public override void FocusAcquired() { }
-
-	public override void FocusLost()
-	{
-		StopAllCoroutines();
-		clipPlayer.Clear();
-		ContinuousClipPlayer.Clear();
-		assessment?.Cleanup();
-		stim = null;
-		assessment = null;
 		algorithm = null;
 		selectionTask = null;
 	}

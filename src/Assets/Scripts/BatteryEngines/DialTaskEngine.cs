@@ -7,9 +7,6 @@ using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
-using RALNOFEN.UI.Dialogs;
-using RALNOFEN.UI.Panels;
-using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using LightJson;
 using Stimuli;
@@ -17,11 +14,8 @@ using Stimuli.PreBuiltNoise;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class DialTaskEngine : ModePanel
+public class DialTaskEngine : AssessmentTaskEngine
 {
-	[Header("Engine References")]
-	[SerializeField] private RALNOFENClipPlayer clipPlayer;
-
 	[Header("Task Displays")]
 	[SerializeField] private Text titleText;
 	[SerializeField] private Text stepText;
@@ -35,15 +29,8 @@ public class DialTaskEngine : ModePanel
 	[SerializeField] private Button submitButton;
 	[SerializeField] private Button quitButton;
 
-	private AssessmentInfo assessment;
 	private IDialTaskParameters dialTask;
 	private IResponseCollectionAlgorithm algorithm;
-	private StimulusCollectionRenderer stim;
-	private GlobalRuntimeContext scriptContext;
-
-	private string assessmentName;
-	private double taskStartTime;
-	private bool showParams;
 
 	private int step;
 	private bool stepChanged;
@@ -61,19 +48,10 @@ public class DialTaskEngine : ModePanel
 
 	public void BeginTask(AssessmentInfo assessmentInfo, GlobalRuntimeContext scriptContext)
 	{
-		this.scriptContext = scriptContext;
-
-		assessment = assessmentInfo.Clone();
-		assessment.InitializeParameters(scriptContext);
+		CloneAssessment(assessmentInfo, scriptContext);
 		dialTask = assessment.TaskConfiguration as IDialTaskParameters;
 
-		if (dialTask == null)
-		{
-			ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Unknown Failure",
-				"DialTaskEngine received inappropriate Stimulus type.  Report to developer.",
-				_ => BatteryManager.AdvanceBatteryStage());
-			return;
-		}
+		if (RejectTask(dialTask)) return;
 
 		stim = assessment.StimulusCollection.ConstructSound(1);
 		assessment.InitializeScripts(scriptContext);
@@ -82,10 +60,7 @@ public class DialTaskEngine : ModePanel
 		assessment.InitializeAssessment();
 
 		responses.Clear();
-		taskStartTime = Epoch.Time;
-		assessmentName = assessment.Name;
-		if (string.IsNullOrEmpty(assessmentName)) assessmentName = "Custom_" + string.Join("_", assessment.StimulusCollection.Stimuli.Select(x => x.ItemTitle));
-		assessmentName = FilePath.SanitizeForFilename(assessmentName);
+		NameAssessment();
 
 		LogManager.CreateNewAssessmentLogFile(assessmentName, TaskType.DialTask, assessment, scriptContext.Serialize());
 
@@ -139,11 +114,7 @@ public class DialTaskEngine : ModePanel
 
 		dialTask.SetOutputStepValue(responses.Count > 0 ? responses.Average() : 0.0);
 
-		JsonArray outputs = assessment.PopulateOutputs(scriptContext);
-		LogManager.LogAssessment(assessmentName, taskStartTime, outputs, scriptContext.Serialize(), new JsonObject { ["Responses"] = new JsonArray(responses.Select(x => (JsonValue)x).ToArray()) });
-		PlayerData.Save();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AdvanceBatteryStage();
+		FinishAssessment(new JsonObject { ["Responses"] = new JsonArray(responses.Select(x => (JsonValue)x).ToArray()) });
 	}
 
 	private void TryStep(int newStep)
@@ -181,45 +152,8 @@ public class DialTaskEngine : ModePanel
 		submitButton.interactable = enabled;
 	}
 
-	private bool StimulusFailed()
+	protected override void ReleaseTask()
 	{
-		if (string.IsNullOrEmpty(stim.errorReport) && stim.cachedExceptions.Count == 0) return false;
-
-		string report = stim.errorReport ?? stim.cachedExceptions.Peek().Message;
-		stim.errorReport = null;
-		stim.cachedExceptions.Clear();
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Stimulus Error", report);
-		ConfirmQuit();
-		return true;
-	}
-
-	private void QuitButtonPressed()
-	{
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OKCancel, "Confirm Quit", "Are you sure you want to quit the current battery?",
-			response =>
-			{
-				if (response == ModalDialog.Response.OK) ConfirmQuit();
-			});
-	}
-
-	private void ConfirmQuit()
-	{
-		StopAllCoroutines();
-		clipPlayer.Stop();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AbortBattery();
-	}
-
-	public override void FocusAcquired() { }
-
-	public override void FocusLost()
-	{
-		StopAllCoroutines();
-		clipPlayer.Clear();
-		ContinuousClipPlayer.Clear();
-		assessment?.Cleanup();
-		stim = null;
-		assessment = null;
 		algorithm = null;
 		dialTask = null;
 	}

@@ -7,9 +7,6 @@ using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
-using RALNOFEN.UI.Dialogs;
-using RALNOFEN.UI.Panels;
-using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using LightJson;
 using Stimuli;
@@ -18,11 +15,8 @@ using Stimuli.PreBuiltNoise;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class DigitSequenceEngine : ModePanel
+public class DigitSequenceEngine : AssessmentTaskEngine
 {
-	[Header("Engine References")]
-	[SerializeField] private RALNOFENClipPlayer clipPlayer;
-
 	[Header("Task Displays")]
 	[SerializeField] private Text instructionsText;
 	[SerializeField] private Text responseText;
@@ -39,16 +33,10 @@ public class DigitSequenceEngine : ModePanel
 
 	private ConfigurationOptions configurationOptions;
 
-	private AssessmentInfo assessment;
 	private IDigitSequenceTask digitTask;
 	private IBinaryOutcomeAlgorithm algorithm;
-	private StimulusCollectionRenderer stim;
 	private DigitSequenceRenderer digitRenderer;
-	private GlobalRuntimeContext scriptContext;
 
-	private string assessmentName;
-	private double taskStartTime;
-	private bool showParams;
 	private bool acceptingDigits;
 	private int hits;
 	private int misses;
@@ -70,21 +58,12 @@ public class DigitSequenceEngine : ModePanel
 
 	public void BeginTask(AssessmentInfo assessmentInfo, GlobalRuntimeContext scriptContext)
 	{
-		this.scriptContext = scriptContext;
-
-		assessment = assessmentInfo.Clone();
-		assessment.InitializeParameters(scriptContext);
+		CloneAssessment(assessmentInfo, scriptContext);
 		digitTask = assessment.TaskConfiguration as IDigitSequenceTask;
 
 		ApplyConfiguration();
 
-		if (digitTask == null)
-		{
-			ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Unknown Failure",
-				"DigitSequenceEngine received inappropriate Stimulus type.  Report to developer.",
-				_ => BatteryManager.AdvanceBatteryStage());
-			return;
-		}
+		if (RejectTask(digitTask)) return;
 
 		stim = assessment.StimulusCollection.ConstructSound(1);
 		digitRenderer = stim.GetDigitSequenceRenderer();
@@ -95,10 +74,7 @@ public class DigitSequenceEngine : ModePanel
 
 		hits = 0;
 		misses = 0;
-		taskStartTime = Epoch.Time;
-		assessmentName = assessment.Name;
-		if (string.IsNullOrEmpty(assessmentName)) assessmentName = "Custom_" + string.Join("_", assessment.StimulusCollection.Stimuli.Select(x => x.ItemTitle));
-		assessmentName = FilePath.SanitizeForFilename(assessmentName);
+		NameAssessment();
 
 		LogManager.CreateNewAssessmentLogFile(assessmentName, TaskType.DigitSequence, assessment, scriptContext.Serialize());
 
@@ -154,28 +130,12 @@ public class DigitSequenceEngine : ModePanel
 			}
 		}
 
-		JsonArray outputs = assessment.PopulateOutputs(scriptContext);
-		LogManager.LogAssessment(assessmentName, taskStartTime, outputs, scriptContext.Serialize(), new JsonObject { ["Hits"] = hits, ["Misses"] = misses });
-		PlayerData.Save();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AdvanceBatteryStage();
+		FinishAssessment(new JsonObject { ["Hits"] = hits, ["Misses"] = misses });
 	}
 
 	private static int ToNumber(IEnumerable<int> digits)
 	{
 		return digits.Aggregate(0, (number, digit) => number * 10 + digit);
-	}
-
-	private bool StimulusFailed()
-	{
-		if (string.IsNullOrEmpty(stim.errorReport) && stim.cachedExceptions.Count == 0) return false;
-
-		string report = stim.errorReport ?? stim.cachedExceptions.Peek().Message;
-		stim.errorReport = null;
-		stim.cachedExceptions.Clear();
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Stimulus Error", report);
-		ConfirmQuit();
-		return true;
 	}
 
 	private void SetKeypadEnabled(bool enabled)
@@ -198,34 +158,9 @@ public class DigitSequenceEngine : ModePanel
 		responseText.text = "";
 	}
 
-	private void QuitButtonPressed()
+	protected override void ReleaseTask()
 	{
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OKCancel, "Confirm Quit", "Are you sure you want to quit the current battery?",
-			response =>
-			{
-				if (response == ModalDialog.Response.OK) ConfirmQuit();
-			});
-	}
-
-	private void ConfirmQuit()
-	{
-		StopAllCoroutines();
-		clipPlayer.Stop();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AbortBattery();
-	}
-
-	public override void FocusAcquired() { }
-
-	public override void FocusLost()
-	{
-		StopAllCoroutines();
-		clipPlayer.Clear();
-		ContinuousClipPlayer.Clear();
-		assessment?.Cleanup();
-		stim = null;
 		digitRenderer = null;
-		assessment = null;
 		algorithm = null;
 		digitTask = null;
 	}

@@ -6,9 +6,6 @@ using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
-using RALNOFEN.UI.Dialogs;
-using RALNOFEN.UI.Panels;
-using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using LightJson;
 using Stimuli;
@@ -16,11 +13,8 @@ using Stimuli.PreBuiltNoise;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class OpenIntervalTaskEngine : ModePanel
+public class OpenIntervalTaskEngine : AssessmentTaskEngine
 {
-	[Header("Engine References")]
-	[SerializeField] private RALNOFENClipPlayer clipPlayer;
-
 	[Header("Task Displays")]
 	[SerializeField] private Text instructionsText;
 	[SerializeField] private Text messageText;
@@ -33,15 +27,9 @@ public class OpenIntervalTaskEngine : ModePanel
 
 	private ConfigurationOptions configurationOptions;
 
-	private AssessmentInfo assessment;
 	private IOpenIntervalTask openIntervalTask;
 	private IBinaryOutcomeAlgorithm algorithm;
-	private StimulusCollectionRenderer stim;
-	private GlobalRuntimeContext scriptContext;
 
-	private string assessmentName;
-	private double taskStartTime;
-	private bool showParams;
 	private bool showFeedback;
 
 	// Presses are hits inside the response window and false alarms outside it
@@ -60,21 +48,12 @@ public class OpenIntervalTaskEngine : ModePanel
 
 	public void BeginTask(AssessmentInfo assessmentInfo, GlobalRuntimeContext scriptContext)
 	{
-		this.scriptContext = scriptContext;
-
-		assessment = assessmentInfo.Clone();
-		assessment.InitializeParameters(scriptContext);
+		CloneAssessment(assessmentInfo, scriptContext);
 		openIntervalTask = assessment.TaskConfiguration as IOpenIntervalTask;
 
 		ApplyConfiguration();
 
-		if (openIntervalTask == null)
-		{
-			ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Unknown Failure",
-				"OpenIntervalTaskEngine received inappropriate Stimulus type.  Report to developer.",
-				_ => BatteryManager.AdvanceBatteryStage());
-			return;
-		}
+		if (RejectTask(openIntervalTask)) return;
 
 		stim = assessment.StimulusCollection.ConstructSound(1);
 		assessment.InitializeScripts(scriptContext);
@@ -82,10 +61,7 @@ public class OpenIntervalTaskEngine : ModePanel
 		algorithm.Initialize(0.0);
 		assessment.InitializeAssessment();
 
-		taskStartTime = Epoch.Time;
-		assessmentName = assessment.Name;
-		if (string.IsNullOrEmpty(assessmentName)) assessmentName = "Custom_" + string.Join("_", assessment.StimulusCollection.Stimuli.Select(x => x.ItemTitle));
-		assessmentName = FilePath.SanitizeForFilename(assessmentName);
+		NameAssessment();
 
 		LogManager.CreateNewAssessmentLogFile(assessmentName, TaskType.OpenInterval, assessment, scriptContext.Serialize());
 
@@ -145,17 +121,13 @@ public class OpenIntervalTaskEngine : ModePanel
 
 		openIntervalTask.NotifyStats(trialCount, hitCount > 0 ? totalResponseTime / hitCount : 0, falseAlarmCount);
 
-		JsonArray outputs = assessment.PopulateOutputs(scriptContext);
 		JsonObject summary = new JsonObject
 		{
 			["Trials"] = trialCount,
 			["Hits"] = hitCount,
 			["FalseAlarms"] = falseAlarmCount
 		};
-		LogManager.LogAssessment(assessmentName, taskStartTime, outputs, scriptContext.Serialize(), summary);
-		PlayerData.Save();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AdvanceBatteryStage();
+		FinishAssessment(summary);
 	}
 
 	private IEnumerator ShowMessage(string message, double duration)
@@ -164,18 +136,6 @@ public class OpenIntervalTaskEngine : ModePanel
 		messageText.text = message;
 		yield return new WaitForSeconds((float)duration);
 		messageText.gameObject.SetActive(false);
-	}
-
-	private bool StimulusFailed()
-	{
-		if (string.IsNullOrEmpty(stim.errorReport) && stim.cachedExceptions.Count == 0) return false;
-
-		string report = stim.errorReport ?? stim.cachedExceptions.Peek().Message;
-		stim.errorReport = null;
-		stim.cachedExceptions.Clear();
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Stimulus Error", report);
-		ConfirmQuit();
-		return true;
 	}
 
 	private void ResponsePressed()
@@ -200,33 +160,8 @@ public class OpenIntervalTaskEngine : ModePanel
 		}
 	}
 
-	private void QuitButtonPressed()
+	protected override void ReleaseTask()
 	{
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OKCancel, "Confirm Quit", "Are you sure you want to quit the current battery?",
-			response =>
-			{
-				if (response == ModalDialog.Response.OK) ConfirmQuit();
-			});
-	}
-
-	private void ConfirmQuit()
-	{
-		StopAllCoroutines();
-		clipPlayer.Stop();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AbortBattery();
-	}
-
-	public override void FocusAcquired() { }
-
-	public override void FocusLost()
-	{
-		StopAllCoroutines();
-		clipPlayer.Clear();
-		ContinuousClipPlayer.Clear();
-		assessment?.Cleanup();
-		stim = null;
-		assessment = null;
 		algorithm = null;
 		openIntervalTask = null;
 	}

@@ -6,9 +6,6 @@ using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
-using RALNOFEN.UI.Dialogs;
-using RALNOFEN.UI.Panels;
-using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using LightJson;
 using Stimuli;
@@ -16,11 +13,8 @@ using Stimuli.PreBuiltNoise;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class QCCQTaskEngine : ModePanel
+public class QCCQTaskEngine : AssessmentTaskEngine
 {
-	[Header("Engine References")]
-	[SerializeField] private RALNOFENClipPlayer clipPlayer;
-
 	[Header("Task Displays")]
 	[SerializeField] private Text ParameterDisplay;
 	[SerializeField] private Text feedbackText;
@@ -36,15 +30,9 @@ public class QCCQTaskEngine : ModePanel
 	// Rendered slots: the target, the standard of the other choice, and the two cues
 	private readonly bool[] trialSet = { true, false, false, false };
 
-	private AssessmentInfo assessment;
 	private IIntervalTaskParameters intervalTask;
 	private IBinaryOutcomeAlgorithm algorithm;
-	private StimulusCollectionRenderer stim;
-	private GlobalRuntimeContext scriptContext;
 
-	private string assessmentName;
-	private double taskStartTime;
-	private bool showParams;
 	private bool showFeedback;
 
 	private int choice = -1;
@@ -59,21 +47,12 @@ public class QCCQTaskEngine : ModePanel
 
 	public void BeginTask(AssessmentInfo assessmentInfo, GlobalRuntimeContext scriptContext)
 	{
-		this.scriptContext = scriptContext;
-
-		assessment = assessmentInfo.Clone();
-		assessment.InitializeParameters(scriptContext);
+		CloneAssessment(assessmentInfo, scriptContext);
 		intervalTask = assessment.TaskConfiguration as IIntervalTaskParameters;
 
 		ApplyConfiguration();
 
-		if (intervalTask == null)
-		{
-			ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Unknown Failure",
-				"QCCQTaskEngine received inappropriate Stimulus type.  Report to developer.",
-				_ => BatteryManager.AdvanceBatteryStage());
-			return;
-		}
+		if (RejectTask(intervalTask)) return;
 
 		stim = assessment.StimulusCollection.ConstructSound();
 		assessment.InitializeScripts(scriptContext);
@@ -81,10 +60,7 @@ public class QCCQTaskEngine : ModePanel
 		algorithm.Initialize(0.5);
 		assessment.InitializeAssessment();
 
-		taskStartTime = Epoch.Time;
-		assessmentName = assessment.Name;
-		if (string.IsNullOrEmpty(assessmentName)) assessmentName = "Custom_" + string.Join("_", assessment.StimulusCollection.Stimuli.Select(x => x.ItemTitle));
-		assessmentName = FilePath.SanitizeForFilename(assessmentName);
+		NameAssessment();
 
 		LogManager.CreateNewAssessmentLogFile(assessmentName, assessment.TaskType, assessment, scriptContext.Serialize());
 
@@ -140,11 +116,7 @@ public class QCCQTaskEngine : ModePanel
 			}
 		}
 
-		JsonArray outputs = assessment.PopulateOutputs(scriptContext);
-		LogManager.LogAssessment(assessmentName, taskStartTime, outputs, scriptContext.Serialize(), null);
-		PlayerData.Save();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AdvanceBatteryStage();
+		FinishAssessment(null);
 	}
 
 	private void SetChoicesEnabled(bool enabled)
@@ -160,45 +132,8 @@ public class QCCQTaskEngine : ModePanel
 		choice = interval;
 	}
 
-	private bool StimulusFailed()
+	protected override void ReleaseTask()
 	{
-		if (string.IsNullOrEmpty(stim.errorReport) && stim.cachedExceptions.Count == 0) return false;
-
-		string report = stim.errorReport ?? stim.cachedExceptions.Peek().Message;
-		stim.errorReport = null;
-		stim.cachedExceptions.Clear();
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Stimulus Error", report);
-		ConfirmQuit();
-		return true;
-	}
-
-	private void QuitButtonPressed()
-	{
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OKCancel, "Confirm Quit", "Are you sure you want to quit the current battery?",
-			response =>
-			{
-				if (response == ModalDialog.Response.OK) ConfirmQuit();
-			});
-	}
-
-	private void ConfirmQuit()
-	{
-		StopAllCoroutines();
-		clipPlayer.Stop();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AbortBattery();
-	}
-
-	public override void FocusAcquired() { }
-
-	public override void FocusLost()
-	{
-		StopAllCoroutines();
-		clipPlayer.Clear();
-		ContinuousClipPlayer.Clear();
-		assessment?.Cleanup();
-		stim = null;
-		assessment = null;
 		algorithm = null;
 		intervalTask = null;
 	}

@@ -7,9 +7,6 @@ using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
-using RALNOFEN.UI.Dialogs;
-using RALNOFEN.UI.Panels;
-using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using LightJson;
 using Stimuli;
@@ -18,11 +15,8 @@ using Stimuli.REABXTask;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class SwipeTaskEngine : ModePanel
+public class SwipeTaskEngine : AssessmentTaskEngine
 {
-	[Header("Engine References")]
-	[SerializeField] private RALNOFENClipPlayer clipPlayer;
-
 	[Header("Task Displays")]
 	[SerializeField] private Text labelText;
 	[SerializeField] private Text bodyText;
@@ -44,16 +38,10 @@ public class SwipeTaskEngine : ModePanel
 	private const int StandardCue = 1;
 	private const int FirstInterval = 2;
 
-	private AssessmentInfo assessment;
 	private IREABXTask reabxTask;
 	private IBinaryOutcomeAlgorithm algorithm;
-	private StimulusCollectionRenderer stim;
-	private GlobalRuntimeContext scriptContext;
 	private REABXTaskLog taskLog;
 
-	private string assessmentName;
-	private double taskStartTime;
-	private bool showParams;
 	private bool showFeedback;
 
 	private IBGCStream[] streams;
@@ -75,19 +63,10 @@ public class SwipeTaskEngine : ModePanel
 
 	public void BeginTask(AssessmentInfo assessmentInfo, GlobalRuntimeContext scriptContext)
 	{
-		this.scriptContext = scriptContext;
-
-		assessment = assessmentInfo.Clone();
-		assessment.InitializeParameters(scriptContext);
+		CloneAssessment(assessmentInfo, scriptContext);
 		reabxTask = assessment.TaskConfiguration as IREABXTask;
 
-		if (reabxTask == null)
-		{
-			ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Unknown Failure",
-				"SwipeTaskEngine received inappropriate Stimulus type.  Report to developer.",
-				_ => BatteryManager.AdvanceBatteryStage());
-			return;
-		}
+		if (RejectTask(reabxTask)) return;
 
 		stim = assessment.StimulusCollection.ConstructSound(FirstInterval + reabxTask.TrialsPerBlock);
 		assessment.InitializeScripts(scriptContext);
@@ -95,10 +74,7 @@ public class SwipeTaskEngine : ModePanel
 		algorithm.Initialize(0.5);
 		assessment.InitializeAssessment();
 
-		taskStartTime = Epoch.Time;
-		assessmentName = assessment.Name;
-		if (string.IsNullOrEmpty(assessmentName)) assessmentName = "Custom_" + string.Join("_", assessment.StimulusCollection.Stimuli.Select(x => x.ItemTitle));
-		assessmentName = FilePath.SanitizeForFilename(assessmentName);
+		NameAssessment();
 
 		taskLog = new REABXTaskLog(assessmentName, assessment, scriptContext.Serialize());
 
@@ -172,11 +148,7 @@ public class SwipeTaskEngine : ModePanel
 			algorithm.SubmitTrialResult(correctCount >= reabxTask.CorrectTrialThreshold);
 		}
 
-		JsonArray outputs = assessment.PopulateOutputs(scriptContext);
-		LogManager.LogAssessment(assessmentName, taskStartTime, outputs, scriptContext.Serialize(), null);
-		PlayerData.Save();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AdvanceBatteryStage();
+		FinishAssessment(null);
 	}
 
 	private static bool ShowCue(PrecursorDisplay display, int block)
@@ -191,18 +163,6 @@ public class SwipeTaskEngine : ModePanel
 		clipPlayer.PlayStream(streams[index]);
 		yield return new WaitWhile(() => clipPlayer.IsPlaying);
 		yield return new WaitForSeconds((float)reabxTask.InterStimulusInterval);
-	}
-
-	private bool StimulusFailed()
-	{
-		if (string.IsNullOrEmpty(stim.errorReport) && stim.cachedExceptions.Count == 0) return false;
-
-		string report = stim.errorReport ?? stim.cachedExceptions.Peek().Message;
-		stim.errorReport = null;
-		stim.cachedExceptions.Clear();
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Stimulus Error", report);
-		ConfirmQuit();
-		return true;
 	}
 
 	private void SetResponseEnabled(bool enabled)
@@ -229,36 +189,15 @@ public class SwipeTaskEngine : ModePanel
 		clipPlayer.PlayStream(streams[index]);
 	}
 
-	private void QuitButtonPressed()
+	protected override void CloseTaskLog()
 	{
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OKCancel, "Confirm Quit", "Are you sure you want to quit the current battery?",
-			response =>
-			{
-				if (response == ModalDialog.Response.OK) ConfirmQuit();
-			});
-	}
-
-	private void ConfirmQuit()
-	{
-		StopAllCoroutines();
-		clipPlayer.Stop();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AbortBattery();
-	}
-
-	public override void FocusAcquired() { }
-
-	public override void FocusLost()
-	{
-		StopAllCoroutines();
-		clipPlayer.Clear();
-		ContinuousClipPlayer.Clear();
 		taskLog?.CloseFile();
-		assessment?.Cleanup();
+	}
+
+	protected override void ReleaseTask()
+	{
 		taskLog = null;
 		streams = null;
-		stim = null;
-		assessment = null;
 		algorithm = null;
 		reabxTask = null;
 	}

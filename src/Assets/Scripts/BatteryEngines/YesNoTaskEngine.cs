@@ -6,9 +6,6 @@ using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
-using RALNOFEN.UI.Dialogs;
-using RALNOFEN.UI.Panels;
-using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using LightJson;
 using Stimuli;
@@ -16,11 +13,8 @@ using Stimuli.PreBuiltNoise;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class YesNoTaskEngine : ModePanel
+public class YesNoTaskEngine : AssessmentTaskEngine
 {
-	[Header("Engine References")]
-	[SerializeField] private RALNOFENClipPlayer clipPlayer;
-
 	[Header("Task Displays")]
 	[SerializeField] private Text promptText;
 	[SerializeField] private Text messageText;
@@ -35,16 +29,9 @@ public class YesNoTaskEngine : ModePanel
 
 	private ConfigurationOptions configurationOptions;
 
-	private AssessmentInfo assessment;
 	private IYesNoTask yesNoTask;
 	private IBinaryOutcomeAlgorithm algorithm;
-	private StimulusCollectionRenderer stim;
-	private GlobalRuntimeContext scriptContext;
 	private YesNoTaskLog taskLog;
-
-	private string assessmentName;
-	private double taskStartTime;
-	private bool showParams;
 
 	// 1 yes, 0 no, -1 none yet
 	private int response = -1;
@@ -66,21 +53,12 @@ public class YesNoTaskEngine : ModePanel
 
 	public void BeginTask(AssessmentInfo assessmentInfo, GlobalRuntimeContext scriptContext)
 	{
-		this.scriptContext = scriptContext;
-
-		assessment = assessmentInfo.Clone();
-		assessment.InitializeParameters(scriptContext);
+		CloneAssessment(assessmentInfo, scriptContext);
 		yesNoTask = assessment.TaskConfiguration as IYesNoTask;
 
 		ApplyConfiguration();
 
-		if (yesNoTask == null)
-		{
-			ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Unknown Failure",
-				"YesNoTaskEngine received inappropriate Stimulus type.  Report to developer.",
-				_ => BatteryManager.AdvanceBatteryStage());
-			return;
-		}
+		if (RejectTask(yesNoTask)) return;
 
 		stim = assessment.StimulusCollection.ConstructSound(1);
 		assessment.InitializeScripts(scriptContext);
@@ -88,10 +66,7 @@ public class YesNoTaskEngine : ModePanel
 		algorithm.Initialize(0.0);
 		assessment.InitializeAssessment();
 
-		taskStartTime = Epoch.Time;
-		assessmentName = assessment.Name;
-		if (string.IsNullOrEmpty(assessmentName)) assessmentName = "Custom_" + string.Join("_", assessment.StimulusCollection.Stimuli.Select(x => x.ItemTitle));
-		assessmentName = FilePath.SanitizeForFilename(assessmentName);
+		NameAssessment();
 
 		taskLog = new YesNoTaskLog(assessmentName, assessment, scriptContext.Serialize());
 
@@ -184,7 +159,6 @@ public class YesNoTaskEngine : ModePanel
 
 		yesNoTask.NotifyStats(trialCount, answeredCount > 0 ? totalResponseTime / answeredCount : 0, timeoutCount, catchTrialCount, falseAlarmCount);
 
-		JsonArray outputs = assessment.PopulateOutputs(scriptContext);
 		JsonObject summary = new JsonObject
 		{
 			["Trials"] = trialCount,
@@ -192,10 +166,7 @@ public class YesNoTaskEngine : ModePanel
 			["CatchTrials"] = catchTrialCount,
 			["FalseAlarms"] = falseAlarmCount
 		};
-		LogManager.LogAssessment(assessmentName, taskStartTime, outputs, scriptContext.Serialize(), summary);
-		PlayerData.Save();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AdvanceBatteryStage();
+		FinishAssessment(summary);
 	}
 
 	private IEnumerator ShowMessage(string message, double duration)
@@ -204,18 +175,6 @@ public class YesNoTaskEngine : ModePanel
 		messageText.text = message;
 		yield return new WaitForSeconds((float)duration);
 		messageText.gameObject.SetActive(false);
-	}
-
-	private bool StimulusFailed()
-	{
-		if (string.IsNullOrEmpty(stim.errorReport) && stim.cachedExceptions.Count == 0) return false;
-
-		string report = stim.errorReport ?? stim.cachedExceptions.Peek().Message;
-		stim.errorReport = null;
-		stim.cachedExceptions.Clear();
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Stimulus Error", report);
-		ConfirmQuit();
-		return true;
 	}
 
 	private void SetButtonsVisible(bool visible)
@@ -231,35 +190,14 @@ public class YesNoTaskEngine : ModePanel
 		response = answer;
 	}
 
-	private void QuitButtonPressed()
+	protected override void CloseTaskLog()
 	{
-		ModalDialog.ShowSimpleModal(ModalDialog.Mode.OKCancel, "Confirm Quit", "Are you sure you want to quit the current battery?",
-			answer =>
-			{
-				if (answer == ModalDialog.Response.OK) ConfirmQuit();
-			});
-	}
-
-	private void ConfirmQuit()
-	{
-		StopAllCoroutines();
-		clipPlayer.Stop();
-		ContinuousClipPlayer.Stop();
-		BatteryManager.AbortBattery();
-	}
-
-	public override void FocusAcquired() { }
-
-	public override void FocusLost()
-	{
-		StopAllCoroutines();
-		clipPlayer.Clear();
-		ContinuousClipPlayer.Clear();
 		taskLog?.CloseFile();
-		assessment?.Cleanup();
+	}
+
+	protected override void ReleaseTask()
+	{
 		taskLog = null;
-		stim = null;
-		assessment = null;
 		algorithm = null;
 		yesNoTask = null;
 	}
