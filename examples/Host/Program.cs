@@ -1,28 +1,42 @@
-// The engine's part of a start: load the program's first scene and run frames.
+// The engine's part of a start: load the program's first scene and run frames until the program quits or is closed.
 using System;
+using System.IO;
+using System.Threading;
+using StandIn.Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 public static class Host
 {
-    public static void Main(string[] args)
+    private static volatile bool closed;
+
+    public static void Main()
     {
-        int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
+        // The program's servers: the stand-in on this machine, unless the settings already point at one
+        ProgramServer server = null;
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("HTTPS_PROXY")))
+        {
+            server = new ProgramServer(Path.Combine(Path.GetTempPath(), "ProgramServer"));
+            server.Start();
+            ProgramServer.PointThisProcessAt(server.Port, Path.Combine(server.DataFolder, "ca.pem"));
+        }
+        Console.CancelKeyPress += (sender, e) =>
+        {
+            e.Cancel = true;
+            closed = true;
+        };
 
         SceneTable.Register();
         SceneManager.LoadScene(SceneTable.FirstScene);
-
-        EngineHost.RunFrames(frames);
-
-        for (int i = 0; i < SceneManager.sceneCount; i++)
+        while (!closed && !Application.QuitRequested)
         {
-            Scene scene = SceneManager.GetSceneAt(i);
-            foreach (GameObject root in scene.GetRootGameObjects())
-            {
-                Console.WriteLine($"{scene.name}: {string.Join(", ", Array.ConvertAll(root.GetComponents<MonoBehaviour>(), c => c.GetType().Name))}"
-                    + (root.activeSelf ? "" : " (inactive)"));
-            }
+            EngineHost.Tick();
+            Thread.Sleep(1000 / 60);
         }
-        Console.WriteLine($"Ran {Time.frameCount} frames ({Time.time:0.0} s).");
+        if (!Application.QuitRequested)
+        {
+            Application.Quit();
+        }
+        server?.Stop();
     }
 }

@@ -5,10 +5,11 @@ using System.Threading;
 
 namespace StandIn.Server
 {
-    // dotnet run --project stubs/Server -- [port] [data folder]
+    // dotnet run --project stubs/Server -- [port] [data folder] [meter level]
     // port: first argument, else PROGRAM_SERVER_PORT, else 0 (a free one); data folder: second argument, else
     // PROGRAM_SERVER_DATA, else "ProgramServer" under the system temp folder. PROGRAM_SERVER_ACCEPTED_VERSIONS: the app
-    // versions the version check accepts, comma-separated (unset: all).
+    // versions the version check accepts, comma-separated (unset: all). The sound level meter answers on 127.0.0.1
+    // port 80 (user "admin", password "admin") with the level of the third argument, else 60 dB.
     public static class Program
     {
         public static void Main(string[] args)
@@ -31,8 +32,13 @@ namespace StandIn.Server
                 }
             }
             server.Start();
-            Console.WriteLine($"Serving {server.BaseAddress} from {server.DataFolder}");
-            Console.WriteLine($"Point the program at it: PROGRAM_SERVER_URL={server.BaseAddress}");
+            string certificateFile = Path.Combine(server.DataFolder, "ca.pem");
+            ProgramServer.WriteAuthority(certificateFile);
+            Console.WriteLine($"Serving {server.ProxyAddress} from {server.DataFolder}");
+            Console.WriteLine($"Point the program at it: HTTPS_PROXY={server.ProxyAddress} SSL_CERT_FILE={certificateFile}");
+            LevelMeter meter = new LevelMeter("127.0.0.1", "admin", "admin") { Level = args.Length > 2 ? double.Parse(args[2]) : 60 };
+            meter.Start();
+            Console.WriteLine($"Sound level meter at 127.0.0.1 reading {meter.Level} dB");
 
             ManualResetEventSlim stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) =>
@@ -42,6 +48,7 @@ namespace StandIn.Server
             };
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.Set();
             stop.Wait();
+            meter.Stop();
             server.Stop();
         }
     }

@@ -13,7 +13,7 @@ namespace Stimuli.SpatialRelease
 {
 	public static class SpatialReleaseLibrary
 	{
-		private static string BASE_ADDRESS => ServerAddress.Resolve("https://downloads.example/PART/Modules");
+		private const string BASE_ADDRESS = "https://downloads.example/PART/Modules";
 
 		private const int MONO_SILENT_SAMPLES = 1024;
 		private const float WINDOW_DURATION = 0.02f;

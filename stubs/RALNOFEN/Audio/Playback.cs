@@ -56,7 +56,7 @@ namespace RALNOFEN.Audio
             return true;
         }
 
-        // Completes when the stream has played to its end (or playback is stopped).
+        // Completes once the stream is sounding: its first frame played (or playback stopped before).
         public Task PlayStreamAsync(IBGCStream stream, bool loop = false)
         {
             PlayStream(stream, loop);
@@ -131,6 +131,9 @@ namespace RALNOFEN.Audio
                 }
             }
             PlayedFrames += got / Math.Max(1, channels);
+            TaskCompletionSource<bool> sounding = completion;
+            completion = null;
+            sounding?.TrySetResult(true);
             if (got < wanted)
             {
                 playing = false;

@@ -9,9 +9,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-// The tools library's stand-in finishes a request that has nowhere to go (no server set) as offline, without sending it.
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("RALNOFEN")]
-
 namespace UnityEngine.Networking
 {
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -336,13 +333,6 @@ namespace UnityEngine.Networking
             this.result = result;
             this.error = error;
             done = true;
-        }
-
-        // Finished as a failed connection without being sent, as an offline request ends.
-        internal void FailUnsent(string error)
-        {
-            sent = true;
-            Finish(Result.ConnectionError, error);
         }
 
         public void Abort()

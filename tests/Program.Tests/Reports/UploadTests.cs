@@ -77,8 +77,6 @@ namespace Program.Tests.Reports
         [Fact]
         public void SessionEndWithoutAServerKeepsTheLogsStagedAndStillOffersQuit()
         {
-            Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", null);
-            RALNOFEN.Web.AWSServer.ServerAddress = null;
             using var run = new ProgramRun();
             WriteSession(new EndSessionElement("Thank you", 0, true));
             Press(SignInToStudy(run), "sessionButton");
@@ -124,18 +122,16 @@ namespace Program.Tests.Reports
         [Fact]
         public void WordListRecordingWithoutAServerFailsAsOfflineAndStaysStaged()
         {
-            Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", null);
-            RALNOFEN.Web.AWSServer.ServerAddress = null;
             using var run = new ProgramRun();
             TitleScreenUI title = SignInToStudy(run);
 
             Record(run, title);
-            run.Frames(120);
+            Assert.True(Web.Web.Until(() => run.Errors.Count > 0));
 
             string staged = Assert.Single(Directory.GetFiles(LogDirectories.UserStagingDirectory("Ann"), "*.ogg"));
             Assert.Empty(Directory.GetFiles(LogDirectories.UserPermanentDirectory("Ann"), "*.ogg"));
-            // The task reports the failed upload as it reports any: here, that there is no server
-            Assert.StartsWith($"Failed to upload \"{staged}\". Response Code: 0, Error: No server address", Assert.Single(run.Errors));
+            // The task reports the failed upload as it reports any: here, that the server can't be reached
+            Assert.StartsWith($"Failed to upload \"{staged}\". Response Code: 0, Error: ", Assert.Single(run.Errors));
         }
     }
 }

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using Integrations.SLM;
 using RALNOFEN.Audio;
 using Stimuli.CustomCalibration;
 using Stimuli.Pod;
+using StandIn.Server;
 using Stimuli.Transforms;
 using UnityEngine;
 using UnityEngine.UI;
@@ -184,43 +187,157 @@ namespace Program.Tests.Startup
             }
         }
 
-        // No pod answers here: the run stops at connecting it, shows and logs why, and goes back to its start.
-        [Fact]
-        public void PodCalibration_WithoutAPod_ReportsTheConnectionError_AndStartsOver()
+        // The pod calibration's devices: the pod (PodManager) and a stand-in sound level meter on port 80 of a loopback
+        // address of its own, typed into the panel as a user would.
+        private static string MeterAddress()
         {
+            System.Random random = new System.Random();
+            return $"127.{random.Next(1, 255)}.{random.Next(0, 256)}.{random.Next(1, 255)}";
+        }
+
+        // Frames as the engine runs them, each as long as it took: the meter is read over seconds of real time.
+        private static bool RealTimeUntil(Func<bool> done, double seconds)
+        {
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            double last = 0;
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds)
+                {
+                    return false;
+                }
+                Thread.Sleep(2);
+                double now = clock.Elapsed.TotalSeconds;
+                EngineHost.Tick((float)(now - last));
+                last = now;
+            }
+            return true;
+        }
+
+        // Opens the pod calibration from the settings, begins, and connects the pod on the port chosen.
+        private static PodCalibrationPanel ConnectPod(ProgramRun run, string port)
+        {
+            SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
+            PodCalibrationPanel pod = ProgramRun.Field<PodCalibrationPanel>(settings, "podCalibrationPanel");
+            Ui.Press(settings, "podCalibrateButton");
+            run.Frames(2);
+            Ui.Press(pod, "continueButton");
+            run.Frames(2);
+            Assert.Equal("Connect Pod", ProgramRun.Field<Text>(pod, "instructionsText").text);
+            Dropdown ports = ProgramRun.Field<Dropdown>(pod, "comPortDropdown");
+            Assert.True(ports.gameObject.activeInHierarchy);
+            ports.value = ports.options.FindIndex(o => o.text == port);
+            Ui.Press(pod, "continueButton");
+            run.Frames(2);
+            return pod;
+        }
+
+        private static void ConnectMeter(PodCalibrationPanel pod, string address, string password, int channel = 0)
+        {
+            ProgramRun.Field<Dropdown>(pod, "slmChannelDropdown").value = channel;
+            Ui.Enter(ProgramRun.Field<InputField>(pod, "ipInputField"), address);
+            Ui.Enter(ProgramRun.Field<InputField>(pod, "userNameInputField"), "admin");
+            Ui.Enter(ProgramRun.Field<InputField>(pod, "passwordInputField"), password);
+            Ui.Press(pod, "continueButton");
+        }
+
+        [Fact]
+        public void PodCalibration_ConnectsThePodAndTheMeter_AndReadsNoiseFloorAndCeilingOfTheFirstTone()
+        {
+            string address = MeterAddress();
+            List<string> logs = new List<string>();
+            Application.LogCallback log = (message, trace, type) => logs.Add(message);
+            using (LevelMeter meter = new LevelMeter(address, "admin", "secret") { Level = 30 })
             using (ProgramRun run = new ProgramRun())
             {
-                SettingsInnerPanel settings = run.Find<SettingsInnerPanel>();
-                PodCalibrationPanel pod = ProgramRun.Field<PodCalibrationPanel>(settings, "podCalibrationPanel");
+                meter.Start();
+                Application.logMessageReceived += log;
+                try
+                {
+                    PodCalibrationPanel pod = ConnectPod(run, PodManager.PodPort);
+                    Text instructions = ProgramRun.Field<Text>(pod, "instructionsText");
+                    Assert.Equal("Connect SLM and enter IP Address", instructions.text);
+                    Assert.True(PodManager.Initialized);
+                    Assert.True(PodManager.PodInUse);
+                    Assert.Equal(PodManager.PodPort, RALNOFEN.Users.PlayerData.GlobalData.GetString("PodPort", ""));
+
+                    ConnectMeter(pod, address, "secret", channel: 1);
+                    Assert.True(RealTimeUntil(() => instructions.text == "Prepare Left (Black) headphone", 5), instructions.text);
+                    Assert.Equal("Channel2", meter.Setup["ChannelUsed"]);
+                    Assert.Equal("ThirdOctaves", meter.Setup["CPBBandwidth"]);
+                    Assert.Equal("Left", ProgramRun.Field<Text>(pod, "calibrationChannelText").text);
+
+                    // The first measurement: 250 Hz at 110 dB HL; the noise floor read in silence, the ceiling with the
+                    // tone playing (the meter then reads 50 dB); the tone is out of that range, so the program skips it.
+                    Ui.Press(pod, "continueButton");
+                    RALNOFENClipPlayer player = ProgramRun.Field<RALNOFEN.Audio.Audiometry.PodAwareClipPlayer>(pod, "clipPlayer");
+                    Assert.True(RealTimeUntil(() => player.IsPlaying, 10), instructions.text);
+                    Assert.Equal("Measuring 250Hz, 110 dB", instructions.text);
+                    meter.Level = 50;
+                    Assert.True(RealTimeUntil(() => logs.Exists(l => l.StartsWith("Skipping Left Tone")), 10), string.Join("\n", logs) + "\n" + string.Join("\n", run.Errors));
+                    Assert.Contains("SLM: Tone 250 Hz: 30 dB", logs);
+                    Assert.Contains("SLM: Tone 250 Hz: 50 dB", logs);
+                    Assert.Equal("Skipping Left Tone 250Hz, 110 db HL: Out Of Range (30, 50)", logs.Find(l => l.StartsWith("Skipping")));
+                    Assert.False(player.IsPlaying);
+
+                    // Leaving before the next tone's measurement begins.
+                    Ui.Press(pod, "cancelCalibrationButton");
+                    run.Frames(2);
+                    Assert.False(pod.gameObject.activeSelf);
+                    Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors));
+                }
+                finally
+                {
+                    Application.logMessageReceived -= log;
+                }
+            }
+        }
+
+        // Each device that doesn't answer stops the run there, shown and logged, and Continue goes back to the start.
+        [Theory]
+        [InlineData("/dev/ttyS0", "secret", "Failed to connect to Pod")]
+        [InlineData(PodManager.PodPort, "wrong", "Failed to connect to SLM")]
+        public void PodCalibration_DeviceThatDoesNotAnswer_ReportsTheConnectionError_AndStartsOver(string port, string password, string error)
+        {
+            string address = MeterAddress();
+            using (LevelMeter meter = new LevelMeter(address, "admin", "secret"))
+            using (ProgramRun run = new ProgramRun())
+            {
+                meter.Start();
+                PodCalibrationPanel pod = ConnectPod(run, port);
                 Text instructions = ProgramRun.Field<Text>(pod, "instructionsText");
-                Dropdown ports = ProgramRun.Field<Dropdown>(pod, "comPortDropdown");
-                Ui.Press(settings, "podCalibrateButton");
-                run.Frames(2);
-                Assert.True(pod.isActiveAndEnabled);
-                Assert.False(ports.gameObject.activeInHierarchy);
-                Assert.Equal(PodManager.GetPorts().Length, ports.options.Count);
-
-                Ui.Press(pod, "continueButton");
-                run.Frames(2);
-                Assert.Equal("Connect Pod", instructions.text);
-                Assert.True(ports.gameObject.activeInHierarchy);
-
-                Ui.Press(pod, "continueButton");
-                run.Frames(2);
-                string error = ports.options.Count > 0 ? "Failed to connect to Pod" : "No ComPort selected for Pod";
+                if (PodManager.Initialized)
+                {
+                    ConnectMeter(pod, address, password);
+                }
+                Assert.True(RealTimeUntil(() => instructions.text.StartsWith("Calibration Error"), 5), instructions.text);
                 Assert.Equal("Calibration Error: " + error, instructions.text);
                 Assert.Equal("Finish", ProgramRun.Field<Text>(pod, "continueButtonText").text);
                 Assert.Contains(run.Errors, e => e.StartsWith("Unexpected Calibration Error: " + error));
                 Assert.False(PodManager.PodInUse);
-                Assert.Null(ProgramRun.Field<SoundLevelMeter>(pod, "soundLevelMeter"));
+                Assert.False(meter.Setup.ContainsKey("ChannelUsed"));
 
                 Ui.Press(pod, "continueButton");
                 run.Frames(2);
                 Assert.Equal("Press \"Begin\" to initiate calibration", instructions.text);
+            }
+        }
 
-                Ui.Press(pod, "cancelCalibrationButton");
-                Assert.False(pod.gameObject.activeSelf);
-                Assert.True(ProgramRun.Field<GameObject>(settings, "settingsFrame").activeSelf);
+        // The broadband level, as the meter reads it over a second.
+        [Fact]
+        public void SoundLevelMeter_ReadsTheBroadbandLevel()
+        {
+            string address = MeterAddress();
+            using (LevelMeter meter = new LevelMeter(address, "admin", "secret") { Level = 57.3 })
+            using (ProgramRun run = new ProgramRun(start: false))
+            {
+                meter.Start();
+                SoundLevelMeter slm = new SoundLevelMeter(address, "admin", "secret", false);
+                Task<double> level = null;
+                EngineHost.RunNextFrame(() => level = slm.Connect("Channel1", CancellationToken.None)
+                    .ContinueWith(c => c.Result ? slm.GetBroadBandLevel(1, CancellationToken.None) : Task.FromResult(double.NaN)).Unwrap());
+                Assert.True(RealTimeUntil(() => level != null && level.IsCompleted, 5));
+                Assert.Equal(57.3, level.Result, 6);
             }
         }
     }

@@ -1,26 +1,14 @@
-using System;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Users;
-using RALNOFEN.Web;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.Startup
 {
-    public class StartTests : IDisposable
+    // No stand-in server is started: the version check finds the server offline.
+    public class StartTests
     {
-        private readonly string serverSetting = Environment.GetEnvironmentVariable("PROGRAM_SERVER_URL");
-
-        // No server address: the version check finds the server offline.
-        public StartTests()
-        {
-            Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", null);
-            AWSServer.ServerAddress = null;
-        }
-
-        public void Dispose() => Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", serverSetting);
-
         [Fact]
         public void FirstStart_OpensSettings_AsksToCalibrate_ThenChecksTheServerOffline()
         {
@@ -39,11 +27,10 @@ namespace Program.Tests.Startup
                 Assert.Equal("", status.Title);
 
                 Ui.Press(ModalDialog.Instance, "button1");
-                run.Frames(10);
+                Assert.True(Web.Web.Until(() => !status.gameObject.activeSelf));
 
                 Assert.False(ModalDialog.Instance.IsShowing);
                 Assert.Equal("Connecting", status.Title);
-                Assert.False(status.gameObject.activeSelf);
                 run.Frames(600);
                 Assert.Empty(run.Errors);
             }
@@ -62,7 +49,7 @@ namespace Program.Tests.Startup
                     StatusPanel status = ProgramRun.Field<StatusPanel>(again.Menu, "statusPanel");
                     Assert.False(ModalDialog.Instance.IsShowing);
                     Assert.Equal("Connecting", status.Title);
-                    Assert.False(status.gameObject.activeSelf);
+                    Assert.True(Web.Web.Until(() => !status.gameObject.activeSelf));
                     Assert.Empty(again.Errors);
                 }
             }

@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using RALNOFEN.Audio;
 using RALNOFEN.UI.Dialogs;
 using StandIn.Server;
@@ -8,23 +11,32 @@ using UnityEngine;
 
 namespace Program.Tests.Web
 {
-    // The stand-in server for one test, on a free loopback port, with PROGRAM_SERVER_URL pointing at it.
+    // The stand-in server for one test, on the loopback port that the test process's settings point at from its start;
+    // with none started there, the program finds its servers offline.
     internal sealed class TestServer : IDisposable
     {
+        private static int port;
         public readonly ProgramServer Server;
+
+        [ModuleInitializer]
+        internal static void PointTheProcessAtTheStandIn()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            ProgramServer.PointThisProcessAt(port, Path.Combine(Path.GetTempPath(), "program-tests-server", $"ca-{Environment.ProcessId}.pem"));
+        }
 
         public TestServer()
         {
-            Server = new ProgramServer(Path.Combine(Path.GetTempPath(), "program-tests-server", Guid.NewGuid().ToString("N")));
+            Server = new ProgramServer(Path.Combine(Path.GetTempPath(), "program-tests-server", Guid.NewGuid().ToString("N")), port);
             Server.Start();
-            Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", Server.BaseAddress);
-            RALNOFEN.Web.AWSServer.ServerAddress = null;
         }
 
         public void Dispose()
         {
             Server.Stop();
-            Environment.SetEnvironmentVariable("PROGRAM_SERVER_URL", null);
             try
             {
                 Directory.Delete(Server.DataFolder, true);

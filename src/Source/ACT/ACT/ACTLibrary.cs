@@ -33,7 +33,7 @@ namespace ACT
             }
         }
 
-        private static string BASE_ADDRESS => ServerAddress.Resolve("https://stimuli.example/PART/Modules");
+        private const string BASE_ADDRESS = "https://stimuli.example/PART/Modules";
 
         private const int MONO_SILENT_SAMPLES = 1024;
 

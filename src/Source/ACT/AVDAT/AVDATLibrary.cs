@@ -18,7 +18,7 @@ namespace AVDAT
     /// </summary>
     public static class AVDATLibrary
     {
-        private static string BASE_ADDRESS => ServerAddress.Resolve("https://stimuli.example/PART/Modules");
+        private const string BASE_ADDRESS = "https://stimuli.example/PART/Modules";
 
         private const int MONO_SILENT_SAMPLES = 1024;
         private const float WINDOW_DURATION = 0.02f;

@@ -15,7 +15,7 @@ namespace Stimuli.DigitSequence
 {
 	public static class DigitSequenceLibrary
 	{
-		private static string BASE_ADDRESS => ServerAddress.Resolve(@"https://downloads.example/Modules");
+		private const string BASE_ADDRESS = @"https://downloads.example/Modules";
 		private const int MONO_SILENT_SAMPLES = 1024;
 		private const float WINDOW_DURATION = 0.02f;
 
@@ -48,7 +48,7 @@ namespace Stimuli.DigitSequence
 			}
 
 			// The download location.
-			var uri = new Uri(ServerAddress.Resolve(@"https://downloads.example/Modules/Digits.zip"));
+			var uri = new Uri(@"https://downloads.example/Modules/Digits.zip");
 
 			// Attempt the download.
 			try

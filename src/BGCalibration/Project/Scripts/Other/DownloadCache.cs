@@ -15,7 +15,7 @@ public class DownloadCache : MonoBehaviour
     // Hands the file at url to onData, from the cache when it was fetched before; onError gets the reason it failed
     public void GetURL(string url, Action<byte[]> onData, Action<string> onError)
     {
-        StartCoroutine(Fetch(ServerAddress.Resolve(url), onData, onError));
+        StartCoroutine(Fetch(url, onData, onError));
     }
 
     private static string CachePath(string url)

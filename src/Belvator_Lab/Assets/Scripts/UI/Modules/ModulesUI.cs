@@ -70,7 +70,7 @@ public class ModulesUI : SubFrame
 		MAX // Placeholder for Error State
 	}
 	private BatteryDownloadState batteryDownloadState = BatteryDownloadState.Unchecked;
-	private static string MANIFEST_ADDRESS => ServerAddress.Resolve("https://gamefiles.example/PART/Standards/manifest.json");
+	private const string MANIFEST_ADDRESS = "https://gamefiles.example/PART/Standards/manifest.json";
 	private JsonObject onlineManifest = null;
 	private string lastErrorMessage = "";
 	private bool downloadedBatteries = false;

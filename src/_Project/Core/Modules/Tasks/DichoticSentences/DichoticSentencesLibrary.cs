@@ -18,7 +18,7 @@ namespace Stimuli.DichoticSentences
 		/// <summary>
 		/// The web address holding DichoticSentences archive file.
 		/// </summary>
-		private static string BASE_ADDRESS => ServerAddress.Resolve("https://files.example/PART/Modules");
+		private const string BASE_ADDRESS = "https://files.example/PART/Modules";
 		private const int MONO_SILENT_SAMPLES = 1024; //silent 1024 padding on tracks, to keep the segments separate
 		private const float WINDOW_DURATION = .02f; //20ms windowing on tracks, to prevent popping
 		private static string dsiModuleDirectory;

@@ -13,7 +13,7 @@ namespace Stimuli.PreBuiltNoise
 {
 	public static class PreBuiltNoiseLibrary
 	{
-		private static string FILE_ADDRESS => ServerAddress.Resolve("https://files.example/PART/Modules/TEN+noise+HDA-200.wav");
+		private const string FILE_ADDRESS = "https://files.example/PART/Modules/TEN+noise+HDA-200.wav";
 		private const string TEN_FILE_NAME = "TEN noise HDA-200.wav";
 		private static string tenModuleDirectory;
 		private static string TENModuleDirectory => tenModuleDirectory ??

@@ -1,4 +1,4 @@
-// Working replacement of the RALNOFEN tools library: the client of the study server (version check, resources, log uploads).
+// The client of the program's server: version check, resources, log uploads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,21 +13,13 @@ using UnityEngine.Networking;
 
 namespace RALNOFEN.Web
 {
-    // The server's address is the setting PROGRAM_SERVER_URL (environment); without it every call fails as offline.
-    // Its routes:
-    //   GET  {server}/version?app=&version=                      -> { "accepted": bool }
-    //   GET  {server}/resources/{app}/{type}?names=a,b&version=   -> { "<file name>": { ...resource... }, ... }
-    //   POST {server}/files/{organization}/{study}/{app}/{file}   <- the file's bytes
+    // The server's routes:
+    //   GET  /version?app=&version=                      -> { "accepted": bool }
+    //   GET  /resources/{app}/{type}?names=a,b&version=   -> { "<file name>": { ...resource... }, ... }
+    //   POST /files/{organization}/{study}/{app}/{file}   <- the file's bytes
     public static class AWSServer
     {
-        private static string serverAddress;
-
-        // Set explicitly, or else read from the environment at each call.
-        public static string ServerAddress
-        {
-            get { return serverAddress ?? Environment.GetEnvironmentVariable("PROGRAM_SERVER_URL"); }
-            set { serverAddress = value; }
-        }
+        private const string SERVER_ADDRESS = "https://api.example";
 
         public static IDictionary<string, string> Header()
         {
@@ -40,7 +32,7 @@ namespace RALNOFEN.Web
 
         private static string Route(string path)
         {
-            return string.IsNullOrEmpty(ServerAddress) ? null : ServerAddress.TrimEnd('/') + "/" + path;
+            return SERVER_ADDRESS + "/" + path;
         }
 
         private static UnityWebRequest Send(UnityWebRequest request, Action<UnityWebRequest, bool> callback)
@@ -64,12 +56,6 @@ namespace RALNOFEN.Web
             }
 
             string url = Route($"version?app={Uri.EscapeDataString(Application.productName)}&version={Uri.EscapeDataString(Application.version)}");
-            if (url == null)
-            {
-                callback(false, true);
-                return;
-            }
-
             Send(UnityWebRequest.Get(url), (request, success) =>
             {
                 if (!success)
@@ -95,12 +81,6 @@ namespace RALNOFEN.Web
         {
             string url = Route($"resources/{Uri.EscapeDataString(app)}/{Uri.EscapeDataString(resourceType)}"
                 + $"?names={Uri.EscapeDataString(string.Join(",", names))}&version={Uri.EscapeDataString(version ?? "")}");
-            if (url == null)
-            {
-                errorCallback?.Invoke(0, "No server address");
-                return;
-            }
-
             Send(UnityWebRequest.Get(url), (request, success) =>
             {
                 if (!success)
@@ -131,14 +111,6 @@ namespace RALNOFEN.Web
         {
             string url = Route($"files/{Uri.EscapeDataString(organization ?? "")}/{Uri.EscapeDataString(study ?? "")}"
                 + $"/{Uri.EscapeDataString(app ?? "")}/{Uri.EscapeDataString(Path.GetFileName(filePath))}");
-            if (url == null)
-            {
-                // No server: the upload fails as offline at once, nothing is sent
-                UnityWebRequest offline = new UnityWebRequest((string)null, UnityWebRequest.kHttpVerbPOST);
-                offline.FailUnsent("No server address");
-                callback?.Invoke(offline, false);
-                return;
-            }
             UnityWebRequest request = new UnityWebRequest(url, UnityWebRequest.kHttpVerbPOST, new DownloadHandlerBuffer(),
                 new UploadHandlerRaw(File.ReadAllBytes(filePath)) { contentType = "application/octet-stream" });
             Send(request, (finished, success) => callback?.Invoke(finished, success));
