@@ -164,6 +164,24 @@ namespace Program.Tests.Battery
             Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors));
         }
 
+        // A stimulus built in the background that fails: the first scene's monitor hands its error to the panel, which shows it.
+        [Fact]
+        public void VisualizationOfAStimulusThatFailsToBuildShowsTheError()
+        {
+            using var run = Start();
+            var assessment = Assessments.Noise();
+            assessment.StimulusCollection.Stimuli[0] = new global::Stimuli.Custom.CustomImportStimulus
+            {
+                ImportScheme = new global::Stimuli.Custom.FixedImportScheme { Value = "missing.wav", StandardBehavior = new MirroredStandardBehavior<string>() }
+            };
+            assessment.BuildPartialPropertyGroup();
+            BatteryManager.VisualizeAssessment(assessment, run.Menu);
+
+            Assert.True(run.Until(() => RALNOFEN.UI.Dialogs.ModalDialog.Instance.IsShowing, 3000));
+            Assert.Equal("Stimulus Error", RALNOFEN.UI.Dialogs.ModalDialog.Instance.Title);
+            Assert.StartsWith("Unable to load WAV file: ", RALNOFEN.UI.Dialogs.ModalDialog.Instance.Text);
+        }
+
         [Theory]
         [InlineData(true, "Initialization Failed\n\nAborting Battery", null)]
         [InlineData(false, "Initialization Failed\n\nContinuing Without Pod", "After")]

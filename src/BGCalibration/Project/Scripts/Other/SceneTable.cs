@@ -10,8 +10,9 @@ public static class SceneTable
 
     public static void Register()
     {
-        // The window manager (orientation and resolution for the portrait panels) lives beside the menu
-        EngineHost.Scenes[FirstScene] = new[] { typeof(MenuManager), typeof(ACT.Utility.WindowManager) };
+        // The window manager (orientation and resolution for the portrait panels) and the monitor that reports the errors of
+        // stimuli built in the background live beside the menu
+        EngineHost.Scenes[FirstScene] = new[] { typeof(MenuManager), typeof(ACT.Utility.WindowManager), typeof(SoundExceptionMonitor) };
 
         // Setup
         EngineHost.Scenes["TitleScene"] = new[] { typeof(TitleScreenUI) };
