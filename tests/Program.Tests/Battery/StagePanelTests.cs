@@ -182,12 +182,18 @@ namespace Program.Tests.Battery
             Assert.StartsWith("Unable to load WAV file: ", RALNOFEN.UI.Dialogs.ModalDialog.Instance.Text);
         }
 
+        // The pod is looked for on the port saved by the last pod calibration (none saved: no pod).
         [Theory]
-        [InlineData(true, "Initialization Failed\n\nAborting Battery", null)]
-        [InlineData(false, "Initialization Failed\n\nContinuing Without Pod", "After")]
-        public void PodInitializationWithoutPodAbortsOrGoesOnAsTheStageRequires(bool requirePod, string message, string next)
+        [InlineData(true, null, "Initialization Failed\n\nAborting Battery", null)]
+        [InlineData(false, null, "Initialization Failed\n\nContinuing Without Pod", "After")]
+        [InlineData(true, PodManager.PodPort, "Initialization Successful", "After")]
+        public void PodInitializationConnectsThePodOrAbortsOrGoesOnAsTheStageRequires(bool requirePod, string savedPort, string message, string next)
         {
             using var run = Start();
+            if (savedPort != null)
+            {
+                RALNOFEN.Users.PlayerData.GlobalData.SetString("PodPort", savedPort);
+            }
             Run(run, Stage<PodInitializationStageInfo>(p => p.RequirePod = requirePod), Page("After"));
 
             var panel = Shown<Pod.PodInitializationPanelUI>();
@@ -198,6 +204,7 @@ namespace Program.Tests.Battery
             run.Frames(5);
 
             Assert.Equal(next, Instructions());
+            Assert.Equal(savedPort != null, PodManager.Initialized);
         }
     }
 }
