@@ -215,7 +215,11 @@ namespace UnityEngine
             }
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                Type concrete = type == typeof(GameObject) ? type : Concrete(type);
+                // A scene may name the field's component type (one derived from the declared type) among its prefab's components.
+                Type[] named = null;
+                bool hasNamed = owner != null && EngineHost.Prefabs.TryGetValue(owner.GetType().Name + "." + name, out named);
+                Type concrete = type == typeof(GameObject) ? type
+                    : (hasNamed ? named.FirstOrDefault(t => t != type && type.IsAssignableFrom(t) && !t.IsAbstract) : null) ?? Concrete(type);
                 if (concrete == null)
                 {
                     return null;
@@ -224,15 +228,16 @@ namespace UnityEngine
                 {
                     // The scene's one object of that type: on the owner, above it, or elsewhere under the same root.
                     Component existing = null;
+                    Type lookup = hasNamed && named.Contains(concrete) ? concrete : type;
                     // A scene root's own widgets (a panel's background) are not the ones its fields name.
                     for (Transform t = owner.transform; t != null && existing == null && !(t.parent == null && IsWidget(concrete)); t = t.parent)
                     {
-                        existing = t.gameObject.GetComponents(type).FirstOrDefault(c => c != owner && !used.Contains(c));
+                        existing = t.gameObject.GetComponents(lookup).FirstOrDefault(c => c != owner && !used.Contains(c));
                     }
                     // A scene's widgets (buttons, fields, texts, images) are each their own object.
                     if (!IsWidget(concrete))
                     {
-                        existing = existing ?? owner.transform.root.gameObject.GetComponentsInChildren(type, true).FirstOrDefault(c => c != owner && !used.Contains(c));
+                        existing = existing ?? owner.transform.root.gameObject.GetComponentsInChildren(lookup, true).FirstOrDefault(c => c != owner && !used.Contains(c));
                     }
                     if (existing != null)
                     {
@@ -282,9 +287,9 @@ namespace UnityEngine
                         ((UI.Button)component).onClick.AddListener(() => owner.SendEngineMessage(method));
                     }
                 }
-                if (owner != null && EngineHost.Prefabs.TryGetValue(owner.GetType().Name + "." + name, out Type[] extra))
+                if (hasNamed)
                 {
-                    go.AddComponents(extra);
+                    go.AddComponents(named.Where(t => t != concrete).ToArray());
                 }
                 AddPrefabChildren(go, owner, name);
                 return component;

@@ -11,33 +11,36 @@ namespace Program.Tests.Auditory
 {
     public class QAAQTaskTests
     {
-        private static AssessmentInfo FourIntervalAssessment(RALNOFEN.Parameters.Algorithms.IBinaryOutcomeAlgorithm algorithm)
+        private static AssessmentInfo FourIntervalAssessment(RALNOFEN.Parameters.Algorithms.IBinaryOutcomeAlgorithm algorithm, IntervalStyle style = IntervalStyle.Sterile)
         {
-            var task = new FourInterval();
+            var task = new FourInterval { IntervalStyle = style };
             AssessmentInfo assessment = Assessment(task, Noise());
             task.Algorithm = algorithm;
             assessment.BuildPartialPropertyGroup();
             return assessment;
         }
 
-        // Answers each trial when the response is open: the target interval, or the other one
-        private static void Answer(ProgramRun run, QAAQTaskEngine engine, bool correct)
+        // Answers each trial when the response is open on the buttons of the style: the target interval, or the other one
+        private static void Answer(ProgramRun run, QAAQTaskEngine engine, string style, bool correct)
         {
-            var first = Field<PsuedoButton>(engine, "alt1Button");
+            var first = Field<PsuedoButton>(engine, $"alt1{style}Button");
             Assert.True(run.Until(() => Field<bool>(first, "interactable"), 3000), "no response asked");
             bool targetIsFirst = Field<object>(engine, "targetTrial").ToString() == "Alt1";
-            Click(targetIsFirst == correct ? first : Field<PsuedoButton>(engine, "alt2Button"));
+            Click(targetIsFirst == correct ? first : Field<PsuedoButton>(engine, $"alt2{style}Button"));
         }
 
-        [Fact]
-        public void FourIntervalRunLogsEachAnswerAndEndsWhenTheAlgorithmIsDone()
+        [Theory]
+        [InlineData(IntervalStyle.Sterile, "")]
+        [InlineData(IntervalStyle.Cartoon, "Fun")]
+        [InlineData(IntervalStyle.Stylish, "Stylish")]
+        public void FourIntervalRunLogsEachAnswerAndEndsWhenTheAlgorithmIsDone(IntervalStyle style, string buttons)
         {
             using var run = new ProgramRun();
-            var engine = Run<QAAQTaskEngine>(run, FourIntervalAssessment(new FixedPresentationAlgorithm { Trials = 3 }));
+            var engine = Run<QAAQTaskEngine>(run, FourIntervalAssessment(new FixedPresentationAlgorithm { Trials = 3 }, style));
 
-            Answer(run, engine, true);
-            Answer(run, engine, false);
-            Answer(run, engine, true);
+            Answer(run, engine, buttons, true);
+            Answer(run, engine, buttons, false);
+            Answer(run, engine, buttons, true);
             Assert.True(run.Until(BatteryEnded, 3000), "the battery did not end");
 
             string[][] trials = Log(run);

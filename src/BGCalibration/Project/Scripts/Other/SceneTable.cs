@@ -42,6 +42,11 @@ public static class SceneTable
         EngineHost.Scenes["QAAQTaskScene"] = new[] { typeof(QAAQTaskEngine), typeof(UnityEngine.UI.Image) };
         EngineHost.Prefabs["QAAQTaskEngine.quitButton"] = new[] { typeof(LocalizedButton) };
         EngineHost.Prefabs["QAAQTaskEngine.ParameterDisplay"] = new[] { typeof(LocalizedText) };
+        foreach (string interval in new[] { "preCue", "alt1", "alt2", "postCue" })
+        {
+            EngineHost.Prefabs[$"QAAQTaskEngine.{interval}FunButton"] = new[] { typeof(FunTaskButton) };
+            EngineHost.Prefabs[$"QAAQTaskEngine.{interval}StylishButton"] = new[] { typeof(StylishTaskButton) };
+        }
         EngineHost.Scenes["QCCQTaskScene"] = new[] { typeof(QCCQTaskEngine) };
         EngineHost.Scenes["CRMGridTaskScene"] = new[] { typeof(SpatialReleaseEngine) };
         foreach (string row in new[] { "blueButtons", "redButtons", "whiteButtons", "greenButtons" })
