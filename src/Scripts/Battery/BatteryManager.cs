@@ -536,6 +536,7 @@ public static class BatteryManager
             public void Abort()
             {
                 if (WindowManager.Instance != null) WindowManager.Instance.AllowFullscreen = false;
+                if (!RALNOFEN.Study.ProtocolManager.SessionInProgress) menuManager.PopWindowState();
                 menuManager = null;
                 RALNOFEN.Study.ProtocolManager.ExecuteNextElement(false);
             }

@@ -57,7 +57,9 @@ namespace Program.Tests.Auditory
             string[][] trials = Log(run).Where(t => t[0] == "PipesTrial").ToArray();
             Assert.Equal(new[] { "1", "0" }, trials.Take(2).Select(t => t[9]));
             Assert.Contains(Log(run), t => t[0] == "PipesAlgorithmComplete");
-            Assert.Contains(BatteryLog(run), l => l.StartsWith("Assessment|"));
+            run.Frames(30);
+            Assert.Single(BatteryLog(run), l => l.StartsWith("Assessment|"));
+            Assert.Empty(run.Errors);
         }
     }
 }

@@ -40,6 +40,7 @@ namespace Program.Tests.Battery
 
             Assert.NotNull(Shown<BreakPanelUI>());
             SkipBreak(run);
+            Assert.Same(title, Shown<TitleScreenUI>());
 
             string inputLine = BatteryEvents(run).Single();
             Assert.StartsWith("Input|1|", inputLine);

@@ -223,7 +223,15 @@ namespace Program.Tests.Editor
             Assert.True(editor.StageButtons[0].GetComponent<ListViewButtonControl>().Active);
             Assert.False(editor.StageButtons[1].GetComponent<ListViewButtonControl>().Active);
             Assert.Equal("Local Assessment", ProgramRun.Field<Text>(ProgramRun.Field<InfoPanelControl>(editor.Ui, "infoPanelControl"), "stageTypeText").text);
-            Assert.Empty(run.Errors);
+
+            // A visualization run from the editor comes back to it with the stage still selected
+            Click(editor.Ui, "visualizeStageButton");
+            Assert.True(run.Until(() => run.Find<VisualizationPanelUI>() is VisualizationPanelUI p && Field<AssessmentInfo>(p, "assessment") != null, 600));
+            Click(run.Find<VisualizationPanelUI>(), "closeButton");
+            Assert.True(run.Until(() => editor.Ui != null && editor.Ui.gameObject.activeInHierarchy, 600));
+            run.Frames(30);
+            Assert.True(editor.StageButtons[0].GetComponent<ListViewButtonControl>().Active);
+            Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors));
         }
 
         [Fact]
