@@ -26,10 +26,15 @@ namespace Program.Tests.SpaceRace
             // Two races: the listener answers the sentences (the second one wrongly), boosts once when it is offered, turns
             // the pipes of the path into place, and goes on when a race is over
             int answers = 0, boosted = 0;
+            var hintsNeeded = new List<int>();
             Button boost = Field<Button>(engine, "solveButton");
             for (int frame = 0; frame < 20000 && !BatteryEnded(); frame++)
             {
                 int race = Field<int>(engine, "roundCnt");
+                if (hintsNeeded.Count < race)
+                {
+                    hintsNeeded.Add(Field<int>(engine, "requiredHintsRemaining"));
+                }
                 if (State(engine) == "ReadyToPlay" && CanPress(Field<Button>(engine, "listenButton")))
                 {
                     Answer(run, engine, answers++ != 1);
@@ -60,6 +65,8 @@ namespace Program.Tests.SpaceRace
             string[] boards = EngineHost.SceneTexts["SpaceRaceEngine.boardLevelsCellCorrect"];
             Assert.Equal(new[] { boards[0], boards[1], boards[1] }, log.Where(r => r[0] == "PipesNewGrid").Select(r => r[3]));
             Assert.Equal(new[] { "1", "1" }, log.Where(r => r[0] == "PipesGridComplete").Select(r => r[2]));
+            // The hints each race needs follow from its own board: a path of 8 pipes, 7 turned away; then of 10, all turned away
+            Assert.Equal(new[] { 14, 18 }, hintsNeeded);
             Assert.Equal(new[] { "1", "2" }, trials.Select(t => t[2]).Distinct());
         }
 

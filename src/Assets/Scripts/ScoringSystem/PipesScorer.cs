@@ -20,7 +20,14 @@ public static class PipesScorer {
 
     static float preScore = 0f;
 
-    public static SpaceRacePipeGrid pipeGrid = null;
+    static SpaceRacePipeGrid grid = null;
+
+    // A new board starts its own figures
+    public static SpaceRacePipeGrid pipeGrid
+    {
+        get { return grid; }
+        set { if (value != grid) { expectedMoves = 0; expectedScore = 0; rotationChance = 0f; preScore = 0f; } grid = value; }
+    }
 
     static SelectionNumber correctNumber;
     static SelectionColor correctColor;
