@@ -11,6 +11,9 @@ namespace RALNOFEN.Users
     // One store of keyed values, read from and written to a JSON file.
     public class UserData
     {
+        // The name the user was given, kept in their file, whose name holds only the characters a file name may
+        public const string NameKey = "UserName";
+
         private JsonObject data;
 
         public UserData(string name, string filePath)
@@ -40,6 +43,7 @@ namespace RALNOFEN.Users
 
         public void Save()
         {
+            data[NameKey] = Name;
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllText(FilePath, data.ToString(true));
         }

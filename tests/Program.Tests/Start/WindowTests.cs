@@ -44,6 +44,26 @@ namespace Program.Tests.Startup
             }
         }
 
+        [Fact]
+        public void ManageListsEachUserOnceUnderTheNameGivenAndPicksOne()
+        {
+            using (ProgramRun run = new ProgramRun())
+            {
+                Ui.Press(OpenTitle(run, "Ada Lovelace"), "manageButton");
+                run.Frames(30);
+                ManagePanelUI manage = run.Find<ManagePanelUI>();
+                Ui.Enter(ProgramRun.Field<InputField>(manage, "newUserInputField"), "Ben Okri");
+                Ui.Press(manage, "addUserButton");
+
+                Dropdown users = ProgramRun.Field<Dropdown>(manage, "userDropdown");
+                Assert.Equal(new[] { "Ada Lovelace", "Ben Okri", "Default" }, users.options.ConvertAll(o => o.text));
+                Assert.Equal("Ben Okri", users.options[users.value].text);
+                users.value = 0;
+                Assert.Equal("Ada Lovelace", PlayerData.UserName);
+                Assert.Empty(run.Errors);
+            }
+        }
+
         [Theory]
         [InlineData(true, "manageButton", "ManageEditorScene")]
         [InlineData(true, "viewReportsButton", "ViewReportsScene")]

@@ -50,8 +50,8 @@ public class ManagePanelUI : ModePanel
         PlayerData.Save();
 
         var users = Directory.GetFiles(UsersDirectory, "*.json")
-            .Select(Path.GetFileNameWithoutExtension)
-            .Where(name => name != PlayerData.GlobalData.Name)
+            .Where(file => file != PlayerData.GlobalData.FilePath)
+            .Select(file => new UserData(Path.GetFileNameWithoutExtension(file), file).GetString(UserData.NameKey, Path.GetFileNameWithoutExtension(file)))
             .OrderBy(name => name)
             .ToList();
         if (!users.Contains(PlayerData.CurrentData.Name))
