@@ -66,21 +66,40 @@ namespace Program.Tests.Editor
             Run.Frames(30);
         }
 
-        public void AddStage(string kind, string name = "")
+        // Opens the add panel on a stage kind, whose values its editor shows
+        public void PickStage(string kind)
         {
             Click(Ui, "addSpecialButton");
             Dropdown dropdown = Field<Dropdown>(Add, "stageTypeDropdown");
             int index = dropdown.options.FindIndex(o => o.text == kind);
             Assert.True(index >= 0, kind + " not offered");
             dropdown.value = index;
-            Field<InputField>(Add, "nameInputField").text = name;
+        }
+
+        // A stage of that kind, with the label given typed in its first text value (its name or stage label)
+        public void AddStage(string kind, string label = null)
+        {
+            PickStage(kind);
+            InputField first = Field<GameObject>(Add, "addEditorArea").GetComponentInChildren<InputField>();
+            if (first != null && label != null) Type(first, label);
             Click(Add, "addButton");
             Run.Frames(2);
         }
 
-        public void Type(string field, string text)
+        // The widget of the value so titled in the add or edit panel's editor
+        public T Widget<T>(string editorArea, string title) where T : Component =>
+            Field<GameObject>(Add, editorArea).GetComponentsInChildren<Text>().First(t => t.text == title).transform.parent.GetComponentInChildren<T>();
+
+        public void Choose(string title, string option)
         {
-            InputField input = Field<InputField>(Ui, field);
+            Dropdown dropdown = Widget<Dropdown>("addEditorArea", title);
+            dropdown.value = dropdown.options.FindIndex(o => o.text == option);
+        }
+
+        public void Type(string field, string text) => Type(Field<InputField>(Ui, field), text);
+
+        public static void Type(InputField input, string text)
+        {
             input.text = text;
             input.onEndEdit.Invoke(text);
         }
@@ -160,7 +179,7 @@ namespace Program.Tests.Editor
             {
                 int before = editor.StageButtons.Length;
                 editor.AddStage(kind, "S " + kind);
-                bool namesNothing = kind == "Shared Assessment" || kind == "Clone Battery Stage";
+                bool namesNothing = kind == "Shared Assessment";
                 Assert.True(namesNothing == ModalDialog.Instance.IsShowing, kind + ": " + ModalDialog.Instance.Text + string.Join("\n", run.Errors));
                 Assert.Equal(namesNothing ? before : before + 1, editor.StageButtons.Length);
                 if (namesNothing)
@@ -174,14 +193,14 @@ namespace Program.Tests.Editor
             editor.Save();
             editor.Answer(ModalDialog.Response.OK);
             JsonArray stages = SavedFile("Everything")["Stages"].AsJsonArray;
-            Assert.Equal(kinds.Length - 2, stages.Count);
-            Assert.Equal("S New Auditory Assessment", stages[0].AsJsonObject["Assessment"].AsJsonObject["Name"].AsString);
-            Assert.All(stages.Skip(1), s => Assert.StartsWith("S ", s.AsJsonObject["StageLabel"].AsString));
+            Assert.Equal(kinds.Length - 1, stages.Count);
+            Assert.All(stages.Take(2), s => Assert.Equal("S New Auditory Assessment", s.AsJsonObject["Assessment"].AsJsonObject["Name"].AsString));   // the clone of stage 0
+            Assert.All(stages.Skip(2), s => Assert.StartsWith("S ", s.AsJsonObject["StageLabel"].AsString));
             Assert.Empty(run.Errors);
         }
 
         [Fact]
-        public void SharedAssessmentAndClonedStagesComeFromWhatTheirNameNames()
+        public void AddedStagesTakeTheValuesSetInTheirWidgets()
         {
             using var setup = new ProgramRun(start: false);
             var source = new BatteryInfo("Source", "", new BatteryStageInfo[] { new BreakStageInfo { StageLabel = "Borrowed" }, new BreakStageInfo { StageLabel = "Second" } });
@@ -193,12 +212,22 @@ namespace Program.Tests.Editor
             var editor = new EditorUi(run);
             editor.OpenEditor("");
 
-            editor.AddStage("Shared Assessment", "Tone");
-            editor.AddStage("Clone Battery Stage", "Source");
-            editor.AddStage("Clone Battery Stage", "");
+            editor.PickStage("New Auditory Assessment");
+            EditorUi.Type(editor.Widget<InputField>("addEditorArea", "Assessment Name"), "Fresh");
+            editor.Widget<Toggle>("addEditorArea", "Add As Local").isOn = false;
+            Click(editor.Add, "addButton");
+            editor.PickStage("Shared Assessment");
+            editor.Choose("Assessment Name", "Tone");
+            editor.Widget<Toggle>("addEditorArea", "Copy As Local").isOn = true;
+            Click(editor.Add, "addButton");
+            editor.PickStage("Clone Battery Stage");
+            editor.Choose("Battery", "Source");
+            editor.Choose("Battery Stage", "Second (0 seconds)");
+            Click(editor.Add, "addButton");
 
             Assert.False(ModalDialog.Instance.IsShowing);
-            Assert.Equal(new[] { "Shared: Tone", "Borrowed (0 seconds)", "Shared: Tone" }, editor.StageTexts);
+            Assert.Equal(new[] { "Shared: Fresh", "Local: Tone", "Second (0 seconds)" }, editor.StageTexts);
+            Assert.True(File.Exists(DataManagement.PathForDataFile("Assessments", "Fresh.json")));
             Assert.Empty(run.Errors);
         }
 
@@ -269,7 +298,7 @@ namespace Program.Tests.Editor
         }
 
         [Fact]
-        public void StageIsEditedThroughItsJsonAndBadJsonIsRefused()
+        public void StageIsEditedThroughItsWidgetsAndBadNumbersAreIgnored()
         {
             using var run = new ProgramRun();
             var editor = new EditorUi(run);
@@ -279,24 +308,17 @@ namespace Program.Tests.Editor
             editor.Select(0);
             Click(editor.Ui, "editStageButton");
             GameObject panel = ProgramRun.Field<GameObject>(editor.Add, "editPanel");
-            InputField json = ProgramRun.Field<InputField>(editor.Add, "stageJsonInputField");
             Assert.True(panel.activeSelf);
-            JsonObject stage = JsonValue.Parse(json.text).AsJsonObject;
-            Assert.Equal("Rest", stage["StageLabel"].AsString);
+            InputField label = editor.Widget<InputField>("editEditorArea", "Stage Label");
+            Assert.Equal("Rest", label.text);
 
-            json.text = "{ \"StageLabel\": ";
+            EditorUi.Type(editor.Widget<InputField>("editEditorArea", "Break Duration"), "ninety");
+            EditorUi.Type(label, "Long Rest");
             Click(editor.Add, "saveEditButton");
-            Assert.Equal("Invalid Stage", ModalDialog.Instance.Title);
-            editor.Answer(ModalDialog.Response.OK);
-            Assert.True(panel.activeSelf);
 
-            stage["StageLabel"] = "Long Rest";
-            stage["Duration"] = 5;
-            json.text = stage.ToString(true);
-            Click(editor.Add, "saveEditButton");
             Assert.False(panel.activeSelf);
-            Assert.Equal(new[] { "Long Rest (5 seconds)" }, editor.StageTexts);
-            Assert.Equal("Long Rest (5 seconds)", ProgramRun.Field<Text>(ProgramRun.Field<InfoPanelControl>(editor.Ui, "infoPanelControl"), "stageNameText").text);
+            Assert.Equal(new[] { "Long Rest (1 minutes)" }, editor.StageTexts);
+            Assert.Equal("Long Rest (1 minutes)", ProgramRun.Field<Text>(ProgramRun.Field<InfoPanelControl>(editor.Ui, "infoPanelControl"), "stageNameText").text);
             Assert.Empty(run.Errors);
         }
 

@@ -3,32 +3,37 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using LightJson;
-using LightJson.Serialization;
 using Stimuli;
 using RALNOFEN.Parameters;
+using RALNOFEN.Parameters.UI;
+using RALNOFEN.Parameters.View;
 using RALNOFEN.UI.Dialogs;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class AddBatteryStagePanelControl : MonoBehaviour
 {
+    [SerializeField] private WidgetFactory widgetFactory;
+
     [SerializeField] private GameObject addSpecialPanel;
     [SerializeField] private Dropdown stageTypeDropdown;
-    [SerializeField] private InputField nameInputField;      // Assessment name, or stage label, of the new stage
+    [SerializeField] private GameObject addEditorArea;       // The new stage's values, each with the widget its attribute names
     [SerializeField] private Button addButton;
     [SerializeField] private Button cancelButton;
 
     [SerializeField] private GameObject editPanel;
-    [SerializeField] private InputField stageJsonInputField;   // The edited stage's values, as JSON
+    [SerializeField] private GameObject editEditorArea;      // A copy of the edited stage's values, kept when saved
     [SerializeField] private Button saveEditButton;
     [SerializeField] private Button cancelEditButton;
 
     private List<Type> stageTypes;
+    private BatteryStageInfo newStage;
     private BatteryStageUIInfo editedStage;
+    private BatteryStageInfo editedCopy;
 
     private void Awake()
     {
+        stageTypeDropdown.onValueChanged.AddListener(_ => NewStageOfSelectedType());
         addButton.onClick.AddListener(AddButtonPressed);
         cancelButton.onClick.AddListener(CloseAddSpecialPanel);
         saveEditButton.onClick.AddListener(SaveEditPressed);
@@ -55,8 +60,26 @@ public class AddBatteryStagePanelControl : MonoBehaviour
         stageTypeDropdown.ClearOptions();
         stageTypeDropdown.AddOptions(stageTypes.Select(GetTitle).ToList());
         stageTypeDropdown.value = 0;
-        nameInputField.text = "";
+        NewStageOfSelectedType();
         addSpecialPanel.SetActive(true);
+    }
+
+    private void NewStageOfSelectedType()
+    {
+        newStage = (BatteryStageInfo)Activator.CreateInstance(stageTypes[stageTypeDropdown.value]);
+        newStage.BuildPartialPropertyGroup();
+        RebuildEditor(addEditorArea, newStage);
+    }
+
+    // The stage's property group editor, built as the assessment editor builds an assessment's
+    private void RebuildEditor(GameObject editorArea, BatteryStageInfo stage)
+    {
+        foreach (Transform child in editorArea.transform)
+        {
+            Destroy(child.gameObject);
+        }
+
+        PropertyGroupEditor.Build(stage, editorArea, widgetFactory, () => RebuildEditor(editorArea, stage));
     }
 
     public void CloseAddSpecialPanel()
@@ -66,29 +89,6 @@ public class AddBatteryStagePanelControl : MonoBehaviour
 
     private void AddButtonPressed()
     {
-        var newStage = (BatteryStageInfo)Activator.CreateInstance(stageTypes[stageTypeDropdown.value]);
-        newStage.BuildPartialPropertyGroup();
-
-        string name = nameInputField.text.Trim();
-        if (name.Length > 0)
-        {
-            switch (newStage)
-            {
-                case NewAssessmentStageInfo newAssessment: newAssessment.AssessmentName = name; break;
-                case AddSharedAssessmentStageInfo sharedAssessment: sharedAssessment.AssessmentName = name; break;
-                case GeneralBatteryStageInfo generalStage: generalStage.StageLabel = name; break;
-                case ScriptStageInfo scriptStage: scriptStage.StageLabel = name; break;
-                case ConditionalSubBatteryStageInfo conditionalStage: conditionalStage.StageLabel = name; break;
-                case VisualizationStageInfo visualizationStage: visualizationStage.StageLabel = name; break;
-            }
-        }
-
-        // A cloned stage is the first of the battery named, or of the battery in the editor when none is
-        if (newStage is CloneBatteryStageInfo clone)
-        {
-            clone.BatteryName = name.Length > 0 ? name : CloneBatteryStageInfo.GetBatteriesList()[0];
-        }
-
         // No nameless assessment, no missing shared assessment or cloned stage (the other kinds are edited once added)
         bool madeFromName = newStage is NewAssessmentStageInfo || newStage is AddSharedAssessmentStageInfo || newStage is CloneBatteryStageInfo;
         if (madeFromName && !newStage.CurrentValuesValid())
@@ -106,7 +106,8 @@ public class AddBatteryStagePanelControl : MonoBehaviour
     public void LoadBatteryStageUIInfo(BatteryStageUIInfo stageUIInfo)
     {
         editedStage = stageUIInfo;
-        stageJsonInputField.text = stageUIInfo.StageInfo.Serialize().ToString(true);
+        editedCopy = (BatteryStageInfo)stageUIInfo.StageInfo.Clone();
+        RebuildEditor(editEditorArea, editedCopy);
         editPanel.SetActive(true);
     }
 
@@ -118,18 +119,7 @@ public class AddBatteryStagePanelControl : MonoBehaviour
 
     private void SaveEditPressed()
     {
-        JsonObject data;
-        try
-        {
-            data = JsonValue.Parse(stageJsonInputField.text).AsJsonObject;
-        }
-        catch (JsonParseException e)
-        {
-            ModalDialog.ShowSimpleModal(ModalDialog.Mode.OK, "Invalid Stage", e.Message);
-            return;
-        }
-
-        editedStage.StageInfo.Deserialize(data);
+        editedStage.StageInfo.Deserialize(editedCopy.Serialize());
         FindObjectOfType<BatteryCustomizationUI>().RefreshStageInfo();
         CloseEditPanel();
     }

@@ -232,12 +232,23 @@ namespace RALNOFEN.Parameters.UI
                 case EnumDropdownDisplayAttribute enumDisplay:
                     List<ValueNamePair> choices = ChoiceLists.GetChoices(group, field, enumDisplay.choiceListMethodName);
                     int current = Convert.ToInt32(value ?? 0, CultureInfo.InvariantCulture);
-                    factory.CreateDropdownWidget(row, choices.Select(c => c.name), Math.Max(0, choices.FindIndex(c => c.value == current)),
+                    int shownChoice = Math.Max(0, choices.FindIndex(c => c.value == current));
+                    //A dropdown holds the choice it shows
+                    if (choices.Count > 0)
+                    {
+                        PropertyGroupExtensions.SetField(group, field, choices[shownChoice].value);
+                    }
+                    factory.CreateDropdownWidget(row, choices.Select(c => c.name), shownChoice,
                         i => PropertyGroupExtensions.SetField(group, field, choices[i].value));
                     break;
                 case StringDropdownDisplayAttribute stringDisplay:
                     List<string> options = ChoiceLists.GetStrings(group, stringDisplay.staticDropdownEnumeratorMethodName);
-                    factory.CreateDropdownWidget(row, options, Math.Max(0, options.IndexOf(value as string)), i =>
+                    int shownOption = Math.Max(0, options.IndexOf(value as string));
+                    if (options.Count > 0)
+                    {
+                        PropertyGroupExtensions.SetField(group, field, options[shownOption]);
+                    }
+                    factory.CreateDropdownWidget(row, options, shownOption, i =>
                     {
                         PropertyGroupExtensions.SetField(group, field, options[i]);
                         if (stringDisplay.rebuildOnChange)
