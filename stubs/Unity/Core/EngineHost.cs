@@ -62,6 +62,10 @@ namespace UnityEngine
         public static IDictionary<string, string> SceneNames { get; } = new Dictionary<string, string>();
         public static IDictionary<string, Vector3> ScenePositions { get; } = new Dictionary<string, Vector3>();
 
+        // What a scene holds in a serialized field that the entries above don't describe (a data file, a list of named
+        // pictures), keyed "Component.field".
+        public static IDictionary<string, object> SceneValues { get; } = new Dictionary<string, object>();
+
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         internal static void Register(GameObject go)

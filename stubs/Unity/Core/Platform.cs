@@ -560,9 +560,9 @@ namespace UnityEngine
             data = Encoding.UTF8.GetBytes(text ?? "");
         }
 
-        internal TextAsset(byte[] bytes)
+        public TextAsset(ReadOnlySpan<byte> bytes)
         {
-            data = bytes;
+            data = bytes.ToArray();
         }
 
         public string text

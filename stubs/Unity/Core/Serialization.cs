@@ -144,6 +144,11 @@ namespace UnityEngine
                     {
                         continue;
                     }
+                    if (owner != null && EngineHost.SceneValues.TryGetValue(owner.GetType().Name + "." + field.Name, out object sceneValue))
+                    {
+                        field.SetValue(target, sceneValue);
+                        continue;
+                    }
                     Type ft = field.FieldType;
                     if (ft.IsArray)
                     {

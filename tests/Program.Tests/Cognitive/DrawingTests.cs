@@ -53,6 +53,23 @@ namespace Program.Tests.Cognitive
             Assert.Empty(run.Errors);
         }
     
+        // The copy stage shows the picture it names; the copy goes in with the end.
+        [Fact]
+        public void CopyShowsItsPictureAndLogsTheCopy()
+        {
+            using var run = new ProgramRun();
+            var engine = Start(run, new DrawingCopyStageInfo { StageLabel = "Copy", ExampleDrawing = "Cube", TimeLimit = 600 });
+            Assert.True(ProgramRun.Field<GameObject>(engine, "exampleImagePanel").activeSelf);
+            Assert.Equal("Cube", ProgramRun.Field<RawImage>(engine, "exampleImage").texture.name);
+
+            CognitiveRun.Draw(run, Canvas(engine), new Vector2(20, 20), new Vector2(80, 80));
+            ProgramRun.Click(engine, "continueButton");
+            run.Frames(5);
+
+            Assert.Equal(new[] { "Submit" }, Images(run));
+            Assert.Empty(run.Errors);
+        }
+
         [Fact]
         public void ClearAsksFirstAndLogsTheClearedDrawing()
         {

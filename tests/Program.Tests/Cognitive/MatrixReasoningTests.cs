@@ -10,9 +10,13 @@ namespace Program.Tests.Cognitive
 {
     public class MatrixReasoningTests
     {
-        // The module's items: a list "name,answer" per problem set and one image per item.
+        // The items that the start unpacks, once it has.
+        private static void Unpacked(ProgramRun run) => Assert.True(run.Until(() => RALNOFEN.Users.PlayerData.GlobalData.GetInt("MRVersion") == 3));
+
+        // The module's items: a list "name,answer" per problem set and one image per item, in place of the unpacked ones.
         private static void WriteItems(ProgramRun run, string setFile, params string[] lines)
         {
+            Unpacked(run);
             string folder = Path.Combine(run.DataFolder, "PersistentData", "Modules", "MatrixReasoning");
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, setFile), lines);
@@ -28,11 +32,12 @@ namespace Program.Tests.Cognitive
             => ProgramRun.Field<MatrixPanel>(engine, "responsePanel").GetComponentsInChildren<MatrixReasoningButton>()
                 .Select(b => ProgramRun.Field<Button>(b, "button")).ToArray();
 
+        // On a fresh data folder, with the items that the start unpacks (form A: 23 items, answers 1, 2, 3, ... made up).
         [Fact]
         public void AssessmentRunsFromBatteryAndLogsScore()
         {
             using var run = new ProgramRun();
-            WriteItems(run, "MSetA.txt", "A.001,3", "A.002,5");
+            Unpacked(run);
 
             CognitiveRun.RunStage(run, new MatrixReasoningStageInfo { StageLabel = "MR", ShowTutorial = false, ShowEndingScore = true, FormNumber = 0 });
             var engine = run.Find<MatrixReasoningEngine>();
@@ -42,15 +47,19 @@ namespace Program.Tests.Cognitive
             ProgramRun.Click(stats, "continueButton"); // Begin (tutorial skipped: straight to the test's instructions)
             ProgramRun.Click(stats, "continueButton"); // Begin Test
             run.Frames(5);
-            Choices(engine)[2].onClick.Invoke();         // item 1: answer 3 (right)
+            Assert.All(ProgramRun.Field<Sprite[]>(engine, "tutorialImages"), Assert.NotNull);
+            Choices(engine)[0].onClick.Invoke();         // item 1: answer 1 (right)
             ProgramRun.Click(engine, "nextButton");
-            Choices(engine)[0].onClick.Invoke();         // item 2: answer 1 (wrong)
-            ProgramRun.Click(engine, "nextButton");
+            Choices(engine)[2].onClick.Invoke();         // item 2: answer 3 (wrong)
+            for (int item = 2; item <= 23; item++)
+            {
+                ProgramRun.Click(engine, "nextButton");  // the rest unanswered
+            }
             CognitiveRun.AnswerDialog(1);                // Submit
             run.Frames(5);
 
             string summary = Assert.Single(CognitiveRun.Events(run, "MatrixReasoning"));
-            Assert.EndsWith("|MSetA.txt|1|1|0", summary);
+            Assert.EndsWith("|MSetA.txt|1|1|21", summary);
             Assert.NotEmpty(CognitiveRun.LogLines(run, "MatrixReasoningLog"));
             Assert.Empty(run.Errors);
         }

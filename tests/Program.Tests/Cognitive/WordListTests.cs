@@ -18,7 +18,7 @@ namespace Program.Tests.Cognitive
             => JsonReader.Parse(Assert.Single(CognitiveRun.Events(run, stageEvent)).Split('|')[index]);
 
         [Fact]
-        public void WordsShownRecalledOnMicrophoneAndRecognized()
+        public void WordsShownRecalledOnMicrophoneRecognizedAndChosen()
         {
             using var run = new ProgramRun();
             CognitiveRun.RunBattery(run, new BatteryStageInfo[]
@@ -35,7 +35,11 @@ namespace Program.Tests.Cognitive
                         new RecognitionCorrectWordElement { Word = "Pole" },
                     },
                 },
+                new WordListMultipleChoiceStageInfo { StageLabel = "Choose", TitleText = "Choose One", WordsJsonURL = "https://stimuli.example/PART/Images/ShipleyWords.json" },
             });
+            // The server (for the multiple choice words) comes up once the start has found it offline: no log uploads.
+            CognitiveRun.WaitFor(run, () => !ProgramRun.Field<RALNOFEN.UI.Panels.StatusPanel>(run.Menu, "statusPanel").gameObject.activeSelf, 600, "the start's offline check");
+            using var server = new Web.TestServer();
             WordListTaskEngine engine = null;
 
             // The words go by on their own, then the recording starts: a second of the microphone, then done.
@@ -55,6 +59,16 @@ namespace Program.Tests.Cognitive
             }
             CognitiveRun.WaitFor(run, () => CognitiveRun.Events(run, "WordListRecognition").Length == 1, 600, "the recognition's end");
 
+            // Multiple choice: the first of the four answers to each of the four prompts (right for the first two only).
+            Button[] choices = ProgramRun.Field<Button[]>(engine, "answerButtons");
+            for (int prompt = 0; prompt < 4; prompt++)
+            {
+                CognitiveRun.WaitFor(run, () => choices[3].gameObject.activeSelf && choices[0].interactable, 3000, "the answers");
+                choices[0].onClick.Invoke();
+                next.onClick.Invoke();
+            }
+            CognitiveRun.WaitFor(run, () => CognitiveRun.Events(run, "WordListMultipleChoiceRecall").Length == 1, 600, "the choices' end");
+
             Assert.Equal(new[] { "Ticket", "Cabin", "Butter", "Shore", "Engine", "Arm", "Queen", "Letter", "Pole", "Grass" },
                 Column(run, "WordListShowWords", 5).AsJsonArray.Select(w => w["Word"].AsString).ToArray());
             JsonValue recording = Column(run, "WordListRecall", 5);
@@ -65,6 +79,7 @@ namespace Program.Tests.Cognitive
             Assert.Equal(3, results["NumAnswers"].AsInteger);
             Assert.Equal(2, results["NumCorrectAnswers"].AsInteger);
             Assert.Equal(1, results["NumIncorrectYesAnswers"].AsInteger + results["NumIncorrectNoAnswers"].AsInteger);
+            Assert.Equal(2, Column(run, "WordListMultipleChoiceRecall", 4).AsInteger);
         }
     
         private static readonly string[][] RecognitionGroups =

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -10,9 +11,10 @@ public static class SceneTable
 
     public static void Register()
     {
-        // The window manager (orientation and resolution for the portrait panels) and the monitor that reports the errors of
-        // stimuli built in the background live beside the menu
-        EngineHost.Scenes[FirstScene] = new[] { typeof(MenuManager), typeof(ACT.Utility.WindowManager), typeof(SoundExceptionMonitor) };
+        // The window manager (orientation and resolution for the portrait panels), the monitor that reports the errors of
+        // stimuli built in the background and the unpacking of the matrix reasoning items live beside the menu
+        EngineHost.Scenes[FirstScene] = new[] { typeof(MenuManager), typeof(ACT.Utility.WindowManager), typeof(SoundExceptionMonitor), typeof(Cognitive.MatrixReasoning.MRExtraction) };
+        EngineHost.SceneValues["MRExtraction.mrImageZip"] = new TextAsset(matrixReasoningItems ??= MatrixReasoningItems());
 
         // Setup
         EngineHost.Scenes["TitleScene"] = new[] { typeof(TitleScreenUI) };
@@ -165,6 +167,9 @@ public static class SceneTable
         EngineHost.Prefabs["DrawingTaskEngine.arrowPrefab"] = new[] { typeof(UnityEngine.UI.Text), typeof(LocalizedText) };
         EngineHost.Prefabs["DrawingTaskEngine.exampleImage"] = new[] { typeof(UnityEngine.UI.AspectRatioFitter) };
         EngineHost.Prefabs["DrawingTaskEngine.previewImagePrefab"] = new[] { typeof(UnityEngine.UI.RawImage) };
+        // The copy stage's example pictures, one for each name it offers (blank)
+        EngineHost.SceneValues["DrawingTaskEngine.exampleTextures"] = ACT.Drawing.DrawingCopyStageInfo.GetExampleDrawings().Where(name => name != "Custom URL")
+            .Select(name => new NamedTexture2D { Name = name, Texture = new Texture2D(4, 4) { name = name } }).ToArray();
         EngineHost.Scenes["TrailMakingScene"] = new[] { typeof(TrailMakingTaskEngine) };
         EngineHost.Prefabs["TrailMakingTaskEngine.continueButton"] = new[] { typeof(LocalizedButton) };
         EngineHost.Prefabs["TrailMakingTaskEngine.replayButton"] = new[] { typeof(LocalizedButton) };
@@ -178,6 +183,8 @@ public static class SceneTable
         EngineHost.Prefabs["WordListTaskEngine.continueButton"] = new[] { typeof(LocalizedButton) };
         EngineHost.Prefabs["WordListTaskEngine.recordStatusText"] = new[] { typeof(LocalizedText) };
         EngineHost.Prefabs["WordListTaskEngine.arrowPrefab"] = new[] { typeof(UnityEngine.UI.Text), typeof(LocalizedText) };
+        // The multiple choice stage's four answers
+        EngineHost.SceneArrays["WordListTaskEngine.answerButtons"] = 4;
         EngineHost.Scenes["QuestionScene"] = new[] { typeof(QuestionTaskEngine) };
         EngineHost.Prefabs["QuestionTaskEngine.continueButton"] = new[] { typeof(LocalizedButton) };
         EngineHost.Prefabs["QuestionTaskEngine.arrowPrefab"] = new[] { typeof(UnityEngine.UI.Text), typeof(LocalizedText) };
@@ -195,5 +202,40 @@ public static class SceneTable
         EngineHost.SceneTexts["AvdatTaskEngine.letterButtons"] = new[] { "A", "B", "C", "D", "E", "F", "G", "H", "J", "K" };
         EngineHost.Prefabs["AvdatTaskEngine.typeCueImage"] = new[] { typeof(UnityEngine.UI.AspectRatioFitter) };
         EngineHost.Scenes["ReadingSpeedScene"] = new[] { typeof(ReadingSpeedTaskEngine) };
+    }
+
+    private static byte[] matrixReasoningItems;
+
+    // The matrix reasoning items as the zip that MRExtraction unpacks holds them: the list "item,answer" of each form that the
+    // stage offers (A, B) and of the two practice sets, a picture per item (a sheet of the 3x3 matrix and the eight choices,
+    // squares of 178 pixels 12 apart) and the tutorial's four pictures. The pictures are blank; the answers are placeholders.
+    private static byte[] MatrixReasoningItems()
+    {
+        byte[] sheet = new Texture2D(938, 748).EncodeToPNG();
+        var zip = new System.IO.MemoryStream();
+        using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create))
+        {
+            void Add(string path, byte[] data)
+            {
+                using (System.IO.Stream entry = archive.CreateEntry(path).Open())
+                {
+                    entry.Write(data, 0, data.Length);
+                }
+            }
+            foreach ((string list, string prefix, int count) in new[] { ("MSetA.txt", "A", 23), ("MSetB.txt", "B", 23), ("TutSet1.txt", "P", 6), ("TutSet2.txt", "R", 6) })
+            {
+                string[] items = Enumerable.Range(1, count).Select(i => $"{prefix}.{i:000}").ToArray();
+                Add("MatrixReasoning/" + list, System.Text.Encoding.UTF8.GetBytes(string.Join("\n", items.Select((item, i) => item + "," + (i % 8 + 1)))));
+                foreach (string item in items)
+                {
+                    Add("MatrixReasoning/" + item + ".png", sheet);
+                }
+            }
+            foreach (string picture in new[] { "MR1", "MR2", "MR3", "MR4" })
+            {
+                Add("MRTutorial/" + picture + ".png", sheet);
+            }
+        }
+        return zip.ToArray();
     }
 }
