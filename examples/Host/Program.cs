@@ -10,7 +10,8 @@ public static class Host
 {
     private static volatile bool closed;
 
-    public static void Main()
+    // dotnet run --project examples/Host -- [meter sensitivity]
+    public static void Main(string[] args)
     {
         // The program's servers: the stand-in on this machine, unless the settings already point at one
         ProgramServer server = null;
@@ -20,6 +21,10 @@ public static class Host
             server.Start();
             ProgramServer.PointThisProcessAt(server.Port, Path.Combine(server.DataFolder, "ca.pem"));
         }
+        // The sound level meter of the pod calibration, hearing what the engine plays: the dB SPL that an output of RMS 1
+        // reads, from the first argument, else 40
+        LevelMeter meter = new LevelMeter("127.0.0.1", "admin", "admin") { Sensitivity = args.Length > 0 ? double.Parse(args[0]) : 40 };
+        meter.Start();
         Console.CancelKeyPress += (sender, e) =>
         {
             e.Cancel = true;
@@ -37,6 +42,7 @@ public static class Host
         {
             Application.Quit();
         }
+        meter.Stop();
         server?.Stop();
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the sound level meter that the pod calibration reads over HTTP (its remote interface), on port 80 of an address on this machine.
+// Stand-in for the sound level meter that the pod calibration reads over HTTP (its remote interface), on port 80 of an address on this machine,
+// hearing what the engine plays as a meter on a coupler would.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -8,6 +9,9 @@ using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
+using RALNOFEN.Audio.Visualization;
+using RALNOFEN.Mathematics;
+using UnityEngine;
 
 namespace StandIn.Server
 {
@@ -17,7 +21,7 @@ namespace StandIn.Server
     //   POST /Remote/Setup   {"ValueDomain": true, "Parameters": [{"Name"}...]}
     //                        -> {"Parameters": [{"Name", "Value", "ValueDomain": [third-octave band labels]}...]}
     //   POST /Remote/Data    {"Parameters": [{"Name": "CPBLACZF(100ms)" | "LACF(100ms)"}]}
-    //                        -> {"Parameters": [{"Name", "Value": Level*100 per band | Level*100}]}
+    //                        -> {"Parameters": [{"Name", "Value": level*100 per band | broadband level*100}]}
     //   PUT  /Remote/Commands/PauseContinue, /Remote/Commands/Reset
     public sealed class LevelMeter : IDisposable
     {
@@ -29,6 +33,10 @@ namespace StandIn.Server
             "1.6 kHz", "2 kHz", "2.5 kHz", "3.15 kHz", "4 kHz", "5 kHz", "6.3 kHz", "8 kHz", "10 kHz", "12.5 kHz",
             "16 kHz", "20 kHz"
         };
+
+        // The engine's output it reads at a time (0.74 s), and the room's noise it reads where less sounds (dB SPL).
+        private const int Window = 32768;
+        private const double RoomNoise = 30;
 
         private readonly string address;
         private readonly string authorization;
@@ -42,8 +50,8 @@ namespace StandIn.Server
             Setup["LACZeqHigherFrequency"] = bands[bands.Length - 1];
         }
 
-        // The level it reads (dB), on every band and broadband.
-        public double Level { get; set; }
+        // The level it reads (dB SPL) for an output of RMS 1: a band reads Sensitivity + 20 log10(the band's RMS).
+        public double Sensitivity { get; set; }
 
         // The setup parameters as last set, by name.
         public ConcurrentDictionary<string, string> Setup { get; } = new ConcurrentDictionary<string, string>();
@@ -167,16 +175,40 @@ namespace StandIn.Server
 
         private Dictionary<string, object> DataParameter(string name)
         {
-            int level = (int)Math.Round(Level * 100);
             switch (name)
             {
                 case "CPBLACZF(100ms)":
-                    return new Dictionary<string, object> { ["Name"] = name, ["Value"] = Enumerable.Repeat(level, bands.Length).ToArray() };
+                    // Third-octave bands about 1 kHz * 2^(i/3)
+                    return new Dictionary<string, object> { ["Name"] = name, ["Value"] = Levels(Enumerable.Range(-19, bands.Length)
+                        .Select(i => (1000 * Math.Pow(2, (i - 0.5) / 3), 1000 * Math.Pow(2, (i + 0.5) / 3))).ToArray()) };
                 case "LACF(100ms)":
-                    return new Dictionary<string, object> { ["Name"] = name, ["Value"] = level };
+                    return new Dictionary<string, object> { ["Name"] = name, ["Value"] = Levels((0, double.MaxValue))[0] };
                 default:
                     throw new KeyNotFoundException("Unknown data " + name);
             }
+        }
+
+        // The levels (dB SPL * 100) between the edges of each band (Hz), in the last of the output of both channels.
+        private int[] Levels(params (double lower, double upper)[] edges)
+        {
+            float[] left = new float[Window];
+            float[] right = new float[Window];
+            AudioListener.GetOutputData(left, 0);
+            AudioListener.GetOutputData(right, 1);
+            Complex64[] spectrum = left.Zip(right, (l, r) => (Complex64)(l + r)).ToArray();
+            Fourier.Forward(spectrum);
+            return edges.Select(band =>
+            {
+                // The band's mean square from its bins, of positive and negative frequency
+                double meanSquare = Enumerable.Range(0, Window)
+                    .Where(k =>
+                    {
+                        double frequency = Math.Abs(FrequencyDomain.GetComplexSampleFrequency(Window, k, AudioSettings.outputSampleRate));
+                        return frequency >= band.lower && frequency < band.upper;
+                    })
+                    .Sum(k => spectrum[k].MagnitudeSquared) / ((double)Window * Window);
+                return (int)Math.Round(Math.Max(RoomNoise, Sensitivity + 10 * Math.Log10(meanSquare)) * 100);
+            }).ToArray();
         }
     }
 }

@@ -5,11 +5,10 @@ using System.Threading;
 
 namespace StandIn.Server
 {
-    // dotnet run --project stubs/Server -- [port] [data folder] [meter level]
+    // dotnet run --project stubs/Server -- [port] [data folder]
     // port: first argument, else PROGRAM_SERVER_PORT, else 0 (a free one); data folder: second argument, else
     // PROGRAM_SERVER_DATA, else "ProgramServer" under the system temp folder. PROGRAM_SERVER_ACCEPTED_VERSIONS: the app
-    // versions the version check accepts, comma-separated (unset: all). The sound level meter answers on 127.0.0.1
-    // port 80 (user "admin", password "admin") with the level of the third argument, else 60 dB.
+    // versions the version check accepts, comma-separated (unset: all).
     public static class Program
     {
         public static void Main(string[] args)
@@ -36,9 +35,6 @@ namespace StandIn.Server
             ProgramServer.WriteAuthority(certificateFile);
             Console.WriteLine($"Serving {server.ProxyAddress} from {server.DataFolder}");
             Console.WriteLine($"Point the program at it: HTTPS_PROXY={server.ProxyAddress} SSL_CERT_FILE={certificateFile}");
-            LevelMeter meter = new LevelMeter("127.0.0.1", "admin", "admin") { Level = args.Length > 2 ? double.Parse(args[2]) : 60 };
-            meter.Start();
-            Console.WriteLine($"Sound level meter at 127.0.0.1 reading {meter.Level} dB");
 
             ManualResetEventSlim stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) =>
@@ -48,7 +44,6 @@ namespace StandIn.Server
             };
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.Set();
             stop.Wait();
-            meter.Stop();
             server.Stop();
         }
     }

@@ -9,7 +9,8 @@ using UnityEngine;
 namespace RALNOFEN.Audio
 {
     // Plays a stream in step with the frame clock: each Update consumes Time.deltaTime worth of samples.
-    // With no sound device the samples go nowhere, but timing, looping and the end-of-playback events are real.
+    // With no sound device the samples go to the engine's output (AudioListener), and timing, looping and the
+    // end-of-playback events are real.
     public class RALNOFENClipPlayer : MonoBehaviour
     {
         public event Action playbackEndedNotifier;
@@ -131,6 +132,7 @@ namespace RALNOFEN.Audio
                 }
             }
             PlayedFrames += got / Math.Max(1, channels);
+            AudioListener.Mix(buffer, got / Math.Max(1, channels), channels);
             TaskCompletionSource<bool> sounding = completion;
             completion = null;
             sounding?.TrySetResult(true);

@@ -154,13 +154,43 @@ namespace RALNOFEN.Audio.Synthesis
         }
     }
 
-    // A finite sum of tones lasting duration seconds.
+    // A finite sum of tones lasting duration seconds, composed in the frequency domain: the tones on the bins of the
+    // power-of-two segment that holds it by an inverse FFT of that segment, any others summed sample by sample.
     public class SingleFrequencyDomainToneComposer : SimpleAudioClip
     {
         public SingleFrequencyDomainToneComposer(IEnumerable<ComplexCarrierTone> tones, double duration,
             TransformRMSBehavior rmsBehavior = TransformRMSBehavior.Passthrough, float samplingRate = DefaultSamplingRate)
-            : base(ToneSynthesis.Render(tones, (int)System.Math.Round(duration * samplingRate), samplingRate), 1, samplingRate)
+            : base(Compose(tones, (int)System.Math.Round(duration * samplingRate), samplingRate), 1, samplingRate)
         {
+        }
+
+        private static float[] Compose(IEnumerable<ComplexCarrierTone> tones, int channelSamples, float samplingRate)
+        {
+            int size = GeneralMath.CeilingToPowerOfTwo(System.Math.Max(1, channelSamples));
+            Complex64[] segment = null;
+            List<ComplexCarrierTone> offBins = new List<ComplexCarrierTone>();
+            foreach (ComplexCarrierTone tone in tones)
+            {
+                double bin = tone.frequency * size / samplingRate;
+                if (System.Math.Abs(bin - System.Math.Round(bin)) > 1e-4)
+                {
+                    offBins.Add(tone);
+                    continue;
+                }
+                segment ??= new Complex64[size];
+                int index = (int)(((long)System.Math.Round(bin) % size + size) % size);
+                segment[index] += tone.amplitude * size;
+            }
+            float[] samples = ToneSynthesis.Render(offBins, channelSamples, samplingRate);
+            if (segment != null)
+            {
+                Fourier.Inverse(segment);
+                for (int i = 0; i < samples.Length; i++)
+                {
+                    samples[i] += (float)segment[i].Real;
+                }
+            }
+            return samples;
         }
     }
 

@@ -118,6 +118,7 @@ namespace UnityEngine
         {
             Time.unscaledDeltaTime = deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
+            AudioListener.NextFrame(Time.deltaTime);
 
             System.Threading.SynchronizationContext outside = System.Threading.SynchronizationContext.Current;
             System.Threading.SynchronizationContext.SetSynchronizationContext(frameContext);

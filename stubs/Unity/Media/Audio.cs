@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AudioClip (holds samples), AudioSource (plays on the frame clock), AudioSettings, AudioListener, Microphone (records silence).
+// Stand-in for the Unity engine: AudioClip (holds samples), AudioSource (plays on the frame clock), AudioSettings, AudioListener (the output that the players mix), Microphone (records silence).
 using System;
 using System.Collections.Generic;
 
@@ -416,8 +416,56 @@ namespace UnityEngine
 
     public sealed class AudioListener : Behaviour
     {
+        // The engine's output of the last frames, left and right: each frame starts silent, what plays in it is mixed in
+        // (Mix), and GetOutputData reads the frames played before the current one.
+        private const int OutputLength = 1 << 16;
+        private static readonly float[][] output = { new float[OutputLength], new float[OutputLength] };
+        private static long frameStart;
+        private static int frameLength;
+        private static double pendingFrames;
+
         public static float volume { get; set; } = 1f;
         public static bool pause { get; set; }
+
+        // The most recent output samples of a channel (0 left, 1 right), oldest first.
+        public static void GetOutputData(float[] samples, int channel)
+        {
+            lock (output)
+            {
+                for (int i = 0; i < samples.Length; i++)
+                {
+                    samples[i] = output[channel][(frameStart - samples.Length + i + OutputLength) % OutputLength];
+                }
+            }
+        }
+
+        // What a player plays in the current frame: frames of interleaved samples, a mono one on both sides.
+        public static void Mix(float[] data, int frames, int channels)
+        {
+            lock (output)
+            {
+                for (int i = 0; i < Math.Min(frames, frameLength); i++)
+                {
+                    output[0][(frameStart + i) % OutputLength] += data[i * channels];
+                    output[1][(frameStart + i) % OutputLength] += data[i * channels + Math.Min(1, channels - 1)];
+                }
+            }
+        }
+
+        internal static void NextFrame(float deltaTime)
+        {
+            lock (output)
+            {
+                frameStart += frameLength;
+                pendingFrames += deltaTime * AudioSettings.outputSampleRate;
+                frameLength = Math.Min((int)pendingFrames, OutputLength);
+                pendingFrames -= (int)pendingFrames;
+                for (int i = 0; i < frameLength; i++)
+                {
+                    output[0][(frameStart + i) % OutputLength] = output[1][(frameStart + i) % OutputLength] = 0f;
+                }
+            }
+        }
     }
 
     public static class Microphone

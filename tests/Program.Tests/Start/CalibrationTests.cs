@@ -241,13 +241,26 @@ namespace Program.Tests.Startup
             Ui.Press(pod, "continueButton");
         }
 
+        // Leaves the pod calibration and opens it again: what was under way has stopped, and the panel is at its start.
+        private static void LeaveAndReopen(ProgramRun run, PodCalibrationPanel pod, RALNOFENClipPlayer player)
+        {
+            Ui.Press(pod, "cancelCalibrationButton");
+            RealTimeUntil(() => false, 0.5);
+            Ui.Press(run.Find<SettingsInnerPanel>(), "podCalibrateButton");
+            // Longer than a reading of the meter
+            RealTimeUntil(() => player.IsPlaying || run.Errors.Count > 0, 6);
+            Assert.False(player.IsPlaying);
+            Assert.Equal("Press \"Begin\" to initiate calibration", ProgramRun.Field<Text>(pod, "instructionsText").text);
+            Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors));
+        }
+
         [Fact]
-        public void PodCalibration_ConnectsThePodAndTheMeter_AndReadsNoiseFloorAndCeilingOfTheFirstTone()
+        public void PodCalibration_ReadsTheFirstTonesNoiseFloorAndCeiling_AndLeftMidMeasurementStartsClean()
         {
             string address = MeterAddress();
             List<string> logs = new List<string>();
             Application.LogCallback log = (message, trace, type) => logs.Add(message);
-            using (LevelMeter meter = new LevelMeter(address, "admin", "secret") { Level = 30 })
+            using (LevelMeter meter = new LevelMeter(address, "admin", "secret") { Sensitivity = 49 })
             using (ProgramRun run = new ProgramRun())
             {
                 meter.Start();
@@ -267,24 +280,31 @@ namespace Program.Tests.Startup
                     Assert.Equal("ThirdOctaves", meter.Setup["CPBBandwidth"]);
                     Assert.Equal("Left", ProgramRun.Field<Text>(pod, "calibrationChannelText").text);
 
-                    // The first measurement: 250 Hz at 110 dB HL; the noise floor read in silence, the ceiling with the
-                    // tone playing (the meter then reads 50 dB); the tone is out of that range, so the program skips it.
+                    // The first measurement: 250 Hz at 110 dB HL; the noise floor read in silence (the room's noise), the
+                    // ceiling with the tone playing at RMS sqrt(5)/2 (the sensitivity plus 0.97 dB); the tone is out of
+                    // that range, so the program skips it, and goes on to measure the levels in range.
                     Ui.Press(pod, "continueButton");
                     RALNOFENClipPlayer player = ProgramRun.Field<RALNOFEN.Audio.Audiometry.PodAwareClipPlayer>(pod, "clipPlayer");
                     Assert.True(RealTimeUntil(() => player.IsPlaying, 10), instructions.text);
                     Assert.Equal("Measuring 250Hz, 110 dB", instructions.text);
-                    meter.Level = 50;
                     Assert.True(RealTimeUntil(() => logs.Exists(l => l.StartsWith("Skipping Left Tone")), 10), string.Join("\n", logs) + "\n" + string.Join("\n", run.Errors));
                     Assert.Contains("SLM: Tone 250 Hz: 30 dB", logs);
-                    Assert.Contains("SLM: Tone 250 Hz: 50 dB", logs);
-                    Assert.Equal("Skipping Left Tone 250Hz, 110 db HL: Out Of Range (30, 50)", logs.Find(l => l.StartsWith("Skipping")));
-                    Assert.False(player.IsPlaying);
+                    string skipped = logs.Find(l => l.StartsWith("Skipping"));
+                    Assert.StartsWith("Skipping Left Tone 250Hz, 110 db HL: Out Of Range (30, ", skipped);
+                    Assert.Equal(49 + 20 * Math.Log10(Math.Sqrt(5) / 2), double.Parse(skipped.Split(", ")[2].TrimEnd(')')), 0.1);
+                    Assert.True(RealTimeUntil(() => player.IsPlaying, 2), instructions.text);
+                    LeaveAndReopen(run, pod, player);
 
-                    // Leaving before the next tone's measurement begins.
-                    Ui.Press(pod, "cancelCalibrationButton");
+                    // Left while the first measurement reads the noise floor
+                    Ui.Press(pod, "continueButton");
                     run.Frames(2);
-                    Assert.False(pod.gameObject.activeSelf);
-                    Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors));
+                    Ui.Press(pod, "continueButton");
+                    run.Frames(2);
+                    ConnectMeter(pod, address, "secret");
+                    Assert.True(RealTimeUntil(() => instructions.text == "Prepare Left (Black) headphone", 5), instructions.text);
+                    Ui.Press(pod, "continueButton");
+                    Assert.True(RealTimeUntil(() => instructions.text == "Measuring 250Hz, 110 dB", 5), instructions.text);
+                    LeaveAndReopen(run, pod, player);
                 }
                 finally
                 {
@@ -323,21 +343,23 @@ namespace Program.Tests.Startup
             }
         }
 
-        // The broadband level, as the meter reads it over a second.
+        // The broadband level of what plays, as the meter reads it over a second: its sensitivity (for an output of RMS 1)
+        // plus 20 log10 of the output's RMS.
         [Fact]
-        public void SoundLevelMeter_ReadsTheBroadbandLevel()
+        public void SoundLevelMeter_ReadsTheBroadbandLevelOfWhatPlays()
         {
             string address = MeterAddress();
-            using (LevelMeter meter = new LevelMeter(address, "admin", "secret") { Level = 57.3 })
+            using (LevelMeter meter = new LevelMeter(address, "admin", "secret") { Sensitivity = 57.3 })
             using (ProgramRun run = new ProgramRun(start: false))
             {
                 meter.Start();
+                new GameObject("Player").AddComponent<RALNOFENClipPlayer>().PlayStream(new SineWave(Math.Sqrt(2) * 0.1, 1000).SelectiveUpChannel(AudioChannel.Right));
                 SoundLevelMeter slm = new SoundLevelMeter(address, "admin", "secret", false);
                 Task<double> level = null;
                 EngineHost.RunNextFrame(() => level = slm.Connect("Channel1", CancellationToken.None)
                     .ContinueWith(c => c.Result ? slm.GetBroadBandLevel(1, CancellationToken.None) : Task.FromResult(double.NaN)).Unwrap());
                 Assert.True(RealTimeUntil(() => level != null && level.IsCompleted, 5));
-                Assert.Equal(57.3, level.Result, 6);
+                Assert.Equal(57.3 - 20, level.Result, 0.1);
             }
         }
     }

@@ -193,6 +193,23 @@ namespace Program.Tests.Stimuli
             Assert.Equal(5.0, Signal.DominantRate(frequency, 100, 1, 30), 0);
         }
 
+        // Composed in the frequency domain, each sample is the sum of the tones: those on the bins of its power-of-two
+        // segment (here 32768 samples) and those off them.
+        [Fact]
+        public void ToneComposerSumsItsTones()
+        {
+            Random random = new Random(1);
+            ComplexCarrierTone[] tones = Enumerable.Range(0, 40).Select(i => new ComplexCarrierTone(
+                i % 2 == 0 ? Rate / 32768 * random.Next(1, 7000) : 10000 * random.NextDouble(),
+                RALNOFEN.Mathematics.Complex64.FromPolarCoordinates(random.NextDouble(), 6 * random.NextDouble()))).ToArray();
+            float[] samples = new float[(int)(0.5 * Rate)];
+            new RALNOFEN.Audio.Synthesis.SingleFrequencyDomainToneComposer(tones, 0.5).Read(samples, 0, samples.Length);
+            for (int i = 0; i < samples.Length; i++)
+            {
+                Assert.Equal(tones.Sum(t => t.Value(i / Rate)), samples[i], 1e-3);
+            }
+        }
+
         [Fact]
         public void AmplitudeModulationTransformModulatesAtItsRate()
         {

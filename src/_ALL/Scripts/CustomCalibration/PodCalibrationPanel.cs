@@ -176,6 +176,7 @@ public class PodCalibrationPanel : SubFrame
     {
         StopTone();
         clipPlayer.Clear();
+        calibrationCancellationSource?.Cancel();
         calibrationCancellationSource?.Dispose();
         calibrationCancellationSource = null;
     }
@@ -426,6 +427,10 @@ public class PodCalibrationPanel : SubFrame
         {
             noiseFloorSPL = await soundLevelMeter.GetToneLevel(frequency, MEASURE_SLM_TIME, 
                 calibrationCancellationSource.Token);
+            if (calibrationCancellationSource == null)
+            {
+                return;
+            }
         }
                 
         if (double.IsNaN(presentationCeilingSPL))
@@ -523,6 +528,10 @@ public class PodCalibrationPanel : SubFrame
         {
             noiseFloorSPL = await soundLevelMeter.GetNarrowBandLevel(lowerFrequency, upperFrequency, MEASURE_SLM_TIME,
                 calibrationCancellationSource.Token);
+            if (calibrationCancellationSource == null)
+            {
+                return;
+            }
         }
 
         if (double.IsNaN(presentationCeilingSPL))
@@ -618,6 +627,10 @@ public class PodCalibrationPanel : SubFrame
         {
             noiseFloorSPL = await soundLevelMeter.GetBroadBandLevel(MEASURE_SLM_TIME,
                 calibrationCancellationSource.Token);
+            if (calibrationCancellationSource == null)
+            {
+                return;
+            }
         }
                 
         if (double.IsNaN(presentationCeilingSPL))
