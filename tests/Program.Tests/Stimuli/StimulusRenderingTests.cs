@@ -193,21 +193,25 @@ namespace Program.Tests.Stimuli
             Assert.Equal(5.0, Signal.DominantRate(frequency, 100, 1, 30), 0);
         }
 
-        // Composed in the frequency domain, each sample is the sum of the tones: those on the bins of its power-of-two
-        // segment (here 32768 samples) and those off them.
+        // The pod calibration's narrow band as its panel plays it: 30 s of carriers on the bins of its power-of-two segment,
+        // at the RMS asked for, in the ear named, its power between its edges.
         [Fact]
-        public void ToneComposerSumsItsTones()
+        public void PodCalibrationBandHoldsItsRmsBetweenItsEdgesInOneEar()
         {
-            Random random = new Random(1);
-            ComplexCarrierTone[] tones = Enumerable.Range(0, 40).Select(i => new ComplexCarrierTone(
-                i % 2 == 0 ? Rate / 32768 * random.Next(1, 7000) : 10000 * random.NextDouble(),
-                RALNOFEN.Mathematics.Complex64.FromPolarCoordinates(random.NextDouble(), 6 * random.NextDouble()))).ToArray();
-            float[] samples = new float[(int)(0.5 * Rate)];
-            new RALNOFEN.Audio.Synthesis.SingleFrequencyDomainToneComposer(tones, 0.5).Read(samples, 0, samples.Length);
-            for (int i = 0; i < samples.Length; i++)
+            var band = new global::Stimuli.CustomCalibration.PodCalibrationBand
             {
-                Assert.Equal(tones.Sum(t => t.Value(i / Rate)), samples[i], 1e-3);
-            }
+                ApplyToTargetInterval = true, LowerFrequency = 1000, UpperFrequency = 1260, TargetRMS = 0.5, PresentationChannel = AudioChannel.Right,
+                TransformCollection = new TransformCollection { Transforms = new System.Collections.Generic.List<TransformBase>() },
+            };
+            float[] samples = new float[2 * 30 * (int)Rate];
+            Assert.Equal(samples.Length, band.ConstructSound().BuildStream().Read(samples, 0, samples.Length));
+            float[] left = Signal.Channel(samples, 2, 0), right = Signal.Channel(samples, 2, 1);
+
+            Assert.Equal(0.0, Signal.Rms(left));
+            Assert.Equal(0.5, Signal.Rms(right), 2);
+            float[] second = right.Skip((int)Rate).Take((int)Rate).ToArray();
+            Assert.InRange(Signal.PeakFrequency(second, Rate, 500, 2000), 1000, 1260);
+            Assert.True(Signal.Power(second, Rate, 1130) > 100 * Signal.Power(second, Rate, 1600));
         }
 
         [Fact]
