@@ -180,7 +180,7 @@ namespace Program.Tests.Battery
             // The thread pool, which earlier tests' work can hold up, builds both intervals: the frames wait until it has, as
             // the host's frames do by their pace, so the monitor reads the errors once they are all there.
             StimulusCollectionRenderer sound = null;
-            Assert.True(run.Until(() => (sound = Shown<VisualizationPanelUI>() is VisualizationPanelUI panel ? Field<StimulusCollectionRenderer>(panel, "stimCollection") : null) != null, 60));
+            Assert.True(run.Until(() => Shown<VisualizationPanelUI>() is VisualizationPanelUI panel && (sound = Field<StimulusCollectionRenderer>(panel, "stimCollection")) != null, 60));
             Assert.True(System.Threading.SpinWait.SpinUntil(() => sound.SoundReady(0) && sound.SoundReady(1), 30000));
             Assert.True(run.Until(() => RALNOFEN.UI.Dialogs.ModalDialog.Instance.IsShowing, 3000));
             Assert.Equal("Stimulus Error", RALNOFEN.UI.Dialogs.ModalDialog.Instance.Title);
