@@ -37,7 +37,7 @@ namespace UnityEngine
             public override System.Threading.SynchronizationContext CreateCopy() => this;
         }
 
-        private static readonly FrameContext frameContext = new FrameContext();
+        private static FrameContext frameContext = new FrameContext();
 
         public static IDictionary<string, Type[]> Scenes { get; } = new Dictionary<string, Type[]>();
 
@@ -221,7 +221,8 @@ namespace UnityEngine
             invokes.Clear();
             delayedDestroys.Clear();
             nextFrameActions.Clear();
-            frameContext.Posted.Clear();
+            // A new player: what the last one's awaits go on with stays behind in its own context, never run
+            frameContext = new FrameContext();
             SceneManager.ResetScenes();
             Time.time = 0f;
             Time.timeSinceLevelLoad = 0f;
