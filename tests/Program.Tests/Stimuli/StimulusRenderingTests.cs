@@ -211,7 +211,7 @@ namespace Program.Tests.Stimuli
             Assert.Equal(0.5, Signal.Rms(right), 2);
             float[] second = right.Skip((int)Rate).Take((int)Rate).ToArray();
             Assert.InRange(Signal.PeakFrequency(second, Rate, 500, 2000), 1000, 1260);
-            Assert.True(Signal.Power(second, Rate, 1130) > 100 * Signal.Power(second, Rate, 1600));
+            Assert.True(Enumerable.Range(1000, 261).Average(f => Signal.Power(second, Rate, f)) > 100 * Signal.Power(second, Rate, 1600));
         }
 
         [Fact]
