@@ -88,16 +88,17 @@ namespace StandIn.Server
                 return;
             }
             listener.Stop();
-            foreach (TcpClient connection in connections.Keys)
-            {
-                connection.Dispose();
-            }
             try
             {
                 loop?.Wait(TimeSpan.FromSeconds(5));
             }
             catch (AggregateException)
             {
+            }
+            // After the loop has ended, so that a connection it accepted as the listener stopped is closed too.
+            foreach (TcpClient connection in connections.Keys)
+            {
+                connection.Dispose();
             }
             listener = null;
         }
