@@ -44,7 +44,14 @@ namespace Program.Tests.Cognitive
             Assert.NotNull(engine);
             var stats = ProgramRun.Field<MatrixReasoningStats>(engine, "statsPanel");
 
-            ProgramRun.Click(stats, "continueButton"); // Begin (tutorial skipped: straight to the test's instructions)
+            ProgramRun.Click(stats, "continueButton"); // Begin (tutorial skipped: straight to the practice's instructions)
+            ProgramRun.Click(stats, "continueButton"); // Begin Practice
+            for (int item = 0; item < 6; item++)
+            {
+                Choices(engine)[item].onClick.Invoke();  // practice item: its answer (right)
+                ProgramRun.Click(engine, "nextButton");  // the explanation
+                ProgramRun.Click(engine, "nextButton");
+            }
             ProgramRun.Click(stats, "continueButton"); // Begin Test
             run.Frames(5);
             Assert.All(ProgramRun.Field<Sprite[]>(engine, "tutorialImages"), Assert.NotNull);
@@ -61,6 +68,7 @@ namespace Program.Tests.Cognitive
             string summary = Assert.Single(CognitiveRun.Events(run, "MatrixReasoning"));
             Assert.EndsWith("|MSetA.txt|1|1|21", summary);
             Assert.NotEmpty(CognitiveRun.LogLines(run, "MatrixReasoningLog"));
+            Assert.Contains(CognitiveRun.LogLines(run, "MatrixReasoningLog"), l => l.Split('|')[0] == "7");  // the practice's records
             Assert.Empty(run.Errors);
         }
     

@@ -428,7 +428,7 @@ namespace Cognitive.MatrixReasoning
                     if (!showTutorial)
                     {
                         //Skip to practice
-                        currentStage = Stage.Practice;
+                        currentStage = Stage.Tutorial_6;
                     }
                     break;
 
