@@ -741,7 +741,10 @@ public class AvdatTaskEngine : ModePanel
         switch (state)
         {
             case AvdatState.ShowingSequence:
-                sequenceStartTime = Epoch.Time; // MUST BE PRIOR to ShowSequence()
+                if (showingIndex == 0)
+                {
+                    sequenceStartTime = Epoch.Time; // MUST BE PRIOR to ShowSequence()
+                }
                 ShowSequence();
                 break;
             case AvdatState.BlankBetweenSequence:
