@@ -228,7 +228,7 @@ namespace Stimuli.Pipes
             var i = 0;
             for (; i < currentValues.Length; i++)
             {
-                CurrentGrid[i] = (SpaceRacePipeType) int.Parse(currentValues[i]);
+                CurrentGrid[i] = ParsePipeType(currentValues[i]);
             }
 
             var cellCorrectValues =
@@ -244,7 +244,7 @@ namespace Stimuli.Pipes
             for (var v = 0; v < correctValues.Length; v++)
             {
                 CorrectGrid[v] = CellCorrect[v]
-                    ? (SpaceRacePipeType) int.Parse(correctValues[v])
+                    ? ParsePipeType(correctValues[v])
                     : CurrentGrid[v];
             }
 
@@ -252,6 +252,14 @@ namespace Stimuli.Pipes
             {
                 CorrectPathLength += t ? 1 : 0;
             }
+        }
+
+        private SpaceRacePipeType ParsePipeType(string value)
+        {
+            var s = value.Trim().Trim('"');
+            return int.TryParse(s, out var n)
+                ? (SpaceRacePipeType) n
+                : (SpaceRacePipeType) System.Array.IndexOf(pipeTypeStrings, s);
         }
 
         private void GenerateGrid()
