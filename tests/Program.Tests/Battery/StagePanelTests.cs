@@ -67,6 +67,7 @@ namespace Program.Tests.Battery
         [InlineData("string", "abc", "\"abc\"")]
         [InlineData("bool", null, "true")]
         [InlineData("List<double>", "1,2.5", "[1,2.5]")]
+        [InlineData("List<double>", "1,2.5,", "[1,2.5]")]
         public void EnteredValuesBecomeBatteryVariablesOfTheirType(string type, string entered, string json)
         {
             using var run = Start();

@@ -169,7 +169,7 @@ public class InputPanelUI : ModePanel
                                                          OnEndEdit(s, tempIndex);
                                                      });
 
-                runtimeContext.AddOrSetValue(inputElement.Key, typeof(List<double>), 0.0);
+                runtimeContext.AddOrSetValue(inputElement.Key, typeof(List<double>), new List<double>());
             }
             else if (inputElement.type == typeof(List<PlotPoint>))
             {
@@ -204,9 +204,32 @@ public class InputPanelUI : ModePanel
         }
         else if (inputElements[index].type == typeof(List<double>))
         {
-            runtimeContext.AddOrSetValue(inputElements[index].Key,
-                                         typeof(List<double>),
-                                         input.Split(',').Select(double.Parse).ToList());
+            List<double> values = new List<double>();
+            bool valid = true;
+            foreach (string part in input.Split(','))
+            {
+                if (string.IsNullOrWhiteSpace(part))
+                {
+                    continue;
+                }
+
+                if (double.TryParse(part, out double value))
+                {
+                    values.Add(value);
+                }
+                else
+                {
+                    valid = false;
+                    break;
+                }
+            }
+
+            if (valid)
+            {
+                runtimeContext.AddOrSetValue(inputElements[index].Key,
+                                             typeof(List<double>),
+                                             values);
+            }
         }
         else
         {
@@ -248,7 +271,8 @@ public class InputPanelUI : ModePanel
         var data = new JsonObject();
         foreach (var element in inputElements)
         {
-            data.Add(element.Key, runtimeContext.GetRawValue(element.Key).ToString());
+            object rawValue = runtimeContext.GetRawValue(element.Key);
+            data.Add(element.Key, rawValue is List<double> listValue ? string.Join(",", listValue) : rawValue.ToString());
         }
 
         LogManager.LogInput(titleText.text, startTime, data);
