@@ -46,12 +46,12 @@ namespace Integrations.SLM
                 this.label = label;
                 if (label.EndsWith(" Hz"))
                 {
-                    frequency = double.Parse(label.Substring(0, label.Length - 3));
+                    frequency = double.Parse(label.Substring(0, label.Length - 3), System.Globalization.CultureInfo.InvariantCulture);
                     return;
                 }
                 if (label.EndsWith(" kHz"))
                 {
-                    frequency = 1000d * double.Parse(label.Substring(0, label.Length - 4));
+                    frequency = 1000d * double.Parse(label.Substring(0, label.Length - 4), System.Globalization.CultureInfo.InvariantCulture);
                     return;
                 }
                 throw new Exception("Unable to pase Frequency Label: " + label);
