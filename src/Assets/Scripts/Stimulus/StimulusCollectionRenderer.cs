@@ -214,7 +214,10 @@ public partial class StimulusCollectionRenderer
         }
         catch (Exception e)
         {
-            cachedExceptions.Enqueue(e);
+            lock (cachedExceptions)
+            {
+                cachedExceptions.Enqueue(e);
+            }
         }
         lock (_stimReadyLock)
         {
@@ -237,8 +240,12 @@ public partial class StimulusCollectionRenderer
             double streamDuration = streamAdder.Duration();
             foreach (var soundBase in deferredBases)
             {
-                soundBase.UpdateDeferredDuration(streamDuration);
-                var deferredStream = soundBase.BuildStream(target, index);
+                IBGCStream deferredStream;
+                lock (soundBase)
+                {
+                    soundBase.UpdateDeferredDuration(streamDuration);
+                    deferredStream = soundBase.BuildStream(target, index);
+                }
                 if (deferredStream != null)
                     streamAdder.AddStream(deferredStream);
             }
