@@ -107,6 +107,7 @@ namespace Program.Tests.Cognitive
             string summary = Assert.Single(CognitiveRun.Events(run, "CorsiBlocks"));
             string[] f = summary.Split('|');
             Assert.Equal(new[] { "Blocks", "SimpleCorsi", "3", "-1", "3", "1", "1" }, f.Skip(4).Take(7).ToArray());
+            Assert.Contains("Accuracy: 75.0%", ProgramRun.Field<Text>(run.Find<NeoCorsiBlocksEngine>(), "statsTextField").text); // the unanswered one is a miss
             Assert.Equal(4, CognitiveRun.LogLines(run, "CorsiBlock").Length);
             Assert.Empty(run.Errors);
         }

@@ -1015,16 +1015,6 @@ namespace Cognitive.CorsiBlocks
 
         private void ResetDistractorTask()
         {
-            if (lastDistractorCorrect)
-            {
-                stageDistractorHits++;
-                distractorHits++;
-            } else
-            {
-                stageDistractorMiss++;
-                distractorMiss++;
-            }
-
             distractorStimulus.gameObject.SetActive(true);
             itiPanel.SetActive(false);
             distractorPanel.SetActive(false);
@@ -1051,6 +1041,16 @@ namespace Cognitive.CorsiBlocks
 
         public void DistractorEnded()
         {
+            if (lastDistractorCorrect)
+            {
+                stageDistractorHits++;
+                distractorHits++;
+            } else
+            {
+                stageDistractorMiss++;
+                distractorMiss++;
+            }
+
             ResetDistractorTask();
         }
 
@@ -1888,7 +1888,7 @@ namespace Cognitive.CorsiBlocks
 
             if (corsiBlocksStageInfo.ShowScore)
             {
-                double accuracy = (double) hits / (hits + misses + noResponse);
+                double accuracy = (double) hits / (hits + misses);
                 statsTitle.text = "You're Done!";
                 statsTextField.text = string.Format(
                         "You are finished with the {0} task.\n\n" +
