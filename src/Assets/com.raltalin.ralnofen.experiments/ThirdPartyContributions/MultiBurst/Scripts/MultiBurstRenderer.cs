@@ -345,7 +345,7 @@ namespace Stimuli.MultiBurst
 		int[,] toneMaskTemplate = null;
 		List<ComplexCarrierTone> carrierToneSupplementalTemplate = null;
 
-		static ManualResetEventSlim targetBuilt = new ManualResetEventSlim(false);
-		static ManualResetEventSlim maskersBuilt = new ManualResetEventSlim(false);
+		readonly ManualResetEventSlim targetBuilt = new ManualResetEventSlim(false);
+		readonly ManualResetEventSlim maskersBuilt = new ManualResetEventSlim(false);
 	}
 }
