@@ -12,7 +12,7 @@ public class ScrollViewContent : MonoBehaviour
     {
         ScrollRect scrollRect = new GameObject(name + " Scroll View").AddComponent<ScrollRect>();
         scrollRect.transform.SetParent(transform.parent, false);
-        RectTransform viewport = (RectTransform)new GameObject("Viewport").transform;
+        RectTransform viewport = (RectTransform)new GameObject("Viewport", typeof(RectTransform)).transform;
         viewport.SetParent(scrollRect.transform, false);
         scrollRect.viewport = viewport;
         transform.SetParent(viewport, false);
