@@ -87,7 +87,7 @@ namespace Stimuli
 
         public override void PopulateModuleTypes(ICollection<ModuleType> moduleTypes)
         {
-            GetAssessment().PopulateModuleTypes(moduleTypes);
+            GetAssessment()?.PopulateModuleTypes(moduleTypes);
         }
 
         public override bool GetShouldRun(GlobalRuntimeContext globalContext)
