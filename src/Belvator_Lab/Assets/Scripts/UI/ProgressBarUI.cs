@@ -58,6 +58,7 @@ public class ProgressBarUI : MonoBehaviour
 		this.ProgressValue = scriptContext.GetExistingValue<double>(progressConfiguration.CurProgressKey);
 		this.ProgressMax = progressConfiguration.MaxProgress;
 		this.ShowProgressText = progressConfiguration.ShowProgressText;
+		this.progressText.gameObject.SetActive(this.ShowProgressText);
 
         this.Update();
     }
