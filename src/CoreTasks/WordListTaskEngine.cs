@@ -1644,7 +1644,8 @@ public class WordListTaskEngine : PortraitModePanel
             multipleChoiceData = (JsonArray)root["words"];
         }, e =>
         {
-            throw new Exception(e);
+            Debug.LogError($"Failed to download multiple choice word list:\n{e}");
+            finishTask = true;
         });
     }
 

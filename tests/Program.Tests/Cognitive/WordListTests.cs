@@ -82,6 +82,18 @@ namespace Program.Tests.Cognitive
             Assert.Equal(2, Column(run, "WordListMultipleChoiceRecall", 4).AsInteger);
         }
     
+        // A multiple choice list that can't be had: the error is logged and the stage ends with no answers.
+        [Fact]
+        public void MultipleChoiceStageWhoseWordsFailToDownloadEnds()
+        {
+            using var run = new ProgramRun();
+            CognitiveRun.RunStage(run, new WordListMultipleChoiceStageInfo { StageLabel = "Choose", TitleText = "Choose One", WordsJsonURL = "" });
+
+            CognitiveRun.WaitFor(run, () => CognitiveRun.Events(run, "WordListMultipleChoiceRecall").Length == 1, 600, "the choices' end");
+            Assert.Equal(0, Column(run, "WordListMultipleChoiceRecall", 5).AsInteger);
+            Assert.Contains(run.Errors, e => e.Contains("Failed to download multiple choice word list"));
+        }
+
         private static readonly string[][] RecognitionGroups =
         {
             new[] { "Church", "Coffee", "Butter", "Dollar", "Arm" },
