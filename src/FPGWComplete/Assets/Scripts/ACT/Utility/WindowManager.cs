@@ -138,8 +138,8 @@ namespace ACT.Utility
 
             if (enforcedWidth > 0 && enforcedHeight > 0 || Screen.fullScreen != enforcedFullscreen)
             {
-                var currentWidth = Screen.currentResolution.width;
-                var currentHeight = Screen.currentResolution.height;
+                var currentWidth = Screen.width;
+                var currentHeight = Screen.height;
                 var currentFullscreen = Screen.fullScreen;
 
                 if ((enforcedWidth > 0 && currentWidth != enforcedWidth) ||
@@ -192,8 +192,8 @@ namespace ACT.Utility
             {
                 if (pendingWidth > 0 && pendingHeight > 0)
                 {
-                    if (Screen.currentResolution.width != pendingWidth ||
-                        Screen.currentResolution.height != pendingHeight ||
+                    if (Screen.width != pendingWidth ||
+                        Screen.height != pendingHeight ||
                         Screen.fullScreen != pendingFullscreen)
                     {
                         Screen.SetResolution(pendingWidth, pendingHeight, pendingFullscreen);
