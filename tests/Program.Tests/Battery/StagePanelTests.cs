@@ -165,6 +165,24 @@ namespace Program.Tests.Battery
             Assert.True(run.Errors.Count == 0, string.Join("\n----\n", run.Errors));
         }
 
+        // A task that plays the target alone (here the dial) saves that one interval.
+        [Fact]
+        public void VisualizationOfATargetOnlyTaskSavesItsTarget()
+        {
+            using var run = Start();
+            var assessment = Auditory.AuditoryTask.Assessment(new global::Stimuli.Dial.DialTask { Algorithm = new RALNOFEN.Parameters.Algorithms.FixedCollection.FixedCollectionAlgorithm { Trials = 2 } },
+                Auditory.AuditoryTask.Noise());
+            BatteryManager.VisualizeAssessment(assessment, run.Menu);
+            run.Frames(5);
+            var panel = Shown<VisualizationPanelUI>();
+            Assert.True(run.Until(() => Field<Button>(panel, "playButton").interactable, 3000));
+
+            Click(panel, "saveWavButton");
+            var saved = Directory.GetFiles(run.DataFolder, "Auditory*", SearchOption.AllDirectories).Select(Path.GetFileName).ToList();
+            Assert.Equal(new[] { "Auditory.json", "Auditory_Target.wav" }, saved.OrderBy(f => f, System.StringComparer.Ordinal));
+            Assert.Empty(run.Errors);
+        }
+
         // A stimulus built in the background that fails: the first scene's monitor hands its error to the panel, which shows it.
         [Fact]
         public void VisualizationOfAStimulusThatFailsToBuildShowsTheError()

@@ -361,10 +361,13 @@ public class VisualizationPanelUI : ModePanel
                                 FilePath.NextAvailableFilePath(Path.Combine(folder,
                                                                             basename
                                                                           + "_Target.wav")));
-            stimCollection.Save(1,
-                                FilePath.NextAvailableFilePath(Path.Combine(folder,
-                                                                            basename
-                                                                          + "_Standard.wav")));
+            if (fullStimulusSet)
+            {
+                stimCollection.Save(1,
+                                    FilePath.NextAvailableFilePath(Path.Combine(folder,
+                                                                                basename
+                                                                              + "_Standard.wav")));
+            }
         }
 
         if (!taskSerialized)
