@@ -65,7 +65,7 @@ namespace Stimuli.Transforms.ITDInjector
         private static float[] PhaseDelay(float[] samples, double delaySamples)
         {
             int length = 1;
-            while (length < samples.Length) length <<= 1;
+            while (length < samples.Length + (int)Math.Ceiling(delaySamples)) length <<= 1;
             var spectrum = new Complex64[length];
             for (int i = 0; i < samples.Length; i++) spectrum[i] = samples[i];
             Fourier.Forward(spectrum);
