@@ -500,6 +500,7 @@ public class DrawingTaskEngine : PortraitModePanel
 		if(leftHandButton.gameObject.activeSelf)
 		{
 			HideAllUI();
+			taskStartTime = Epoch.Time;
 			PortraitAcquired();
 			return;
 		}
@@ -693,7 +694,7 @@ public class DrawingTaskEngine : PortraitModePanel
 
 	private void EnforceTimeLimit(double timeLimit)
 	{
-		if (timeLimit <= 0.0 || taskStartTime <= 0.0)
+		if (timeLimit <= 0.0 || taskStartTime <= 0.0 || leftHandButton.gameObject.activeSelf)
 			return;
 
 		if (Epoch.Time - taskStartTime > timeLimit * 1000.0)
