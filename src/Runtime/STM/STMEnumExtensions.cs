@@ -32,7 +32,7 @@ namespace Stimuli.STM
                 double amplitude =
                     STMEnumExtensions.GetLinBandAmplitude(modulationDepth, sideBandAmplitudeCache, i);
                 if (amplitude == 0) continue;
-                yield return new ComplexCarrierTone(amplitude, carrierTone.SpectralPhase + (double) i * modulationRate + spectralPhase,
+                yield return new ComplexCarrierTone(amplitude, carrierTone.SpectralPhase + (double) i * spectralPhase,
                     carrierTone.Frequency + (double) i * modulationRate);
             }
         }
@@ -45,7 +45,7 @@ namespace Stimuli.STM
             {
                 double amplitude = modulator.GetExpBandAmplitude(modulationDepth, sideBandAmplitudeCache, i);
                 if (amplitude == 0) continue;
-                yield return new ComplexCarrierTone(amplitude, carrierTone.SpectralPhase + (double) i * modulationRate + spectralPhase + getBandPhase(i),
+                yield return new ComplexCarrierTone(amplitude, carrierTone.SpectralPhase + (double) i * spectralPhase + getBandPhase(i),
                     carrierTone.Frequency + (double) i * modulationRate);
             }
         }
