@@ -152,11 +152,10 @@ public class DrawingImageClient : UIBehaviour, IPointerClickHandler, IPointerDow
 
 	private PointerEventData GetTouchEvent()
 	{
-		if (draggingPointerId == invalidPointerId || draggingPointerId >= Input.touches.Length)
+		if (draggingPointerId == invalidPointerId || !TryGetPointerPosition(draggingPointerId, out Vector2 pointerPosition))
 		{
 			return null;
 		}
-		Vector2 pointerPosition = draggingPointerId < 0 ? new Vector2(Input.mousePosition.x, Input.mousePosition.y) : Input.touches[draggingPointerId].position;
 		if ((pointerPosition - prevPointerPos).sqrMagnitude < DrawPixelRadius)
 		{
 			return null;
@@ -172,11 +171,31 @@ public class DrawingImageClient : UIBehaviour, IPointerClickHandler, IPointerDow
 		}
 		else
 		{
-			eventData.position = Input.touches[eventData.pointerId].position;
+			eventData.position = pointerPosition;
 		}
 		eventData.delta = eventData.position - prevPointerPos;
 		prevPointerPos = eventData.position;
 		return eventData;
+	}
+
+	private bool TryGetPointerPosition(int pointerId, out Vector2 position)
+	{
+		if (pointerId < 0)
+		{
+			position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+			return true;
+		}
+		for (int i = 0; i < Input.touchCount; i++)
+		{
+			Touch touch = Input.GetTouch(i);
+			if (touch.fingerId == pointerId)
+			{
+				position = touch.position;
+				return true;
+			}
+		}
+		position = Vector2.zero;
+		return false;
 	}
 
 	private void OnPointerMoved(PointerEventData eventData)
