@@ -84,6 +84,11 @@ public class DrawingImageHost : UIBehaviour
 		{
 			return;
 		}
+		if (drawingTexture == null)
+		{
+			drawingPoints.Clear();
+			return;
+		}
 
 		System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
 		drawingMesh.Clear();
