@@ -41,7 +41,7 @@ namespace Stimuli.Clicks
                 var peakTimeAverage = 0.5 * (earlyPeakTime + latePeakTime);
                 var sample = Math.Floor(peakTimeAverage * Stimulus.SamplingRate);
                 var sampleTime = sample / Stimulus.SamplingRate;
-                var offset = peakTimeAverage - sampleTime;
+                var offset = sampleTime + 0.5 / Stimulus.SamplingRate - peakTimeAverage;
                 earlyPeakTime += offset;
                 latePeakTime += offset;
             }
