@@ -87,7 +87,7 @@ namespace Stimuli.SpatialRelease
         private Callsign GetRandomValue()
         {
             var pool = GetCallsigns();
-            if (ExcludePrevious) pool.Remove(_callsign);
+            if (ExcludePrevious && pool.Count > 1) pool.Remove(_callsign);
             return pool.GetRandomElement(Randomizer);
         }
         

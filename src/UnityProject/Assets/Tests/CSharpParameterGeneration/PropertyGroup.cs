@@ -139,7 +139,7 @@ namespace Stimuli.SpatialRelease
         private SelectionColor GetRandomValue()
         {
             var values = GetSelectionColors();
-            if (ExcludePrevious)
+            if (ExcludePrevious && values.Count > 1)
             {
                 values.Remove(_color);
             }
@@ -483,7 +483,7 @@ namespace Stimuli.SpatialRelease
         private SelectionNumber GetRandomValue()
         {
             var values = GetSelectionNumbers();
-            if (ExcludePrevious)
+            if (ExcludePrevious && values.Count > 1)
             {
                 values.Remove(_number);
             }
