@@ -86,6 +86,8 @@ namespace Program.Tests.Cognitive
             next.onClick.Invoke();
             Assert.True(answers[1].transform.Find("IncorrectImage").gameObject.activeSelf);
             CognitiveRun.WaitFor(run, () => question.text == "How did you sleep?", 600, "the first listed question");
+            Assert.True(answers[1].GetComponentInChildren<Button>().interactable);           // the marked answer is cleared
+            Assert.False(answers[1].transform.Find("IncorrectImage").gameObject.activeSelf);
             Press(answers[1]);
             next.onClick.Invoke();
             CognitiveRun.WaitFor(run, () => question.text == "How do you feel?", 60, "the second listed question");

@@ -320,6 +320,11 @@ public class QuestionTaskEngine : PortraitModePanel
                 if (i >= singleAnswerObjects.Count) CreateSingleAnswerObject(i);
                 GameObject go = singleAnswerObjects[i];
                 go.GetComponentInChildren<Text>().text = multiAnswerStrings[i].text;
+                go.GetComponentInChildren<Button>().interactable = true;
+
+                foreach (RawImage rawImage in go.GetComponentsInChildren<RawImage>(true))
+                    rawImage.gameObject.SetActive(false);
+
                 go.SetActive(true);
             }
 
@@ -462,6 +467,7 @@ public class QuestionTaskEngine : PortraitModePanel
         }
         else BatteryManager.AdvanceBatteryStage();
         finishTask = false;
+        correctAnswerDisplayed = false;
     }
 
     private void ResetTask()
@@ -487,6 +493,10 @@ public class QuestionTaskEngine : PortraitModePanel
         foreach (List<GameObject> list in multiAnswerButtonObjects)
             foreach (GameObject go in list)
                 go.SetActive(false);
+        foreach (GameObject go in multiAnswerTextObjects)
+            go.SetActive(false);
+        foreach (GameObject go in multiQuestionTextObjects)
+            go.SetActive(false);
     }
 
     private void ContinueButtonPressed()
