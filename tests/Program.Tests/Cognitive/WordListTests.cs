@@ -74,7 +74,9 @@ namespace Program.Tests.Cognitive
             JsonValue recording = Column(run, "WordListRecall", 5);
             string ogg = Assert.Single(Directory.GetFiles(run.DataFolder, recording["RecordingFilename"].AsString, SearchOption.AllDirectories));
             Assert.True(new FileInfo(ogg).Length > 1000);
-            Assert.Equal("OggS", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(ogg), 0, 4));
+            byte[] oggBytes = File.ReadAllBytes(ogg);
+            Assert.Equal("OggS", System.Text.Encoding.ASCII.GetString(oggBytes, 0, 4));
+            Assert.Equal(4, oggBytes[System.Text.Encoding.Latin1.GetString(oggBytes).LastIndexOf("OggS", System.StringComparison.Ordinal) + 5] & 4); // the last page ends the stream
             JsonObject results = Column(run, "WordListRecognition", 7).AsJsonObject;
             Assert.Equal(3, results["NumAnswers"].AsInteger);
             Assert.Equal(2, results["NumCorrectAnswers"].AsInteger);

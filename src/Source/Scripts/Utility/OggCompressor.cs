@@ -117,6 +117,17 @@ namespace ACT.Utility
             if (processingState != null)
             {
                 processingState.WriteEndOfStream();
+                while (oggStream != null && !oggStream.Finished)
+                {
+                    OggPacket packet = default(OggPacket);
+                    if (!processingState.PacketOut(ref packet))
+                    {
+                        break;
+                    }
+
+                    oggStream.PacketIn(packet);
+                    FlushPages(false);
+                }
                 processingState = null;
             }
 
