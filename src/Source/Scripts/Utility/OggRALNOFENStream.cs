@@ -22,8 +22,8 @@ namespace ACT.Utility
         private readonly double[] channelRMS;
 
         public override int Channels => vorbisReader?.Channels ?? 1;
-        public override int TotalSamples => (int)(vorbisReader?.TotalSamples ?? 0);
-        public override int ChannelSamples => TotalSamples / Channels;
+        public override int TotalSamples => ChannelSamples * Channels;
+        public override int ChannelSamples => (int)(vorbisReader?.TotalSamples ?? 0);
         public override float SamplingRate => vorbisReader?.SampleRate ?? 44100;
 
         public OggRALNOFENStream(Stream stream, bool closeOnDispose = true) : this(stream, null, closeOnDispose) { }
@@ -83,12 +83,12 @@ namespace ACT.Utility
 
         public bool HasMoreSamples()
         {
-            return position < ChannelSamples;
+            return position < TotalSamples;
         }
 
         public override int Read(float[] data, int offset, int count)
         {
-            if (vorbisReader == null || position >= ChannelSamples)
+            if (vorbisReader == null || position >= TotalSamples)
             {
                 return 0;
             }
