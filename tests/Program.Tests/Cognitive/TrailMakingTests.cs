@@ -65,6 +65,19 @@ namespace Program.Tests.Cognitive
             Assert.Empty(run.Errors);
         }
     
+        // A demonstration of more circles than the trail has, all at the start, draws the lines to its last circle.
+        [Fact]
+        public void DemonstrationLongerThanTheTrailEndsAtItsLastCircle()
+        {
+            using var run = new ProgramRun();
+            var stage = Stage(new TrailMakingErrorBehaviorIgnore());
+            stage.DemonstrateAllAtStart = true;
+            stage.DemonstrateCount = 20;
+            Start(run, stage);
+            run.Frames(5);
+            Assert.Empty(run.Errors);
+        }
+
         // After more errors than allowed the trail stops: the rest of the drawing is ignored, unless the stop is soft (then the
         // score so far is kept aside and the person may finish).
         [Theory]

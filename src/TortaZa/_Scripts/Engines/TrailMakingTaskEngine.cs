@@ -1078,7 +1078,8 @@ public class TrailMakingTaskEngine : PortraitModePanel
             drawingImageClient.DrawDottedLine(startInt, endInt, Color.gray, lineWidth, dotLength);
             startIndex++;
             endIndex++;
-        } while (taskStageInfo.DemonstrateAllAtStart && startIndex + 1 < taskStageInfo.DemonstrateCount);
+        } while (taskStageInfo.DemonstrateAllAtStart && startIndex + 1 < taskStageInfo.DemonstrateCount &&
+            endIndex < circleGrid.Circles.Length);
     }
 
     private bool IsInSafeArea(Vector2Int pt)
