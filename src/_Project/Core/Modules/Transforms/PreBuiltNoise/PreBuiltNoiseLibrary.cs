@@ -74,7 +74,7 @@ namespace Stimuli.PreBuiltNoise
 				if (!File.Exists(path))
 				{
 					Debug.LogError("TENoise file doesn't exist: " + path);
-					return;
+					throw new FileNotFoundException("TENoise file doesn't exist: " + path, path);
 				}
 
 				WaveEncoding.LoadFile(path, out var samplingRate, out rawNoiseSamples);
