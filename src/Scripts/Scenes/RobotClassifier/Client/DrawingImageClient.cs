@@ -165,14 +165,7 @@ public class DrawingImageClient : UIBehaviour, IPointerClickHandler, IPointerDow
 			pointerId = draggingPointerId
 		};
 
-		if (eventData.pointerId < 0)
-		{
-			eventData.position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-		}
-		else
-		{
-			eventData.position = pointerPosition;
-		}
+		eventData.position = pointerPosition;
 		eventData.delta = eventData.position - prevPointerPos;
 		prevPointerPos = eventData.position;
 		return eventData;

@@ -204,31 +204,12 @@ public class InputPanelUI : ModePanel
         }
         else if (inputElements[index].type == typeof(List<double>))
         {
-            List<double> values = new List<double>();
-            bool valid = true;
-            foreach (string part in input.Split(','))
-            {
-                if (string.IsNullOrWhiteSpace(part))
-                {
-                    continue;
-                }
-
-                if (double.TryParse(part, out double value))
-                {
-                    values.Add(value);
-                }
-                else
-                {
-                    valid = false;
-                    break;
-                }
-            }
-
-            if (valid)
+            string[] parts = input.Split(',').Where(part => !string.IsNullOrWhiteSpace(part)).ToArray();
+            if (parts.All(part => double.TryParse(part, out _)))
             {
                 runtimeContext.AddOrSetValue(inputElements[index].Key,
                                              typeof(List<double>),
-                                             values);
+                                             parts.Select(double.Parse).ToList());
             }
         }
         else
