@@ -87,12 +87,12 @@ namespace Study
         public override void ExecuteElement(bool resuming)
         {
             LogManager.LogEnd();
-            Script instance = ScriptParser.LexAndParseScript(endScript, new FunctionSignature("Run", typeof(int), Array.Empty<VariableData>()));
 
             int lockoutMinutes;
 
             try
             {
+                Script instance = ScriptParser.LexAndParseScript(endScript, new FunctionSignature("Run", typeof(int), Array.Empty<VariableData>()));
                 lockoutMinutes = instance.ExecuteFunction<int>("Run", new ScriptRuntimeContext(new GlobalRuntimeContext(), instance));
             }
             catch (ScriptRuntimeException ex)

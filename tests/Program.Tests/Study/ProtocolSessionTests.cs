@@ -179,14 +179,19 @@ namespace Program.Tests.Study
             Assert.Equal(skipOffered, Field<Button>(run.Find<BreakPanelUI>(), "skipBreakButton").gameObject.activeSelf);
         }
 
-        // EndScript's int Run() gives the lockout in minutes; when it fails, the fallback lockout holds and the error is logged
+        // EndScript's int Run() gives the lockout in minutes; when it fails, or fails to parse, the fallback lockout holds and the error is logged
         [Theory]
         [InlineData("int Run()\n{\n    return 30;\n}", 30, false)]
         [InlineData("int Run()\n{\n    int none = 0;\n    return 30 / none;\n}", 5, true)]
+        [InlineData("int Run(\n{", 5, true)]
         public void ScriptedEndLocksOutForTheMinutesItsScriptReturns(string endScript, int expectedMinutes, bool error)
         {
             using var run = new ProgramRun();
-            WriteProtocol(new SessionElement[] { new ScriptedEndSessionElement("Done", endScript, 5) });
+            WriteProtocol(new JsonArray { new JsonArray { new JsonObject
+            {
+                { "Type", SerializationManager.ToSerializationString(SessionElementType.ScriptedEnd) },
+                { "Instructions", "Done" }, { "EndScript", endScript }, { "FallbackLockout", 5 }
+            } } });
 
             Click(OpenTitle(run), "sessionButton");
 
